@@ -1,0 +1,259 @@
+using SolviTec.DataFactories;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Threading;
+
+namespace SolviTec.CrossReference
+{
+    public abstract class ActiveCrossReference : IDisposable
+    {
+        protected AutoResetEvent aer;
+
+        protected ConcurrentDictionary<string, BarcodeCrossRef> barkodovi;
+
+        public ConcurrentDictionary<string, BarcodeCrossRef> BarkodCache
+        {
+            get { return barkodovi; }
+        }
+
+        protected ActiveCrossReference()
+        {
+            aer = new AutoResetEvent(true);
+            barkodovi = new ConcurrentDictionary<string, BarcodeCrossRef>();
+        }
+
+        public void clearBarcodeCache()
+        {
+            try
+            {
+                aer.WaitOne();
+
+                if (barkodovi != null)
+                {
+                    barkodovi.Clear();
+                }
+            }
+            catch (Exception e)
+            {
+                throw new Exception("Lista barkodova nije ispražnjena.", e);
+            }
+            finally
+            {
+                aer.Set();
+            }
+        }
+
+        public abstract void loadBarcodeCache(int[] prIDs);
+
+        public int? getArtikalID(string barkod)
+        {
+            int? artid = null;
+
+            BarcodeCrossRef bcr = null;
+
+            if (barkod != null && barkod.Trim() != String.Empty)
+            {
+                aer.WaitOne();
+
+                try
+                {
+                    if (barkodovi != null && barkodovi.Count > 0)
+                    {
+                        if (barkodovi.ContainsKey(barkod))
+                        {
+                            while (!barkodovi.TryGetValue(barkod, out bcr))
+                            {
+                                Thread.SpinWait(100);
+                            }
+                            artid = bcr.artID;
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    throw new Exception("Barkod nije očitan iz lokalnog skladišta podataka.", e);
+                }
+                finally
+                {
+                    aer.Set();
+                }
+            }
+            return artid;
+        }
+
+        public BarcodeCrossRef getBarcodeRef(string barkod)
+        {
+            BarcodeCrossRef barref = null;
+
+            if (barkod != null && barkod.Trim() != String.Empty)
+            {
+                aer.WaitOne();
+
+                try
+                {
+                    if (barkodovi != null && barkodovi.Count > 0)
+                    {
+                        if (barkodovi.ContainsKey(barkod))
+                        {
+                            while (!barkodovi.TryGetValue(barkod, out barref))
+                            {
+                                Thread.SpinWait(100);
+                            }
+                        }
+                        else
+                        {
+                            barref = getBarcodeFromDB(barkod);
+                        }
+                    }
+                    else
+                    {
+                        barref = getBarcodeFromDB(barkod);
+                    }
+                }
+                catch (Exception e)
+                {
+                    barref = null;
+                    throw new Exception("Barkod nije očitan iz lokalnog skladišta podataka.", e);
+                }
+                finally
+                {
+                    aer.Set();
+                }
+            }
+            else
+            {
+                barref = new BarcodeCrossRef(barkod);
+            }
+            return barref;
+        }
+
+        protected BarcodeCrossRef getBarcodeFromDB(string barkod)
+        {
+            BarcodeCrossRef barref;
+
+            using (MSWSQLConnectionFactory sqlcf = new MSWSQLConnectionFactory())
+            {
+                using(SqlConnection cnx = sqlcf.createConnection())
+                {
+                    cnx.Open();
+
+                    using (SqlCommand cmd = new SqlCommand())
+                    {
+                        cmd.CommandText = "MSW_P_FindBarcode";
+                        cmd.Connection = cnx;
+                        cmd.CommandType = CommandType.StoredProcedure;
+
+                        SqlParameter parambar = new SqlParameter("barkod", barkod);
+                        SqlParameter parambID = new SqlParameter("barkodID", SqlDbType.Int);
+                        SqlParameter paramid = new SqlParameter("artID", SqlDbType.Int);
+                        SqlParameter parammID = new SqlParameter("jmID", SqlDbType.SmallInt);
+
+                        parambID.Direction = ParameterDirection.Output;
+                        paramid.Direction = ParameterDirection.Output;
+                        parammID.Direction = ParameterDirection.Output;
+
+                        cmd.Parameters.Add(parambar);
+                        cmd.Parameters.Add(parambID);
+                        cmd.Parameters.Add(paramid);
+                        cmd.Parameters.Add(parammID);
+
+                        cmd.ExecuteNonQuery();
+
+                        if (paramid.Value != System.DBNull.Value)
+                        {
+                            barref = new BarcodeCrossRef() { artID = (int)paramid.Value, barkodID = (int)parambID.Value, jmID = (short)parammID.Value };
+                            barref.barkod = barkod;
+                            barref.gotBarkod = true;
+                        }
+                        else
+                        {
+                            barref = new BarcodeCrossRef(barkod);
+                        }
+                    }
+                    cnx.Close();
+                }
+            }
+            return barref;
+        }
+
+        public List<BarcodeCrossRef> findBarcodeForArtID(int artID)
+        {
+            List<BarcodeCrossRef> barref = null;
+            try
+            {
+                aer.WaitOne();
+
+                using (MSWSQLConnectionFactory sqlcf = new MSWSQLConnectionFactory())
+                {
+                    using (SqlConnection cnx = sqlcf.createConnection())
+                    {
+                        cnx.Open();
+
+                        using (SqlCommand cmd = new SqlCommand())
+                        {
+                            cmd.CommandText = "MSW_P_FindBarcodesByArtID";
+                            cmd.Connection = cnx;
+                            cmd.CommandType = CommandType.StoredProcedure;
+
+                            SqlParameter paramid = new SqlParameter("artID", artID);
+
+                            cmd.Parameters.Add(paramid);
+
+                            using (SqlDataReader reader = cmd.ExecuteReader())
+                            {
+                                if (reader != null && reader.HasRows)
+                                {
+                                    barref = new List<BarcodeCrossRef>();
+                                    int bar_ord = reader.GetOrdinal("barkod");
+                                    int barid_ord = reader.GetOrdinal("barkodID");
+                                    int art_ord = reader.GetOrdinal("artID");
+                                    int jm_ord = reader.GetOrdinal("jmID");
+
+                                    while (reader.Read())
+                                    {
+                                        BarcodeCrossRef bcr = new BarcodeCrossRef();
+                                        bcr.artID = reader.GetInt32(art_ord);
+                                        bcr.barkod = reader.GetString(bar_ord);
+                                        bcr.barkodID = reader.GetInt32(barid_ord);
+                                        bcr.jmID = reader.GetInt16(jm_ord);
+                                        barref.Add(bcr);
+                                    }
+                                }
+                            }
+                        }
+                        cnx.Close();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                throw new Exception("Barkod nije očitan iz lokalnog skladišta podataka.", e);
+            }
+            finally
+            {
+                aer.Set();
+            }
+
+            return barref;
+        }
+
+        protected bool disposing;
+
+        public void Dispose()
+        {
+            if (!disposing)
+            {
+                disposing = true;
+
+                if (barkodovi != null)
+                {
+                    barkodovi.Clear();
+                    barkodovi = null;
+                }
+            }
+        }
+    }
+}
