@@ -5,7 +5,7 @@ using System.Data.Entity.Infrastructure;
 
 namespace SolviTec
 {
-    public partial class SELVAROEntities : DbContext
+    public partial class MSWEntities : DbContext
     {
         /// <summary>
         /// Each wrapper follows one pattern: a null argument becomes an ObjectParameter created

@@ -24,7 +24,7 @@ namespace SolviTec.FileIO
             string newFname = null;
             string extension = "";
             string ime = "";
-            Employer e = AAA.Authorization.credentials;
+            AppCredentials e = AAA.Authorization.credentials;
             try
             {
                 if (path.Substring(path.Length - 1) != "\\")

@@ -23,7 +23,7 @@ namespace SolviTec.LogStateReports
         /// </summary>
         public override void LoadData()
         {
-            using (var mswmodel = ModelFactory.getSELVAROModel())
+            using (var mswmodel = ModelFactory.getMSWModel())
             {
                 // Earlier results are cleared, so each call rebuilds the list and all totals from
                 // scratch.

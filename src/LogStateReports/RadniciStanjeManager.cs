@@ -491,7 +491,7 @@ namespace SolviTec.LogStateReports
         /// </summary>
         public virtual void LoadData()
         {
-            using (var model = ModelFactory.getSELVAROModel())
+            using (var model = ModelFactory.getMSWModel())
             {
                 model.Configuration.AutoDetectChangesEnabled = false;
                 model.Configuration.LazyLoadingEnabled = false;
@@ -500,9 +500,9 @@ namespace SolviTec.LogStateReports
             }
         }
 
-        public abstract void LoadData(SELVAROEntities model, bool refreshOnly = false);
+        public abstract void LoadData(MSWEntities model, bool refreshOnly = false);
 
-        protected void loadAllLineStates(SELVAROEntities model)
+        protected void loadAllLineStates(MSWEntities model)
         {
             // An empty or null list processes nothing.
             if (_listaRadnika != null && _listaRadnika.Count > 0)
@@ -516,19 +516,19 @@ namespace SolviTec.LogStateReports
 
         #region Inheritorneed methods
 
-        protected abstract void processDokChanges(RadnikData pd, SELVAROEntities model, bool refreshOnly = false);
+        protected abstract void processDokChanges(RadnikData pd, MSWEntities model, bool refreshOnly = false);
 
-        protected abstract bool processLineChanges(RadnikData pd, SELVAROEntities model);
+        protected abstract bool processLineChanges(RadnikData pd, MSWEntities model);
 
-        protected abstract bool processRadnikListChanges(SELVAROEntities model);
+        protected abstract bool processRadnikListChanges(MSWEntities model);
 
-        protected abstract bool processLineChanges(SELVAROEntities model);
+        protected abstract bool processLineChanges(MSWEntities model);
 
         #endregion
 
         public void refreshData()
         {
-            using (var model = ModelFactory.getSELVAROModel())
+            using (var model = ModelFactory.getMSWModel())
             {
                 // The context is read-only and disposed after the pass, so change tracking, lazy
                 // loading and proxies are turned off. Anything not loaded here cannot be loaded

@@ -24,7 +24,7 @@ namespace SolviTec.Porudzbine
         /// release it before calling another method that waits on it.
         /// </summary>
         AutoResetEvent aer;
-        SELVAROEntities model;
+        MSWEntities model;
         /// <summary>
         /// Orders currently loaded, keyed by pID. An order is removed only through detachOrder.
         /// </summary>
@@ -89,7 +89,7 @@ namespace SolviTec.Porudzbine
 
         public AktivnePorudzbine()
         {
-            model = ModelFactory.getSELVAROModel();
+            model = ModelFactory.getMSWModel();
             porudzbine = new Dictionary<int, PorudzbineSignalling>();
             aer = new AutoResetEvent(true);
             allLines = new BindingList<LinijaPorudzbineKomplet>();
@@ -623,7 +623,7 @@ namespace SolviTec.Porudzbine
             // detachOrder removes the order from porudzbine, which is what lets this loop end.
             while (porudzbine.Any()) { detachOrder(porudzbine.First().Value); }
             aer.WaitOne();
-            try { model.Dispose(); model = ModelFactory.getSELVAROModel(); }
+            try { model.Dispose(); model = ModelFactory.getMSWModel(); }
             catch (Exception ex) { throw ex; }
             finally { aer.Set(); }
         }

@@ -793,6 +793,9 @@ namespace SolviTec.Prijem
                             // Cleared only after a successful save, so stale lines are not shown
                             // against the newly activated receipts.
                             allLines.Clear();
+                            foreach (PrijemiSignalling pri in prijemi.Values)
+                                foreach (PrijemiRazmena pra in pri.PrijemiRazmena)
+                                    allLines.Add(new PrijemKomplet(pra, pra.Artikli, pra.JediniceMere, pri));
                         }
                         catch (System.Data.Entity.Infrastructure.DbUpdateConcurrencyException ex)
                         {
@@ -961,9 +964,9 @@ namespace SolviTec.Prijem
             {
                 try
                 {
-                    if (model.Entry(model.PrijemiSignalling).State == EntityState.Modified)
+                    foreach (var entry in model.ChangeTracker.Entries<PrijemiSignalling>().Where(e => e.State == EntityState.Modified).ToList())
                     {
-                        model.Entry(model.PrijemiSignalling).Reload();
+                        entry.Reload();
                     }
                 }
                 catch (Exception)
@@ -972,9 +975,9 @@ namespace SolviTec.Prijem
                 }
                 try
                 {
-                    if (model.Entry(model.PrijemiRazmena).State == EntityState.Modified)
+                    foreach (var entry in model.ChangeTracker.Entries<PrijemiRazmena>().Where(e => e.State == EntityState.Modified).ToList())
                     {
-                        model.Entry(model.PrijemiRazmena).Reload();
+                        entry.Reload();
                     }
                 }
                 catch (Exception)

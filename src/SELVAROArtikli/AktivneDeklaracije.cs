@@ -241,7 +241,7 @@ namespace SolviTec.SELVAROArtikli
 
             try
             {
-                using (var modelFactory = DataFactories.ModelFactory.getSELVAROModel())
+                using (var modelFactory = DataFactories.ModelFactory.getMSWModel())
                 {
                     modelFactory.Configuration.AutoDetectChangesEnabled = false;
                     modelFactory.Configuration.LazyLoadingEnabled = true;

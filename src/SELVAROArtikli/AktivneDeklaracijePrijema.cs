@@ -27,7 +27,7 @@ namespace SolviTec.SELVAROArtikli
             // trenutno reads the in-memory cache. sve and danas query the view in the database.
             if (kvremenu != klasifPoVrem.trenutno)
             {
-                using (var mswmodel = DataFactories.ModelFactory.getSELVAROModel())
+                using (var mswmodel = DataFactories.ModelFactory.getMSWModel())
                 {
                     mswmodel.Configuration.AutoDetectChangesEnabled = false;
                     mswmodel.Configuration.LazyLoadingEnabled = false;

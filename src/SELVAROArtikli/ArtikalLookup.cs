@@ -16,7 +16,7 @@ namespace SolviTec.SELVAROArtikli
         {
             // Returns null when no article has the ID. Otherwise the first match is copied into a
             // detached ArtikalData, so nothing depends on the context after it is disposed.
-            using (var mwsEntModel = DataFactories.ModelFactory.getSELVAROModel())
+            using (var mwsEntModel = DataFactories.ModelFactory.getMSWModel())
             {
                 mwsEntModel.Configuration.AutoDetectChangesEnabled = false;
                 mwsEntModel.Configuration.ProxyCreationEnabled = false;

@@ -17,7 +17,7 @@ namespace SolviTec.Ulaganje {
         /// One context for the whole lifetime of the object. Entities are reloaded before edits so
         /// values changed by others are not overwritten.
         /// </summary>
-        private SELVAROEntities model;
+        private MSWEntities model;
         private BindingList<UlaganjeAgregat> listaUlaganja;
         private UlaganjeAgregat _trenutnoUlaganje;
 
@@ -33,7 +33,7 @@ namespace SolviTec.Ulaganje {
 
         public AktivnaUlaganja () {
             this.listaUlaganja = new BindingList<UlaganjeAgregat>();
-            this.model = ModelFactory.getSELVAROModel();
+            this.model = ModelFactory.getMSWModel();
         }
 
         public void osveziListuUlaganja () {
@@ -287,7 +287,7 @@ namespace SolviTec.Ulaganje {
                 this.model = null;
             }
 
-            this.model = ModelFactory.getSELVAROModel();
+            this.model = ModelFactory.getMSWModel();
         }
 
         protected void OnPropertyChanged (string name) {

@@ -29,14 +29,16 @@ namespace SolviTec.Zadaci
             nedefinisan = 0,
             komplet,
             donji,
-            gornji
+            gornji,
+            none
         }
         public enum MSLOTTIP
         {
             nedefinisan = 0,
             magacin,
             total,
-            preostalo
+            preostalo,
+            none
         }
 
         private decimal? _granicnaTezina;

@@ -1,0 +1,65 @@
+#!/usr/bin/env bash
+# Runs a command against a private MSW database: starts a PostgreSQL cluster in a temp folder on
+# a loopback port, loads the SQL Server stand-in's compat.sql, db/*.sql and any extra files given
+# in MSW_EXTRA_SQL (space separated), starts the stand-in (stubs/SqlServer) on another loopback
+# port, exports MSW_DB_ADDR, MSW_DB_NAME, MSW_DB_USER, MSW_DB_PASS and MSW_PG_PORT for the
+# command, and stops both afterwards. The stand-in must be built (Release) beforehand.
+# Usage: bash scripts/with-msw-db.sh <command> [args...]
+set -u
+top=$(cd "$(dirname "$0")/.." && pwd)
+pgbin=/usr/lib/postgresql/15/bin
+
+free_port() {
+  local p
+  while :; do
+    p=$(( 20000 + RANDOM % 40000 ))
+    (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null || { echo $p; return; }
+  done
+}
+
+work=$(mktemp -d /tmp/msw-db.XXXXXX)
+chmod 755 "$work"
+as_pg() {
+  if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi
+}
+[ "$(id -u)" = 0 ] && chown postgres "$work"
+
+pgport=$(free_port)
+export MSW_PG_PORT=$pgport MSW_DB_NAME=MSW MSW_DB_USER=msw MSW_DB_PASS=msw-test-pass
+standin_pid=
+
+cleanup() {
+  [ -n "$standin_pid" ] && kill "$standin_pid" 2>/dev/null && wait "$standin_pid" 2>/dev/null
+  as_pg "$pgbin/pg_ctl" -D "$work/data" -m fast stop >/dev/null 2>&1
+  rm -rf "$work"
+}
+trap cleanup EXIT
+
+as_pg "$pgbin/initdb" -D "$work/data" -U postgres --auth-local=trust --auth-host=scram-sha-256 \
+  -E UTF8 --locale=C.UTF-8 >"$work/initdb.log" 2>&1 || { cat "$work/initdb.log"; exit 1; }
+as_pg "$pgbin/pg_ctl" -D "$work/data" -l "$work/pg.log" -w \
+  -o "-p $pgport -k $work -c listen_addresses=127.0.0.1" start >/dev/null || { cat "$work/pg.log"; exit 1; }
+
+psql_pg() { as_pg psql -X -q -v ON_ERROR_STOP=1 -h "$work" -p "$pgport" "$@"; }
+psql_pg -U postgres -d postgres -c "create role $MSW_DB_USER login password '$MSW_DB_PASS'" \
+  -c "create database \"$MSW_DB_NAME\" owner $MSW_DB_USER" || exit 1
+psql_pg -U postgres -d "$MSW_DB_NAME" -c "alter database \"$MSW_DB_NAME\" set search_path = dbo, public" || exit 1
+for f in "$top/stubs/SqlServer/compat.sql" "$top"/db/*.sql ${MSW_EXTRA_SQL:-}; do
+  psql_pg -U "$MSW_DB_USER" -d "$MSW_DB_NAME" -f - < "$f" >/dev/null || { echo "loading $f failed"; exit 1; }
+done
+
+sqlport=$(free_port)
+dotnet "$top/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll" --port "$sqlport" \
+  --pg-host 127.0.0.1 --pg-port "$pgport" >"$work/standin.log" 2>&1 &
+standin_pid=$!
+for _ in $(seq 1 100); do
+  grep -q "listening on" "$work/standin.log" 2>/dev/null && break
+  sleep 0.2
+done
+grep -q "listening on" "$work/standin.log" || { echo "the SQL Server stand-in did not start:"; cat "$work/standin.log"; exit 1; }
+export MSW_DB_ADDR="127.0.0.1,$sqlport"
+
+"$@"
+rc=$?
+if [ $rc -ne 0 ] && [ -n "${MSW_SHOW_LOGS:-}" ]; then tail -50 "$work/standin.log"; fi
+exit $rc

@@ -1,0 +1,14 @@
+namespace SolviTec
+{
+    using System;
+
+    public class MSW_REP_DML_Cekeri_SUM_Izdavanje_Result
+    {
+        public Nullable<System.DateTime> minvr { get; set; }
+        public Nullable<System.DateTime> maxvr { get; set; }
+        public Nullable<decimal> odvojeno { get; set; }
+        public Nullable<decimal> trazeno { get; set; }
+        public byte[] verzija { get; set; }
+        public Nullable<int> broj { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolviTec
+{
+    public class PorudzbineHederi
+    {
+        public int pID { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolviTec
+{
+    public class SELVARO_VW_Ulaganja
+    {
+        public int prID { get; set; }
+    }
+}
