@@ -58,6 +58,8 @@ for _ in $(seq 1 100); do
 done
 grep -q "listening on" "$work/standin.log" || { echo "the SQL Server stand-in did not start:"; cat "$work/standin.log"; exit 1; }
 export MSW_DB_ADDR="127.0.0.1,$sqlport"
+# Mono keeps the machine registry (the station GUID) here instead of its system folder.
+export MONO_REGISTRY_PATH="$work/registry"
 
 "$@"
 rc=$?

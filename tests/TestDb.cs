@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using SolviTec;
+using SolviTec.AAA;
 using SolviTec.DataFactories;
 
 namespace MSW.Tests
@@ -44,6 +45,32 @@ namespace MSW.Tests
                 con.Open();
                 return cmd.ExecuteScalar();
             }
+        }
+
+        /// <summary>
+        /// A worker with the given privilege, who can log in with the password "lozinka".
+        /// Returns the login.
+        /// </summary>
+        public static string AddWorker(byte privID)
+        {
+            string login = Unique("r");
+            Scalar("INSERT INTO [dbo].[Korisnici] ([login], [phash], [ime], [privID]) VALUES (@p0, @p1, @p2, @p3)",
+                login, CryptoUtils.Hash("lozinka"), "Radnik " + login, privID);
+            return login;
+        }
+
+        /// <summary>
+        /// Signs a new station of the given type in, logs a new worker in on it and opens the
+        /// module, as a station app does.
+        /// </summary>
+        public static void SignIn(byte sttpID, DnevnikTipoviModula.TIPOVIMODULA modul)
+        {
+            UsePreferences();
+            Preferences.generateAndSaveNewGUID();
+            UsePreferences();
+            if (!Authorization.TryRegisterStation(Unique("Stanica "), sttpID) || !Authorization.TryAuthorizeStation(sttpID)
+                || !Authorization.TryLogin(AddWorker(1), "lozinka", 1) || !Authorization.TryAuthModule(modul))
+                throw new InvalidOperationException("Sign-in failed.");
         }
 
         /// <summary>A name no other test uses, for unique keys.</summary>
