@@ -6,16 +6,21 @@ CREATE FUNCTION dbo."PrijemHeder_INSERT"("prID" integer DEFAULT NULL, "Buy_from_
     "Buy_from_Vendor_No_" varchar DEFAULT NULL, "Vendor_Shipment_No_" varchar DEFAULT NULL,
     "Posting_Date" timestamp DEFAULT NULL, "Vendor_Posting_Group" varchar DEFAULT NULL)
 RETURNS void LANGUAGE sql AS $$
-    INSERT INTO dbo."PrijemiHederi" ("prID", "imeDobavljaca", "brojDobavljaca", "brojIsporukeDob", "datumknj", "grupaknj")
-    VALUES ($1, $2, $3, $4, $5, $6);
+    INSERT INTO dbo."PrijemiIsporukeDob" ("brojIsporukeDob")
+    SELECT $4 WHERE $4 IS NOT NULL AND NOT EXISTS (SELECT 1 FROM dbo."PrijemiIsporukeDob" WHERE "brojIsporukeDob" = $4);
+    INSERT INTO dbo."PrijemiHederi" ("prID", "imeDobavljaca", "brojDobavljaca", "brojIsporukeDob", "datumknj", "grupaknj", "priDobID")
+    VALUES ($1, $2, $3, $4, $5, $6, (SELECT min("priDobID") FROM dbo."PrijemiIsporukeDob" WHERE "brojIsporukeDob" = $4));
 $$;
 
 CREATE FUNCTION dbo."PrijemHeder_UPDATE"("prID" integer DEFAULT NULL, "Buy_from_Vendor_Name" varchar DEFAULT NULL,
     "Buy_from_Vendor_No_" varchar DEFAULT NULL, "Vendor_Shipment_No_" varchar DEFAULT NULL,
     "Posting_Date" timestamp DEFAULT NULL, "Vendor_Posting_Group" varchar DEFAULT NULL)
 RETURNS void LANGUAGE sql AS $$
+    INSERT INTO dbo."PrijemiIsporukeDob" ("brojIsporukeDob")
+    SELECT $4 WHERE $4 IS NOT NULL AND NOT EXISTS (SELECT 1 FROM dbo."PrijemiIsporukeDob" WHERE "brojIsporukeDob" = $4);
     UPDATE dbo."PrijemiHederi"
-    SET "imeDobavljaca" = $2, "brojDobavljaca" = $3, "brojIsporukeDob" = $4, "datumknj" = $5, "grupaknj" = $6
+    SET "imeDobavljaca" = $2, "brojDobavljaca" = $3, "brojIsporukeDob" = $4, "datumknj" = $5, "grupaknj" = $6,
+        "priDobID" = (SELECT min("priDobID") FROM dbo."PrijemiIsporukeDob" WHERE "brojIsporukeDob" = $4)
     WHERE "prID" = $1;
 $$;
 

@@ -40,6 +40,7 @@ namespace MSW.Tests
                 Assert.Equal("Dobavljač d.o.o.", h.Buy_from_Vendor_Name);
                 Assert.Equal("IS-1", h.Vendor_Shipment_No_);
                 Assert.Equal(datum, h.Posting_Date);
+                Assert.Equal("IS-1", db.PrijemiHederi.Single(x => x.prID == sig.prID).PrijemiIsporukeDob.brojIsporukeDob);
 
                 int pra = (int)praID.Value;
                 var l = db.vNAV_PrijemiLinije.Single(x => x.praID == pra);
