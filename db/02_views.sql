@@ -36,7 +36,7 @@ LEFT JOIN (dbo."PopisiStanice" ps
        ON ps."stnID" = st."stnID"
 WHERE st."sttpID" = 2;
 
--- Order lines with their task (station) and the article data used for picking slots.
+-- Order lines that have a task, with its station and the article data used for picking slots.
 CREATE VIEW dbo."MSW_VW_ZadaciKomplet" AS
 SELECT r."paID",
        r."pID",
@@ -53,7 +53,7 @@ SELECT r."paID",
        z."pikirano"
 FROM dbo."PorudzbineRazmena" r
 JOIN dbo."Artikli" a ON a."artID" = r."artID"
-LEFT JOIN dbo."PorudzbineZadaciLinije" z ON z."paID" = r."paID";
+JOIN dbo."PorudzbineZadaciLinije" z ON z."paID" = r."paID";
 
 -- Order lines with what is still to separate (trazeno - odvojeno) and still to print
 -- (odvojeno - odstampano).
