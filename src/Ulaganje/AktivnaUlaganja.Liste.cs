@@ -8,12 +8,14 @@ namespace SolviTec.Ulaganje
     public partial class AktivnaUlaganja
     {
         /// <summary>
-        /// Rebuilds the list of deliveries in put-away: closed receipts (stID 4 or more) whose
-        /// put-away is not confirmed yet (zstID empty or below 4), one UlaganjeAgregat per supplier
-        /// delivery with the line aggregates of its receipts. The same list instance is refilled.
+        /// Rebuilds the list of deliveries in put-away on a fresh context: closed receipts (stID 4
+        /// or more) whose put-away is not confirmed yet (zstID empty or below 4), one UlaganjeAgregat
+        /// per supplier delivery with the line aggregates of its receipts. The same list instance is
+        /// refilled.
         /// </summary>
         private void pribaviListuUlaganja()
         {
+            cleanupData();
             var prijemi = (from ph in this.model.PrijemiHederi
                            join ps in this.model.PrijemiSignalling on ph.prID equals ps.prID
                            where ph.priDobID != null && ps.stID >= 4 && (ps.zstID == null || ps.zstID < 4)

@@ -14,8 +14,8 @@ namespace SolviTec.Ulaganje {
     public partial class AktivnaUlaganja :IDisposable, INotifyPropertyChanged {
 
         /// <summary>
-        /// One context for the whole lifetime of the object. Entities are reloaded before edits so
-        /// values changed by others are not overwritten.
+        /// Replaced by cleanupData whenever the list is rebuilt. Entities are reloaded before edits
+        /// so values changed by others are not overwritten.
         /// </summary>
         private MSWEntities model;
         private BindingList<UlaganjeAgregat> listaUlaganja;
