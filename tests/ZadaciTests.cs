@@ -48,10 +48,12 @@ namespace MSW.Tests
             int[] pa;
             var p = NovaPorudzbina(2, out pa);
             var nova = NovaPorudzbina(1, out pa);
+            TestDb.Add(new PorudzbineHederi { pID = p.pID, grupaknj = "VELEPRODAJA" });
             using (var z = new AktivniZadaci())
             {
                 Assert.Null(z.dobaviMaxStatus());
                 var lista = z.pribaviListuPorudzbina();
+                Assert.Equal("VELEPRODAJA", lista.Single(i => i.porudzbina.pID == p.pID).grupa);
                 Assert.DoesNotContain(lista, i => i.porudzbina.pID == nova.pID);
                 Assert.Null(z.pribaviPorudzbinu(nova.pID));
                 foreach (var agr in new[] { lista.Single(i => i.porudzbina.pID == p.pID), z.pribaviPorudzbinu(p.pID) })
@@ -61,6 +63,7 @@ namespace MSW.Tests
                     Assert.Equal(228m, agr.ukMasa);
                     Assert.Null(agr.minStatus);
                     Assert.False(agr.imaZadataka);
+                    Assert.True(agr.imaNedodeljenih);
                     Assert.Equal("Nov", agr.status);
                 }
                 Ucitaj(z, p.pID);

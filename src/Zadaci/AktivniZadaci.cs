@@ -8,7 +8,8 @@ namespace SolviTec.Zadaci
     {
         /// <summary>
         /// Rebuilds the order list: one aggregate, as pribaviPorudzbinu builds it, for every order
-        /// in status 2 or 3 that has lines to pick. The same list instance is refilled.
+        /// in status 2 or 3 that has lines to pick, with the posting group of its header. The same
+        /// list instance is refilled.
         /// </summary>
         public BindingList<PorudzbineZadaciAgregat> pribaviListuPorudzbina()
         {
@@ -23,7 +24,10 @@ namespace SolviTec.Zadaci
             {
                 PorudzbineZadaciAgregat pz = pribaviPorudzbinu(pid);
                 if (pz != null)
+                {
+                    pz.grupa = model.PorudzbineHederi.Find(pid)?.grupaknj;
                     currentList.Add(pz);
+                }
             }
             return currentList;
         }

@@ -369,7 +369,7 @@ namespace SolviTec.Zadaci
                                minZversion = grpp.Min(i => i.PorudzbineZadaciLinije.version),
                                maxZversion = grpp.Max(i => i.PorudzbineZadaciLinije.version),
                                imaZadataka = grpp.Any(i => i.PorudzbineZadaciLinije != null),
-                               imaNedodeljenih = grpp.All(i => i.PorudzbineZadaciLinije != null),
+                               imaNedodeljenih = grpp.Any(i => i.PorudzbineZadaciLinije == null),
                                linija = grpp.Count(),
                                pikova = grpp.Sum(i => (Math.Ceiling((decimal)i.trazeno / (decimal)i.Artikli.faktorp))),
                                ukMasa = grpp.Sum(i => i.Artikli.netoMasa * i.trazeno)
@@ -756,7 +756,7 @@ namespace SolviTec.Zadaci
                                        minZversion = grpp.Min(i => i.PorudzbineZadaciLinije.version),
                                        maxZversion = grpp.Max(i => i.PorudzbineZadaciLinije.version),
                                        imaZadataka = grpp.Any(i => i.PorudzbineZadaciLinije != null),
-                                       imaNedodeljenih = grpp.All(i => i.PorudzbineZadaciLinije != null),
+                                       imaNedodeljenih = grpp.Any(i => i.PorudzbineZadaciLinije == null),
                                        linija = grpp.Count(),
                                        pikova = grpp.Sum(i => (Math.Ceiling((decimal)i.trazeno / (decimal)i.Artikli.faktorp))),
                                        ukMasa = grpp.Sum(i => i.Artikli.netoMasa * i.trazeno)
