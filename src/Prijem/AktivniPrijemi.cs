@@ -483,7 +483,7 @@ namespace SolviTec.Prijem
             ObjectParameter redmodLogIDOut = new ObjectParameter("redmodLogID", typeof(int));
             short? tGresks = null;
             if (tipgreske != DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA) tGresks = (short)tipgreske;
-            model.MSW_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, praID, vrednost, deltavrednost, null, null, tGresks, redmodLogIDOut);
+            model.MSW_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, praID, vrednost, deltavrednost, plID, null, tGresks, redmodLogIDOut);
             if (redmodLogIDOut.Value == DBNull.Value)
             {
                 return null;
@@ -756,7 +756,7 @@ namespace SolviTec.Prijem
 
                         // Enumerating the query on each attempt re-reads the receipts after a
                         // conflict reload.
-                        foreach (PrijemiSignalling tmpPripon in qry)
+                        foreach (PrijemiSignalling tmpPripon in qry.ToList())
                         {
                             ObjectParameter dokLogIDRetVal = new ObjectParameter("dokLogID", typeof(int));
 
