@@ -10,9 +10,12 @@ using Xunit;
 
 namespace MSW.Tests
 {
-    public class PrijemTests
+    public class PrijemTests : IDisposable
     {
         public PrijemTests() { TestDb.UsePreferences(); }
+
+        /// <summary>Signs the station out again, so no later test finds one signed in.</summary>
+        public void Dispose() { if (AppCredentials.stationID != null) Authorization.TryDeauthorizeStation(); }
 
         /// <summary>
         /// One supplier delivery with two open receipts: article a on both (p2 brReda 1, p1 brReda 3,
