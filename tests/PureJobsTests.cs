@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using SolviTec;
+using SolviTec.AAA;
 using SolviTec.FileIO;
 using SolviTec.Performanse;
 using SolviTec.SELVAROArtikli;
@@ -90,17 +91,20 @@ namespace MSW.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "msw-files-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            short? stanica = AppCredentials.stationID;
             try
             {
+                AppCredentials.stationID = 7;
                 var date = new DateTime(2026, 12, 13, 8, 30, 5);
                 string prvo = FileUtils.incrementFileName(dir, "lista:1.pdf", date);
-                Assert.Equal(dir + "\\lista_1  20261213 083005.pdf", prvo);
+                Assert.Equal(dir + "\\lista_1 7 20261213 083005.pdf", prvo);
                 File.WriteAllText(prvo, "");
-                Assert.Equal(dir + "\\lista_1  20261213 083005(0).pdf", FileUtils.incrementFileName(dir, "lista:1.pdf", date));
+                Assert.Equal(dir + "\\lista_1 7 20261213 083005(0).pdf", FileUtils.incrementFileName(dir, "lista:1.pdf", date));
                 Assert.Null(FileUtils.incrementFileName(dir, "bad{name.pdf", date));
             }
             finally
             {
+                AppCredentials.stationID = stanica;
                 Directory.Delete(dir, true);
             }
         }
