@@ -42,7 +42,7 @@ static class Tds
     public const byte NULLTYPE = 0x1F, INT1 = 0x30, BIT = 0x32, INT2 = 0x34, INT4 = 0x38, FLT4 = 0x3B, DATETIME = 0x3D,
         FLT8 = 0x3E, INT8 = 0x7F, GUIDN = 0x24, INTN = 0x26, BITN = 0x68, DECIMALN = 0x6A, NUMERICN = 0x6C, FLTN = 0x6D,
         DATETIMN = 0x6F, DATEN = 0x28, TIMEN = 0x29, DATETIME2N = 0x2A, BIGVARBINARY = 0xA5, BIGVARCHAR = 0xA7,
-        BIGBINARY = 0xAD, BIGCHAR = 0xAF, NVARCHAR = 0xE7, NCHAR = 0xEF, TVP = 0xF3;
+        BIGBINARY = 0xAD, BIGCHAR = 0xAF, NVARCHAR = 0xE7, NCHAR = 0xEF, NTEXT = 0x63, TVP = 0xF3;
 
     /// <summary>SQL_Latin1_General_CP1_CI_AS</summary>
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
@@ -125,6 +125,7 @@ sealed class TdsReader
             case Tds.TIMEN: case Tds.DATETIME2N: t.Scale = Byte(); break;
             case Tds.BIGVARBINARY: case Tds.BIGBINARY: t.Len = UShort(); break;
             case Tds.BIGVARCHAR: case Tds.BIGCHAR: case Tds.NVARCHAR: case Tds.NCHAR: t.Len = UShort(); t.Collation = Bytes(5); break;
+            case Tds.NTEXT: t.Len = Int(); t.Collation = Bytes(5); break; // SqlClient's sp_executesql text over 4000 characters
             case Tds.TVP:
                 BVarChar(); BVarChar(); BVarChar(); // database, schema, type name
                 ushort n = UShort();
@@ -158,6 +159,7 @@ sealed class TdsReader
             case Tds.FLT4: return BitConverter.ToSingle(Bytes(4));
             case Tds.FLT8: return BitConverter.ToDouble(Bytes(8));
             case Tds.DATETIME: return DateTimeValue(Bytes(8));
+            case Tds.NTEXT: { int n = Int(); return n == -1 ? null : Encoding.Unicode.GetString(Bytes(n)); }
             case Tds.TVP:
                 var rows = new List<object[]>();
                 while (Byte() == 0x01) // TVP_ROW
