@@ -239,16 +239,17 @@ namespace SolviTec.Porudzbine
                                             }
                                             catch (DbUpdateConcurrencyException ex_abs)
                                             {
-                                                // Reloading the conflicting entries makes the next
-                                                // pass recompute x from current database values.
+                                                // Reloading the conflicting entries and the basket
+                                                // makes the next pass recompute x and the free
+                                                // amount from current database values.
                                                 foreach (var entry in ex_abs.Entries) { entry.Reload(); }
+                                                model.Entry(pk).Reload();
                                                 r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
                                                 // The post-decrement allows retries while the
                                                 // counter is 1 to 5, which is 5 retries. The sixth
                                                 // conflict throws.
                                                 if (brokrug-- > 0) { strill = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
-                                                break;
                                             }
                                         }
                                     }
@@ -273,7 +274,6 @@ namespace SolviTec.Porudzbine
                                             r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
                                             if (brokrug-- > 0) { strill = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
-                                            break;
                                         }
                                     }
 
