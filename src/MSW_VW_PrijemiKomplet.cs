@@ -7,6 +7,10 @@ namespace SolviTec
         public int praID { get; set; }
         public byte stID { get; set; }
         public string brojIsporukeDob { get; set; }
+        public string brojPrijema { get; set; }
+        public string artikal { get; set; }
+        public string opis { get; set; }
+        public string sifraJM { get; set; }
         public Nullable<decimal> nedostaje { get; set; }
     }
 }
