@@ -16,27 +16,24 @@ BEGIN
 END;
 $$;
 
--- Closes an open access as confirmed; logoutOK is false (dokID NULL) when it is not open.
-CREATE FUNCTION dbo."MSW_P_ZavediPristupDokumentuPotvrdu"("dokLogID" integer, OUT "logoutOK" boolean, OUT "dokID" integer)
+-- Closes an open access as confirmed (potvrdjen true) or suspended (false); logoutOK is false
+-- (dokID NULL) when it is not open.
+CREATE FUNCTION dbo."ZatvoriPristupDokumentu"("dokLogID" integer, "potvrdjen" boolean, OUT "logoutOK" boolean,
+    OUT "dokID" integer)
 LANGUAGE plpgsql AS $$
 BEGIN
-    UPDATE dbo."DnevnikPristupaDokumentima" d SET "vremeZavrsetka" = localtimestamp, "potvrdjen" = true
-    WHERE d."dokLogID" = "MSW_P_ZavediPristupDokumentuPotvrdu"."dokLogID" AND d."vremeZavrsetka" IS NULL
+    UPDATE dbo."DnevnikPristupaDokumentima" d SET "vremeZavrsetka" = localtimestamp, "potvrdjen" = $2
+    WHERE d."dokLogID" = $1 AND d."vremeZavrsetka" IS NULL
     RETURNING d."dokID" INTO "dokID";
     "logoutOK" := FOUND;
 END;
 $$;
 
--- Closes an open access as suspended; logoutOK is false (dokID NULL) when it is not open.
+CREATE FUNCTION dbo."MSW_P_ZavediPristupDokumentuPotvrdu"("dokLogID" integer, OUT "logoutOK" boolean, OUT "dokID" integer)
+LANGUAGE sql AS $$ SELECT * FROM dbo."ZatvoriPristupDokumentu"($1, true) $$;
+
 CREATE FUNCTION dbo."MSW_P_ZavediPristupDokumentuSuspenziju"("dokLogID" integer, OUT "logoutOK" boolean, OUT "dokID" integer)
-LANGUAGE plpgsql AS $$
-BEGIN
-    UPDATE dbo."DnevnikPristupaDokumentima" d SET "vremeZavrsetka" = localtimestamp, "potvrdjen" = false
-    WHERE d."dokLogID" = "MSW_P_ZavediPristupDokumentuSuspenziju"."dokLogID" AND d."vremeZavrsetka" IS NULL
-    RETURNING d."dokID" INTO "dokID";
-    "logoutOK" := FOUND;
-END;
-$$;
+LANGUAGE sql AS $$ SELECT * FROM dbo."ZatvoriPristupDokumentu"($1, false) $$;
 
 -- Logs a change of a receipt line's value (new value, change, pallet, note, error type).
 CREATE FUNCTION dbo."MSW_P_ZavediPromenuVrednostiLinije"("dokLogID" integer, "tipAktivnosti" smallint, "praID" integer,

@@ -22,27 +22,12 @@ LANGUAGE sql AS $$
     RETURNING "korpaLogID";
 $$;
 
--- Closes an open document access as confirmed; logoutOK is false when it is not open.
+-- Closes an open document access as confirmed / suspended, as for receipts (db/20_prijem.sql).
 CREATE FUNCTION dbo."SELVARO_P_ZavediPristupDokumentuPotvrdu"("dokLogID" integer, OUT "logoutOK" boolean, OUT "dokID" integer)
-LANGUAGE plpgsql AS $$
-BEGIN
-    UPDATE dbo."DnevnikPristupaDokumentima" d SET "vremeZavrsetka" = localtimestamp, "potvrdjen" = true
-    WHERE d."dokLogID" = "SELVARO_P_ZavediPristupDokumentuPotvrdu"."dokLogID" AND d."vremeZavrsetka" IS NULL
-    RETURNING d."dokID" INTO "dokID";
-    "logoutOK" := FOUND;
-END;
-$$;
+LANGUAGE sql AS $$ SELECT * FROM dbo."ZatvoriPristupDokumentu"($1, true) $$;
 
--- Closes an open document access as suspended; logoutOK is false when it is not open.
 CREATE FUNCTION dbo."SELVARO_P_ZavediPristupDokumentuSuspenziju"("dokLogID" integer, OUT "logoutOK" boolean, OUT "dokID" integer)
-LANGUAGE plpgsql AS $$
-BEGIN
-    UPDATE dbo."DnevnikPristupaDokumentima" d SET "vremeZavrsetka" = localtimestamp, "potvrdjen" = false
-    WHERE d."dokLogID" = "SELVARO_P_ZavediPristupDokumentuSuspenziju"."dokLogID" AND d."vremeZavrsetka" IS NULL
-    RETURNING d."dokID" INTO "dokID";
-    "logoutOK" := FOUND;
-END;
-$$;
+LANGUAGE sql AS $$ SELECT * FROM dbo."ZatvoriPristupDokumentu"($1, false) $$;
 
 -- Unlinks (removes) every basket of the order's lines.
 CREATE FUNCTION dbo."SELVARO_P_RazveziKorpeBypID"("pID" integer, "stmodLogID" integer)
