@@ -2,8 +2,10 @@
 # Runs a command against a private MSW database: starts a PostgreSQL cluster in a temp folder on
 # a loopback port, loads the SQL Server stand-in's compat.sql, db/*.sql and any extra files given
 # in MSW_EXTRA_SQL (space separated), starts the stand-in (stubs/SqlServer) on another loopback
-# port, exports MSW_DB_ADDR, MSW_DB_NAME, MSW_DB_USER, MSW_DB_PASS and MSW_PG_PORT for the
-# command, and stops both afterwards. The stand-in must be built (Release) beforehand.
+# port, starts a private CUPS server (cupsd on a unix socket in the temp folder) with two printers
+# that print to /dev/null, exports MSW_DB_ADDR, MSW_DB_NAME, MSW_DB_USER, MSW_DB_PASS, MSW_PG_PORT,
+# MSW_DOC_PRINTER, MSW_LABEL_PRINTER and CUPS_SERVER for the command, and stops all three
+# afterwards. The stand-in must be built (Release) beforehand.
 # Usage: bash scripts/with-msw-db.sh <command> [args...]
 set -u
 top=$(cd "$(dirname "$0")/.." && pwd)
@@ -27,9 +29,11 @@ as_pg() {
 pgport=$(free_port)
 export MSW_PG_PORT=$pgport MSW_DB_NAME=MSW MSW_DB_USER=msw MSW_DB_PASS=msw-test-pass
 standin_pid=
+cupsd_pid=
 
 cleanup() {
   [ -n "$standin_pid" ] && kill "$standin_pid" 2>/dev/null && wait "$standin_pid" 2>/dev/null
+  [ -n "$cupsd_pid" ] && kill "$cupsd_pid" 2>/dev/null && wait "$cupsd_pid" 2>/dev/null
   as_pg "$pgbin/pg_ctl" -D "$work/data" -m fast stop >/dev/null 2>&1
   rm -rf "$work"
 }
@@ -58,6 +62,24 @@ for _ in $(seq 1 100); do
 done
 grep -q "listening on" "$work/standin.log" || { echo "the SQL Server stand-in did not start:"; cat "$work/standin.log"; exit 1; }
 export MSW_DB_ADDR="127.0.0.1,$sqlport"
+
+cups=$work/cups
+mkdir -p "$cups/spool" "$cups/state"
+printf '%s\n' "Listen $cups/cups.sock" "Browsing No" "DefaultAuthType None" \
+  "<Policy default>" "<Limit All>" "Order deny,allow" "</Limit>" "</Policy>" >"$cups/cupsd.conf"
+printf '%s\n' "ServerRoot $cups" "RequestRoot $cups/spool" "TempDir $cups/spool" "StateDir $cups/state" \
+  "CacheDir $cups/state" "ErrorLog $cups/error_log" "AccessLog $cups/access_log" "PageLog $cups/page_log" \
+  "FileDevice Yes" >"$cups/cups-files.conf"
+/usr/sbin/cupsd -f -c "$cups/cupsd.conf" -s "$cups/cups-files.conf" &
+cupsd_pid=$!
+for _ in $(seq 1 100); do
+  [ -S "$cups/cups.sock" ] && break
+  sleep 0.1
+done
+export CUPS_SERVER=$cups/cups.sock MSW_DOC_PRINTER=MSW-Dokumenti MSW_LABEL_PRINTER=MSW-Nalepnice
+for p in "$MSW_DOC_PRINTER" "$MSW_LABEL_PRINTER"; do
+  /usr/sbin/lpadmin -h "$CUPS_SERVER" -p "$p" -v file:///dev/null -E || { echo "CUPS did not start:"; cat "$cups/error_log"; exit 1; }
+done
 
 "$@"
 rc=$?
