@@ -83,6 +83,10 @@ for p in "$MSW_DOC_PRINTER" "$MSW_LABEL_PRINTER"; do
   /usr/sbin/lpadmin -h "$CUPS_SERVER" -p "$p" -v file:///dev/null -E || { echo "CUPS did not start:"; cat "$cups/error_log"; exit 1; }
 done
 
+# The settings file goes under the user's documents folder: a private home keeps it here.
+export HOME="$work/home"
+mkdir -p "$HOME"
+
 "$@"
 rc=$?
 if [ $rc -ne 0 ] && [ -n "${MSW_SHOW_LOGS:-}" ]; then tail -50 "$work/standin.log"; fi
