@@ -33,7 +33,7 @@ namespace SolviTec.LogStateReports
 	
 	try
 	{
-		var pd = model.MSW_REP_StaniceStanjeSummary((short)1, (short)1);
+		var pd = model.MSW_REP_StaniceStanjeSummary((short)1, (short)1).ToList();
 
 		foreach (var podatak in pd)
 		{
@@ -262,7 +262,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 			if (pd.logApModID == (short)1)
 			{
 
-				var dokDets = model.MSW_REP_DML_Cekeri_SUM_Prijem(dids, pd.stnID);
+				var dokDets = model.MSW_REP_DML_Cekeri_SUM_Prijem(dids, pd.stnID).ToList();
 
 				var DokDetsTotal = model.MSW_REP_DML_Cekeri_TOTAL_Prijem(dids);
 

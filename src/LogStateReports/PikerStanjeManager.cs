@@ -45,7 +45,7 @@ namespace SolviTec.LogStateReports
             }
             try
             {
-                foreach (MSW_REP_StaniceStanjeSummary_Result podatak in model.MSW_REP_StaniceStanjeSummary((short?)2, (short?)2))
+                foreach (MSW_REP_StaniceStanjeSummary_Result podatak in model.MSW_REP_StaniceStanjeSummary((short?)2, (short?)2).ToList())
                 {
                     RadnikData processingData = null;
                     if (refreshOnly)
@@ -79,7 +79,7 @@ namespace SolviTec.LogStateReports
                     }
                     else if (podatak.dps_version == null)
                     {
-                        processingData.stnACTlogID = null;
+                        processingData.stkLogID = null;
                         processingData.Korisnik = null;
                         processingData.UID = null;
                         processingData.DpsV = null;
@@ -264,7 +264,7 @@ namespace SolviTec.LogStateReports
                 }
                 else if (pd.logApModID == 4)
                 {
-                    var get = model.MSW_REP_DML_Pikeri_SUM_Ulaganje(dokLogIDsString, pd.stnID);
+                    var get = model.MSW_REP_DML_Pikeri_SUM_Ulaganje(dokLogIDsString, pd.stnID).ToList();
                     var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Prijem(dokLogIDsString);
                     MSW_REP_DML_Pikeri_SUM_Ulaganje_Result mdp = get.FirstOrDefault();
                     if (mdp != null)
@@ -304,7 +304,7 @@ namespace SolviTec.LogStateReports
                 }
                 else if (pd.logApModID == 5)
                 {
-                    var get = model.MSW_REP_DML_Pikeri_SUM_Popis(dokLogIDsString, pd.stnID);
+                    var get = model.MSW_REP_DML_Pikeri_SUM_Popis(dokLogIDsString, pd.stnID).ToList();
                     var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Popis(dokLogIDsString);
                     MSW_REP_DML_Pikeri_SUM_Popis_Result mdp = get.FirstOrDefault();
                     if (mdp != null)
