@@ -30,60 +30,15 @@ BEGIN
 END;
 $$;
 
--- Each GetChanged procedure returns the ids of the rows changed after @vthreshold (all rows when
--- it is null), then the current row count.
+-- The GetChanged procedures (their two result sets: dbo."IzmenjeniRedovi", db/04_promene.sql).
 CREATE FUNCTION dbo."SELVARO_P_S_GetChanged_Porudzbine"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT t."pID" FROM dbo."PorudzbineSignalling" t
-        WHERE t."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY t."pID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PorudzbineSignalling";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PorudzbineSignalling', '"pID"', $1) $$;
 
 CREATE FUNCTION dbo."SELVARO_P_S_GetChanged_PorudzbineHederi"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT t."pID" FROM dbo."PorudzbineHederi" t
-        WHERE t."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY t."pID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PorudzbineHederi";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PorudzbineHederi', '"pID"', $1) $$;
 
 CREATE FUNCTION dbo."SELVARO_P_S_GetChanged_PorudzbineRazmena"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT t."paID" FROM dbo."PorudzbineRazmena" t
-        WHERE t."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY t."paID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PorudzbineRazmena";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PorudzbineRazmena', '"paID"', $1) $$;
 
 CREATE FUNCTION dbo."SELVARO_P_S_GetChanged_PorudzbineZadaci"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT t."paID" FROM dbo."PorudzbineZadaciLinije" t
-        WHERE t."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY t."paID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PorudzbineZadaciLinije";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PorudzbineZadaciLinije', '"paID"', $1) $$;

@@ -62,18 +62,7 @@ $$;
 
 -- Receipt and station pairs changed after @vthreshold, then the pair count.
 CREATE FUNCTION dbo."MSW_P_S_GetChanged_PrijemiStanice"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT ps."prID", ps."stnID" FROM dbo."PrijemiStanice" ps
-        WHERE ps."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY ps."prID", ps."stnID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PrijemiStanice";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PrijemiStanice', '"prID", "stnID"', $1) $$;
 
 -- The receipt lines (praID) whose put-away task lines changed after @vthreshold, then the task
 -- line count.

@@ -76,29 +76,7 @@ END;
 $$;
 
 CREATE FUNCTION dbo."MSW_P_S_GetChanged_PopisiStanice"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT s."popID", s."stnID" FROM dbo."PopisiStanice" s
-        WHERE s."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY s."popID", s."stnID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PopisiStanice";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PopisiStanice', '"popID", "stnID"', $1) $$;
 
 CREATE FUNCTION dbo."MSW_P_S_GetChanged_PopisiLinijeZadaci"("vthreshold" bytea DEFAULT NULL)
-RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE
-    ids refcursor;
-    cnt refcursor;
-BEGIN
-    OPEN ids FOR SELECT l."popaID" FROM dbo."PopisiLinijeZadaci" l
-        WHERE l."version" > coalesce("vthreshold", '\x'::bytea) ORDER BY l."popaID";
-    RETURN NEXT ids;
-    OPEN cnt FOR SELECT count(*)::integer FROM dbo."PopisiLinijeZadaci";
-    RETURN NEXT cnt;
-END;
-$$;
+RETURNS SETOF refcursor LANGUAGE sql AS $$ SELECT dbo."IzmenjeniRedovi"('PopisiLinijeZadaci', '"popaID"', $1) $$;
