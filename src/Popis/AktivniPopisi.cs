@@ -51,17 +51,7 @@ namespace SolviTec.Popis
             try
             {
                 cleanupData();
-                var pops = from pr in model.Popisi
-                           where pr.popID == popID
-                           select new PopisiAgregat()
-                           {
-                               popis = pr,
-                               brojLinijaPopisa = pr.PopisiLinijeZadaci.Count,
-                               maxZversion = pr.PopisiLinijeZadaci.Max(i => i.version),
-                               minZversion = pr.PopisiLinijeZadaci.Min(i => i.version),
-                               maxZstatus = pr.PopisiLinijeZadaci.Max(i => i.zstID),
-                               minZstatus = pr.PopisiLinijeZadaci.Min(i => i.zstID)
-                           };
+                var pops = agregatiPopisa(model.Popisi.Where(pr => pr.popID == popID));
                 // Any and FirstOrDefault each run the query, so an existing count is read from the
                 // database twice.
                 if (pops.Any())
