@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
@@ -13,23 +14,43 @@ namespace SolviTec.Zadaci
         /// </summary>
         public BindingList<PorudzbineZadaciAgregat> pribaviListuPorudzbina()
         {
-            int[] pIDs = model.PorudzbineSignalling
-                .Where(ps => ps.stID > 1 && ps.stID < 4 && ps.PorudzbineRazmena.Any(pr => pr.trazeno > 0))
-                .OrderBy(ps => ps.pID)
-                .Select(ps => ps.pID)
-                .ToArray();
+            List<PorudzbineZadaciAgregat> lista = agregatiPorudzbina(model.PorudzbineRazmena).ToList();
+            int[] pIDs = lista.Select(pz => pz.porudzbina.pID).ToArray();
+            Dictionary<int, string> grupe = model.PorudzbineHederi.Where(h => pIDs.Contains(h.pID)).ToDictionary(h => h.pID, h => h.grupaknj);
 
             currentList.Clear();
-            foreach (int pid in pIDs)
+            foreach (PorudzbineZadaciAgregat pz in lista.OrderBy(pz => pz.porudzbina.pID))
             {
-                PorudzbineZadaciAgregat pz = pribaviPorudzbinu(pid);
-                if (pz != null)
-                {
-                    pz.grupa = model.PorudzbineHederi.Find(pid)?.grupaknj;
-                    currentList.Add(pz);
-                }
+                string grupa;
+                if (grupe.TryGetValue(pz.porudzbina.pID, out grupa))
+                    pz.grupa = grupa;
+                currentList.Add(pz);
             }
             return currentList;
+        }
+
+        /// <summary>
+        /// One aggregate per order of the given lines, counting only lines with trazeno > 0 of
+        /// orders in status 2 or 3.
+        /// </summary>
+        private static IQueryable<PorudzbineZadaciAgregat> agregatiPorudzbina(IQueryable<PorudzbineRazmena> linije)
+        {
+            return from pr in linije
+                   where pr.trazeno > 0 && (pr.PorudzbineSignalling.stID > 1 && pr.PorudzbineSignalling.stID < 4)
+                   group pr by pr.pID into grpp
+                   select new PorudzbineZadaciAgregat
+                   {
+                       porudzbina = grpp.FirstOrDefault().PorudzbineSignalling,
+                       minStatus = grpp.Min(i => i.PorudzbineZadaciLinije.zstID),
+                       maxStatus = grpp.Max(i => i.PorudzbineZadaciLinije.zstID),
+                       minZversion = grpp.Min(i => i.PorudzbineZadaciLinije.version),
+                       maxZversion = grpp.Max(i => i.PorudzbineZadaciLinije.version),
+                       imaZadataka = grpp.Any(i => i.PorudzbineZadaciLinije != null),
+                       imaNedodeljenih = grpp.Any(i => i.PorudzbineZadaciLinije == null),
+                       linija = grpp.Count(),
+                       pikova = grpp.Sum(i => (Math.Ceiling((decimal)i.trazeno / (decimal)i.Artikli.faktorp))),
+                       ukMasa = grpp.Sum(i => i.Artikli.netoMasa * i.trazeno)
+                   };
         }
     }
 }
