@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data.Entity;
 using System.Linq;
 
 namespace SolviTec.Ulaganje
@@ -84,7 +85,8 @@ namespace SolviTec.Ulaganje
         private List<PrijemiRazmena> linijePrijema(UlaganjeAgregat ul)
         {
             int[] prIDs = ul.Select(i => i.prijem.prID).ToArray();
-            return this.model.PrijemiRazmena.Where(pra => prIDs.Contains(pra.prID)).OrderBy(pra => pra.prID).ThenBy(pra => pra.brReda).ToList();
+            return this.model.PrijemiRazmena.Include(pra => pra.Artikli).Include(pra => pra.PrijemiZadaciLinije)
+                .Where(pra => prIDs.Contains(pra.prID)).OrderBy(pra => pra.prID).ThenBy(pra => pra.brReda).ToList();
         }
 
         private static void popuniLiniju(UlaganjeLinija l, PrijemiRazmena pra)
