@@ -42,6 +42,11 @@ namespace SolviTec.Porudzbine
                     model.SaveChanges();
 
                     if (allLinesDict == null) allLinesDict = new Dictionary<int, LinijaPorudzbineKomplet>();
+                    int[] pIDs = nove.Select(ps => ps.pID).ToArray();
+                    ILookup<int, PorudzbineZadaciLinijeKorpe> korpe = (from k in model.PorudzbineZadaciLinijeKorpe
+                                                                       join pr in model.PorudzbineRazmena on k.paID equals pr.paID
+                                                                       where pIDs.Contains(pr.pID)
+                                                                       select k).ToLookup(k => k.paID);
                     foreach (PorudzbineSignalling ps in nove)
                     {
                         foreach (PorudzbineRazmena pr in ps.PorudzbineRazmena.OrderBy(i => i.brReda))
@@ -52,7 +57,7 @@ namespace SolviTec.Porudzbine
                                 porudzbinaRed = pr,
                                 artikal = pr.Artikli,
                                 jedm = pr.JediniceMere,
-                                PZKorpe = model.PorudzbineZadaciLinijeKorpe.Where(k => k.paID == pr.paID).ToList()
+                                PZKorpe = korpe[pr.paID].ToList()
                             };
                             allLines.Add(lpk);
                             allLinesDict[pr.paID] = lpk;
