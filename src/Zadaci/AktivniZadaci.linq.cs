@@ -731,21 +731,7 @@ namespace SolviTec.Zadaci
                     PorudzbineZadaciAgregat target = currentList.Where(i => i.porudzbina.pID == pID).FirstOrDefault();
                     if (target != null)
                     {
-                        var qqm = (from pr in model.PorudzbineRazmena
-                                   where pr.trazeno > 0 && (pr.PorudzbineSignalling.stID > 1 && pr.PorudzbineSignalling.stID < 4) && pr.pID == pID
-                                   group pr by pr.pID into grpp
-                                   select new PorudzbineZadaciAgregat
-                                   {
-                                       minStatus = grpp.Min(i => i.PorudzbineZadaciLinije.zstID),
-                                       maxStatus = grpp.Max(i => i.PorudzbineZadaciLinije.zstID),
-                                       minZversion = grpp.Min(i => i.PorudzbineZadaciLinije.version),
-                                       maxZversion = grpp.Max(i => i.PorudzbineZadaciLinije.version),
-                                       imaZadataka = grpp.Any(i => i.PorudzbineZadaciLinije != null),
-                                       imaNedodeljenih = grpp.Any(i => i.PorudzbineZadaciLinije == null),
-                                       linija = grpp.Count(),
-                                       pikova = grpp.Sum(i => (Math.Ceiling((decimal)i.trazeno / (decimal)i.Artikli.faktorp))),
-                                       ukMasa = grpp.Sum(i => i.Artikli.netoMasa * i.trazeno)
-                                   });
+                        var qqm = agregatiPorudzbina(model.PorudzbineRazmena.Where(pr => pr.pID == pID));
 
                         if (qqm.Any())
                         {
