@@ -14,7 +14,7 @@ pgbin=/usr/lib/postgresql/15/bin
 free_port() {
   local p
   while :; do
-    p=$(( 20000 + RANDOM % 40000 ))
+    p=$(( 20000 + RANDOM % 12000 ))  # below the ephemeral range, which outgoing connections use
     (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null || { echo $p; return; }
   done
 }
