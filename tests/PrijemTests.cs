@@ -194,7 +194,7 @@ namespace MSW.Tests
                 int tip = (int)DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PotvrdaAktivneStavkePrijemaMSW;
                 Assert.Equal(2, Knjizenja(d.a2, ap.Prijemi[d.p2.prID].dokLogID.Value, tip));
                 Assert.Equal(2, Knjizenja(d.a1, ap.Prijemi[d.p1.prID].dokLogID.Value, tip));
-                Assert.Equal(4m, Convert.ToDecimal(TestDb.Scalar("SELECT MAX([vrednost]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0", d.a1.praID)));
+                Assert.Equal(4m, Convert.ToDecimal(TestDb.Scalar("SELECT MAX([vrednost]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0 AND [tipAktivnosti] = @p1", d.a1.praID, tip)));
 
                 // Only b1 still lacks anything.
                 var nedostaje = ap.listaNedostajucih();
@@ -276,12 +276,39 @@ namespace MSW.Tests
                 Assert.Equal(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ap.ubaciArtikal(d.a.artID, 1).status);
                 Assert.Equal(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ap.ubaciArtikal(d.b.artID, 1).status);
 
-                // Suspending discards the refused bookings and closes the pallet.
+                // Suspending closes the pallet; the refused bookings were never saved.
                 ap.closeOrders();
                 Assert.Null(ap.Paleta);
                 Assert.Equal(3m, Primljeno(d.a2));
                 Assert.Equal(0m, Primljeno(d.b1));
                 Assert.Equal(3m, Skinuto(pl));
+            }
+            finally { ap.Dispose(); }
+        }
+
+        [Fact]
+        public void ARefusedPalletBookingOrCorrectionIsNotSavedWithTheNextBooking()
+        {
+            var d = new Isporuka();
+            Palete pl = d.Paleta(3);
+            AktivniPrijemi ap = SignIn();
+            try
+            {
+                ap.loadOrders(d.broj);
+                ap.ucitajPaletu(pl.plID);
+                PrijemKomplet la2 = ap.Linije.Single(i => i.prijemRed.praID == d.a2.praID);
+                PrijemKomplet la1 = ap.Linije.Single(i => i.prijemRed.praID == d.a1.praID);
+                // 4 is over the 3 on the pallet: the booking of a2 and its correction are refused.
+                Assert.Equal(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ap.ubaciArtikal(d.a.artID, 4).status);
+                Assert.Equal(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ap.azurirajArtikal(la2, 4).status);
+                Assert.Equal(0m, la2.prijemRed.primljeno);
+
+                // A good booking of another line saves that line alone.
+                Assert.Equal(Rezultat.statusiRezultata.sveOK, ap.azurirajArtikal(la1, 1).status);
+                Assert.Equal(0m, la2.prijemRed.primljeno);
+                Assert.Equal(0m, Primljeno(d.a2));
+                Assert.Equal(1m, Primljeno(d.a1));
+                Assert.Equal(1m, Skinuto(pl));
             }
             finally { ap.Dispose(); }
         }

@@ -210,6 +210,7 @@ namespace SolviTec.Prijem
                                 }
                                 catch (Exception ex)
                                 {
+                                    model.Entry(prk.prijemRed).Reload();
                                     ret = new Rezultat(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ExceptionProcessing.ExtractMessage(ex));
                                     return ret;
                                 }
@@ -389,6 +390,7 @@ namespace SolviTec.Prijem
                                                     }
                                                     catch (Exception ex)
                                                     {
+                                                        model.Entry(prk.prijemRed).Reload();
                                                         return new Rezultat(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ExceptionProcessing.ExtractMessage(ex), prk);
                                                     }
 
