@@ -140,7 +140,7 @@ namespace MSW.Tests
                 Assert.Equal(2, LogCount(d.p1a, 1, false));
                 Assert.Equal(2, LogCount(d.p1a, 1, true));
                 Assert.Equal(1, LogCount(d.p2a, 1, true));
-                Assert.Equal(ap.Porudzbine[d.p1.pID].dokLogID, Int("SELECT MAX([dokLogID]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0", d.p1a.paID));
+                Assert.Equal(ap.Porudzbine[d.p1.pID].dokLogID, Int("SELECT MAX([dokLogID]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0 AND [tipAktivnosti] = 1", d.p1a.paID));
 
                 // By article number (one unit of faktorp 2), and by a barcode of the loaded orders.
                 Assert.Equal(R.sveOK, ap.skiniArtikalByArtNo(d.b.artikal, null, null).status);
@@ -183,7 +183,7 @@ namespace MSW.Tests
                 Assert.Equal(0m, Odvojeno(d.p1a));
                 Assert.Equal(1m, Odvojeno(d.p2a));
                 Assert.Equal(2m, Outkol(d.p2a));
-                int redmodLogID = Int("SELECT MAX([redmodLogID]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0", d.p2a.paID);
+                int redmodLogID = Int("SELECT MAX([redmodLogID]) FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0 AND [tipAktivnosti] = 1", d.p2a.paID);
                 Assert.Equal(2, Int("SELECT COUNT(*) FROM [dbo].[DnevnikKorpi] WHERE [paID] = @p0 AND [korpaID] = @p1 AND [deltavrednost] = 1", d.p2a.paID, Korpa));
                 Assert.Equal(1, Int("SELECT COUNT(*) FROM [dbo].[DnevnikKorpi] WHERE [redmodLogID] = @p0 AND [vrednost] = 1", redmodLogID));
             }
@@ -298,6 +298,30 @@ namespace MSW.Tests
                 TestDb.Scalar("UPDATE [dbo].[PorudzbineZadaciLinije] SET [pikirano] = 0 WHERE [paID] = @p0", d.p1a.paID);
                 Assert.True(ap.azurirajStanjePikova());
                 Assert.Empty(Linija(ap, d.p1a).PZKorpe);
+            }
+        }
+
+        [Fact]
+        public void ABasketFromAnotherStationIsPickedFromChangedAndUnlinked()
+        {
+            var d = Orders();
+            using (var ap = new AktivnePorudzbine())
+            {
+                ap.loadOrders(d.brojevi);
+                Assert.True(ap.azurirajStanjePikova());
+                NovaKorpa(9, d.p1a);
+                TestDb.Scalar("UPDATE [dbo].[PorudzbineZadaciLinije] SET [pikirano] = 1 WHERE [paID] = @p0", d.p1a.paID);
+                Assert.True(ap.azurirajStanjePikova());
+                Assert.Equal("K009 ", Linija(ap, d.p1a).korpeIDstring);
+
+                Assert.Equal(R.sveOK, ap.skiniArtikal(d.a.artID, 1, 9).status);
+                Assert.Equal(1m, Odvojeno(d.p1a));
+                Assert.Equal(1m, Outkol(d.p1a));
+                Assert.Equal(R.sveOK, ap.azurirajKorpu(d.p1a.paID, 2, 9).status);
+                Assert.Equal(3m, Outkol(d.p1a));
+                ap.deaktivirajkorpu(9);
+                Assert.Empty(Linija(ap, d.p1a).PZKorpe);
+                Assert.Equal(0, Korpe(d.p1a));
             }
         }
 

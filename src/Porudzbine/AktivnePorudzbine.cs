@@ -1047,7 +1047,7 @@ namespace SolviTec.Porudzbine
 
                                 while (reader2.Read())
                                 {
-                                    pkom.PZKorpe.Add(new PorudzbineZadaciLinijeKorpe()
+                                    var korpa = new PorudzbineZadaciLinijeKorpe()
                                     { 
                                         kpID = reader2.GetInt16(ff_kpID),
                                         paID = reader2.GetInt32(ff_paID),
@@ -1057,7 +1057,12 @@ namespace SolviTec.Porudzbine
                                         vreme = reader2.GetDateTime(ff_vreme),
                                         version = !reader2.IsDBNull(ff_version) ? reader2.GetSqlBytes(ff_version).Buffer : null,
 
-                                    });
+                                    };
+                                    // The list holds the context's own baskets, so that changing or
+                                    // removing one is saved: a tracked one is reloaded, a new one attached.
+                                    var pracena = model.PorudzbineZadaciLinijeKorpe.Local.FirstOrDefault(i => i.kpID == korpa.kpID && i.paID == korpa.paID);
+                                    if (pracena != null) { model.Entry(pracena).Reload(); korpa = pracena; } else { model.PorudzbineZadaciLinijeKorpe.Attach(korpa); }
+                                    pkom.PZKorpe.Add(korpa);
 
                                     pkom.SignalKorpeChange();
                                 }
