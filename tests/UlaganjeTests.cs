@@ -148,8 +148,20 @@ namespace MSW.Tests
                 Assert.Equal(2, jedna.Count);
                 Assert.All(jedna, x => Assert.Equal(i.st1.stnID, x.stnID));
 
-                Assert.Equal(sve.Select(x => x.przaID).OrderBy(x => x), au.prelgedKompletDML().Select(x => x.przaID).OrderBy(x => x));
-                Assert.Equal(i.prijemi.Select(p => p.prID).OrderBy(x => x), au.prelgedUlaganja().Select(x => x.prID).OrderBy(x => x));
+                var unosi = au.prelgedKompletDML();
+                Assert.Equal(sve.Select(x => x.przaID).OrderBy(x => x), unosi.Select(x => x.przaID).OrderBy(x => x));
+                var unos = unosi.Single(x => x.stnID == i.st2.stnID);
+                Assert.Equal(new object[] { i.prijemi[0].prID, i.linije[0].praID, i.art.artID, i.art.artikal, "Vijak M6", i.st2.nazivStanice, 3m, "C-09-09" },
+                    new object[] { unos.prID, unos.praID, unos.artID, unos.artikal, unos.opis, unos.nazivStanice, unos.kolicina, unos.adrpolice });
+                Assert.True(unos.vreme > DateTime.Now.AddMinutes(-5));
+
+                // Per receipt: 18 received on its one line, 5 + 3 and 18 put away.
+                var pregled = au.prelgedUlaganja().OrderBy(x => x.prID == i.prijemi[1].prID).ToList();
+                Assert.Equal(i.prijemi.Select(p => p.prID), pregled.Select(x => x.prID));
+                Assert.Equal(i.prijemi.Select(p => p.brojPrijema), pregled.Select(x => x.brojPrijema));
+                Assert.All(pregled, x => Assert.Equal(new object[] { i.broj, i.pd.priDobID, (byte)4, 1, 18m }, new object[] { x.brojIsporukeDob, x.priDobID, x.stID, x.linija, x.primljeno }));
+                Assert.Equal(new[] { 8m, 18m }, pregled.Select(x => x.ulozeno));
+                Assert.Equal(new[] { 10m, 0m }, pregled.Select(x => x.zaUlaganje));
             }
         }
 
