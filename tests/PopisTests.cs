@@ -257,6 +257,25 @@ namespace MSW.Tests
         }
 
         [Fact]
+        public void NoviPopisIzSyncaOstavljaTrenutniUpotrebljiv()
+        {
+            var st = NovaStanica();
+            using (var ap = new AktivniPopisi())
+            {
+                var pa = NoviPopis(ap);
+                ap.trenutniPopis = pa;
+                var novi = TestDb.Add(new Popisi { naziv = TestDb.Unique("Popis"), lokacija = "Hala", stID = 1, tzapoceto = DateTime.Now });
+                ap.syncPopise(new[] { novi.popID }, ap.ListaPopisa.Count);
+                Assert.Contains(ap.ListaPopisa, p => p.popis.popID == novi.popID);
+
+                ap.actDeactStanicu(true, ap.getStanice().Single(s => s.stnID == st.stnID));
+                Assert.True(pa.stanice.Single(s => s.stnID == st.stnID).dodeljena);
+                ap.zakljuciPopis(pa);
+                Assert.Equal((byte)5, Convert.ToByte(TestDb.Scalar("SELECT [stID] FROM Popisi WHERE [popID] = @p0", pa.popis.popID)));
+            }
+        }
+
+        [Fact]
         public void PollerJavljaLinijuSaTerminala()
         {
             var art = NoviArtikal("A1", null);

@@ -11,8 +11,8 @@ namespace SolviTec.Popis
     public partial class AktivniPopisi : IDisposable, INotifyPropertyChanged
     {
         /// <summary>
-        /// Replaced by cleanupData whenever pribaviPopis runs, so entities loaded before that call
-        /// stay tied to the disposed context.
+        /// Replaced by cleanupData whenever pribaviListuPopisa rebuilds the list, so entities loaded
+        /// before that call stay tied to the disposed context.
         /// </summary>
         private MSWEntities model;
         private BindingList<PopisiAgregat> listaPopisa;
@@ -42,15 +42,14 @@ namespace SolviTec.Popis
 
         /// <summary>
         /// Builds the aggregate for one count: its number of task lines and the lowest and highest
-        /// version and zstID among them. Recreates the context first. Returns null when no count
-        /// has this ID, and wraps any failure.
+        /// version and zstID among them, on the current context. Returns null when no count has
+        /// this ID, and wraps any failure.
         /// </summary>
         private PopisiAgregat pribaviPopis(int popID)
         {
             PopisiAgregat vg = null;
             try
             {
-                cleanupData();
                 var pops = agregatiPopisa(model.Popisi.Where(pr => pr.popID == popID));
                 // Any and FirstOrDefault each run the query, so an existing count is read from the
                 // database twice.
@@ -249,8 +248,6 @@ namespace SolviTec.Popis
                             }
                             else if (pa == null)
                             {
-                                // pribaviPopis swaps the context, so the rest of the loop and the
-                                // finally block run on a new context with default settings.
                                 pa = pribaviPopis(popID);
                                 if (pa != null)
                                     listaPopisa.Add(pa);
