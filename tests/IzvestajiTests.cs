@@ -65,6 +65,15 @@ namespace MSW.Tests
 
         static decimal Procenat(decimal? p) { return Math.Round(p.Value, 2); }
 
+        /// <summary>The station signs out: the next refresh drops it from the list.</summary>
+        static void SignOutLeavesTheList(RadniciStanjeManager m)
+        {
+            short stnID = AppCredentials.stationID.Value;
+            Assert.True(Authorization.TryDeauthorizeStation());
+            m.refreshData();
+            Assert.DoesNotContain(m.ListaRadnika, i => i.stnID == stnID);
+        }
+
         [Fact]
         public void ReceivingShowsInTheCheckerSummaryNarrowedByUserDateAndModule()
         {
@@ -222,6 +231,7 @@ namespace MSW.Tests
                 Assert.True(stigli.Wait(10000));
                 m.stopRefresh();
                 Assert.Equal(83.33m, Procenat(r.Preostalo));
+                SignOutLeavesTheList(m);
                 m.Dispose();
                 Assert.Empty(m.ListaRadnika);
             }
@@ -277,6 +287,28 @@ namespace MSW.Tests
                 Assert.Null(r.UID);
                 Assert.Null(r.NazivModula);
                 Assert.Null(r.stmodLogID);
+                SignOutLeavesTheList(m);
+            }
+        }
+
+        [Fact]
+        public void PutAwayProgressIsTheStationsShareOfTheReceipt()
+        {
+            var d = new Dokument(prijem: true);
+            var druga = TestDb.Add(new Stanice { nazivStanice = TestDb.Unique("T"), sttpID = 2 });
+            TestDb.SignIn(2, M.Ulaganje);
+            TestDb.Scalar("INSERT INTO [dbo].[DnevnikPristupaDokumentima] ([stmodLogID], [dokID]) VALUES (@p0, @p1)", Authorization.credentials.stmodLogID, d.prijem.prID);
+            // Of the 9 put away on the receipt 4 are this station's, 5 another one's.
+            foreach (var u in new[] { new { stnID = AppCredentials.stationID.Value, kolicina = 4m }, new { stnID = druga.stnID, kolicina = 5m } })
+                TestDb.Scalar("INSERT INTO [dbo].[PrijemiZadaciLinije] ([praID], [stnID], [kolicina], [adrpolice], [vreme]) SELECT [praID], @p1, @p2, 'A-01', GETDATE() " +
+                    "FROM [dbo].[PrijemiRazmena] WHERE [prID] = @p0 AND [brReda] = 1", d.prijem.prID, u.stnID, u.kolicina);
+            using (var m = new PikerStanjeManager())
+            {
+                m.LoadData();
+                RadnikData r = Stanica(m);
+                Assert.Equal(d.dob.brojIsporukeDob, r.DokTitle);
+                Assert.Equal(44.44m, Procenat(r.Preostalo));
+                Assert.Equal(80m, Procenat(r.SubPreostalo));
             }
         }
     }

@@ -25,7 +25,7 @@ namespace SolviTec.LogStateReports
         public override void LoadData(MSWEntities model, bool refreshOnly)
         {
 	// A full load clears the list and rebuilds it; a refresh keeps rows and matches them by
-	// station id.
+	// station id, and drops those whose station is no longer returned.
 	if (!refreshOnly)
 	{
 		_listaRadnika.Clear();
@@ -101,6 +101,8 @@ namespace SolviTec.LogStateReports
 			#endregion
 			processDokChanges(ret, model,refreshOnly);
 		}
+		foreach (var odjavljen in _listaRadnika.Where(i => !pd.Any(p => p.stnID == i.stnID)).ToList())
+			_listaRadnika.Remove(odjavljen);
 
 		// Line states are loaded for every station only on a full load; refreshes recalculate only
 		// changed stations.

@@ -31,17 +31,15 @@ namespace SolviTec.LogStateReports
 
         /// <summary>
         /// With refreshOnly false the list is rebuilt from scratch and line totals are loaded for
-        /// all rows; with true, existing rows are matched by stnID and updated in place.
+        /// all rows; with true, existing rows are matched by stnID and updated in place, and rows
+        /// whose station the procedure no longer returns are removed.
         /// </summary>
         public override void LoadData(MSWEntities model, bool refreshOnly)
         {
+            List<RadnikData> rnu = new List<RadnikData>();
             if (!refreshOnly)
             {
                 this._listaRadnika.Clear();
-            }
-            else
-            {
-                List<RadnikData> rnu = new List<RadnikData>();
             }
             try
             {
@@ -60,6 +58,7 @@ namespace SolviTec.LogStateReports
                         processingData = new RadnikData();
                         this._listaRadnika.Add(processingData);
                     }
+                    rnu.Add(processingData);
                     // Station fields are copied only when das_version differs, so an unchanged
                     // station row costs no property writes.
                     if (processingData.DasV != podatak.das_version)
@@ -103,6 +102,8 @@ namespace SolviTec.LogStateReports
                     processDokChanges(processingData, model, refreshOnly);
 
                 }
+                foreach (RadnikData odjavljen in this._listaRadnika.Except(rnu).ToList())
+                    this._listaRadnika.Remove(odjavljen);
                 // On a refresh, line totals are handled by processLineChanges, so they are loaded
                 // in full only on a first load.
                 if (!refreshOnly)
@@ -283,7 +284,7 @@ namespace SolviTec.LogStateReports
                         // gives 0 instead of a division error.
                         if (total != null && mdp.ulozeno != null && total.Value > 0 && mdp.ulozeno.Value > 0)
                         {
-                            pd.Preostalo = total / mdp.ulozeno * index;
+                            pd.Preostalo = mdp.ulozeno / total * index;
                         }
                         else
                         {
