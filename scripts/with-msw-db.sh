@@ -3,9 +3,11 @@
 # a loopback port, loads the SQL Server stand-in's compat.sql, db/*.sql and any extra files given
 # in MSW_EXTRA_SQL (space separated), starts the stand-in (stubs/SqlServer) on another loopback
 # port, starts a private CUPS server (cupsd on a unix socket in the temp folder) with two printers
-# that print to /dev/null, exports MSW_DB_ADDR, MSW_DB_NAME, MSW_DB_USER, MSW_DB_PASS, MSW_PG_PORT,
-# MSW_DOC_PRINTER, MSW_LABEL_PRINTER and CUPS_SERVER for the command, and stops all three
-# afterwards. The stand-in must be built (Release) beforehand.
+# that print to /dev/null and a private Samba server (smbd on another loopback port) with one share
+# for the backups, exports MSW_DB_ADDR, MSW_DB_NAME, MSW_DB_USER, MSW_DB_PASS, MSW_PG_PORT,
+# MSW_DOC_PRINTER, MSW_LABEL_PRINTER, CUPS_SERVER and MSW_SHARE_HOST ("127.0.0.1:PORT"),
+# MSW_SHARE_PATH, MSW_SHARE_USER, MSW_SHARE_PASS for the command, and stops all four afterwards.
+# The stand-in must be built (Release) beforehand; smbd needs root, as CI runs.
 # Usage: bash scripts/with-msw-db.sh <command> [args...]
 set -u
 top=$(cd "$(dirname "$0")/.." && pwd)
@@ -30,10 +32,12 @@ pgport=$(free_port)
 export MSW_PG_PORT=$pgport MSW_DB_NAME=MSW MSW_DB_USER=msw MSW_DB_PASS=msw-test-pass
 standin_pid=
 cupsd_pid=
+smbd_pid=
 
 cleanup() {
   [ -n "$standin_pid" ] && kill "$standin_pid" 2>/dev/null && wait "$standin_pid" 2>/dev/null
   [ -n "$cupsd_pid" ] && kill "$cupsd_pid" 2>/dev/null && wait "$cupsd_pid" 2>/dev/null
+  [ -n "$smbd_pid" ] && kill "$smbd_pid" 2>/dev/null && wait "$smbd_pid" 2>/dev/null
   as_pg "$pgbin/pg_ctl" -D "$work/data" -m fast stop >/dev/null 2>&1
   rm -rf "$work"
 }
@@ -82,6 +86,26 @@ export CUPS_SERVER=$cups/cups.sock MSW_DOC_PRINTER=MSW-Dokumenti MSW_LABEL_PRINT
 for p in "$MSW_DOC_PRINTER" "$MSW_LABEL_PRINTER"; do
   /usr/sbin/lpadmin -h "$CUPS_SERVER" -p "$p" -v file:///dev/null -E || { echo "CUPS did not start:"; cat "$cups/error_log"; exit 1; }
 done
+
+smb=$work/samba
+mkdir -p "$smb/private" "$smb/state" "$smb/cache" "$smb/lock" "$smb/pid" "$smb/share"
+smbport=$(free_port)
+export MSW_SHARE_HOST="127.0.0.1:$smbport" MSW_SHARE_PATH=kopije MSW_SHARE_USER=mswkopije MSW_SHARE_PASS=kopije-test-pass
+printf '%s\n' "[global]" "server role = standalone server" "passdb backend = tdbsam" "private dir = $smb/private" \
+  "state directory = $smb/state" "cache directory = $smb/cache" "lock directory = $smb/lock" "pid directory = $smb/pid" \
+  "ncalrpc dir = $smb/ncalrpc" "log file = $smb/log" "interfaces = 127.0.0.1" "bind interfaces only = yes" \
+  "smb ports = $smbport" "disable netbios = yes" "load printers = no" "disable spoolss = yes" \
+  "[$MSW_SHARE_PATH]" "path = $smb/share" "read only = no" "valid users = $MSW_SHARE_USER" >"$smb/smb.conf"
+id -u "$MSW_SHARE_USER" >/dev/null 2>&1 || useradd -M -s /usr/sbin/nologin "$MSW_SHARE_USER" || exit 1
+chown "$MSW_SHARE_USER" "$smb/share"
+printf '%s\n%s\n' "$MSW_SHARE_PASS" "$MSW_SHARE_PASS" | smbpasswd -c "$smb/smb.conf" -s -a "$MSW_SHARE_USER" >/dev/null || exit 1
+/usr/sbin/smbd --foreground -s "$smb/smb.conf" </dev/null >"$smb/smbd.out" 2>&1 &
+smbd_pid=$!
+for _ in $(seq 1 100); do
+  (echo > /dev/tcp/127.0.0.1/$smbport) 2>/dev/null && break
+  sleep 0.1
+done
+(echo > /dev/tcp/127.0.0.1/$smbport) 2>/dev/null || { echo "Samba did not start:"; cat "$smb/smbd.out" "$smb/log" 2>/dev/null; exit 1; }
 
 # The settings file goes under the user's documents folder: a private home keeps it here.
 export HOME="$work/home"

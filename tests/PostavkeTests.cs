@@ -145,6 +145,27 @@ namespace MSW.Tests
             }
         }
 
+        [Fact]
+        public void ValidateLogsInToTheBackupShareAndReportsItsRefusal()
+        {
+            string url, errs;
+            using (ReportServer(out url))
+            {
+                string[] a = GoodSet(url);
+                a[10] = Environment.GetEnvironmentVariable("MSW_SHARE_HOST");
+                a[11] = Environment.GetEnvironmentVariable("MSW_SHARE_PATH");
+                a[12] = Environment.GetEnvironmentVariable("MSW_SHARE_USER");
+                a[13] = Environment.GetEnvironmentVariable("MSW_SHARE_PASS");
+                Assert.True(Validate(a, out errs), errs);
+                Assert.Equal("", errs);
+
+                a[13] = "pogresna";
+                Assert.False(Validate(a, out errs));
+                Assert.StartsWith("Prijava na mrežni direktorijum nije uspela.", errs);
+                Assert.Contains("NT_STATUS_LOGON_FAILURE", errs);
+            }
+        }
+
         [Theory]
         [InlineData(1, null, "Nije naveden naziv baze podataka.\n\r")]
         [InlineData(3, "pogresna", "Povezivanje na bazu podataka nije moguće, verovatno zbog neispravnosti parametara.\n\r")]

@@ -9,12 +9,16 @@ namespace BasicUtils
     public static class NetShareTools
     {
         /// <summary>
-        /// Logs in to the share \\host\path with the given user and password. False, with the
-        /// reason in error, when the share refuses the login or cannot be reached.
+        /// Logs in to the share \\host\path with the given user and password; a host given as
+        /// host:port is reached on that port. False, with the reason in error, when the share
+        /// refuses the login or cannot be reached.
         /// </summary>
         public static bool verifyLogin(string user, string pass, string host, string path, ref string error)
         {
-            var psi = new ProcessStartInfo("smbclient", "\"//" + host + "/" + path.Trim('\\', '/') + "\" -U \"" + user + "\" -c exit")
+            string port = "";
+            int i = host.LastIndexOf(':');
+            if (i > 0) { port = " --port " + host.Substring(i + 1); host = host.Substring(0, i); }
+            var psi = new ProcessStartInfo("smbclient", "\"//" + host + "/" + path.Trim('\\', '/') + "\" -U \"" + user + "\" -c exit" + port)
             {
                 UseShellExecute = false,
                 RedirectStandardInput = true,
