@@ -13,11 +13,13 @@ set -u
 top=$(cd "$(dirname "$0")/.." && pwd)
 pgbin=/usr/lib/postgresql/15/bin
 
+port_open() { (echo > /dev/tcp/127.0.0.1/$1) 2>/dev/null; }
+
 free_port() {
   local p
   while :; do
     p=$(( 20000 + RANDOM % 12000 ))  # below the ephemeral range, which outgoing connections use
-    (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null || { echo $p; return; }
+    port_open $p || { echo $p; return; }
   done
 }
 
@@ -102,10 +104,10 @@ printf '%s\n%s\n' "$MSW_SHARE_PASS" "$MSW_SHARE_PASS" | smbpasswd -c "$smb/smb.c
 /usr/sbin/smbd --foreground -s "$smb/smb.conf" </dev/null >"$smb/smbd.out" 2>&1 &
 smbd_pid=$!
 for _ in $(seq 1 100); do
-  (echo > /dev/tcp/127.0.0.1/$smbport) 2>/dev/null && break
+  port_open $smbport && break
   sleep 0.1
 done
-(echo > /dev/tcp/127.0.0.1/$smbport) 2>/dev/null || { echo "Samba did not start:"; cat "$smb/smbd.out" "$smb/log" 2>/dev/null; exit 1; }
+port_open $smbport || { echo "Samba did not start:"; cat "$smb/smbd.out" "$smb/log" 2>/dev/null; exit 1; }
 
 # The settings file goes under the user's documents folder: a private home keeps it here.
 export HOME="$work/home"
