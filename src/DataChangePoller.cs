@@ -18,6 +18,7 @@ namespace SolviTec
 		protected Queue<Exception> errors;
 		private Timer pollingTimer;
 		private TimerCallback timerCallback;
+		private readonly object timerLock = new object();
 
 		public DataChangePoller()
 		{
@@ -33,12 +34,16 @@ namespace SolviTec
 
 		public virtual void startPolling()
 		{
-			if (pollingTimer == null)
+			lock (timerLock)
 			{
-				timerCallback = new TimerCallback(timertick);
-				// Interval is in seconds; a period of -1 makes the timer one-shot, e.g. Interval
-				// 60 fires once after 60000 ms.
-				pollingTimer = new Timer(timerCallback, null, Interval * 1000, -1);
+				if (pollingTimer == null)
+				{
+					timerCallback = new TimerCallback(timertick);
+					runtimer = true;
+					// Interval is in seconds; a period of -1 makes the timer one-shot, e.g. Interval
+					// 60 fires once after 60000 ms.
+					pollingTimer = new Timer(timerCallback, null, Interval * 1000, -1);
+				}
 			}
 		}
 
@@ -49,9 +54,12 @@ namespace SolviTec
 				Timer timercopy = pollingTimer;
 				ManualResetEvent mre = new ManualResetEvent(false);
 				// Clearing the field and the flag before disposing stops a tick in progress from
-				// re-arming the timer.
-				pollingTimer = null;
-				runtimer = false;
+				// re-arming the timer; the tick re-arms under the same lock.
+				lock (timerLock)
+				{
+					pollingTimer = null;
+					runtimer = false;
+				}
 				timercopy.Change(-1, -1);
 				timercopy.Dispose(mre);
 				// Waits at most 5 seconds for a running callback to finish, so stopping cannot
@@ -77,12 +85,15 @@ namespace SolviTec
 			{
 				// Exceptions from runPolls are queued instead of thrown, so one failed poll does
 				// not end the timer thread.
-				errors.Enqueue(ex);
+				errors?.Enqueue(ex);
 			}
 			
-			if (runtimer)
+			lock (timerLock)
 			{
-				pollingTimer.Change(Interval * 1000, -1);
+				if (runtimer)
+				{
+					pollingTimer.Change(Interval * 1000, -1);
+				}
 			}
 		}
 

@@ -231,7 +231,7 @@ namespace SolviTec
                     System.IO.Directory.CreateDirectory(_docFolder);
                 }
 
-                string lastDir = _backupFileName;
+                string lastDir = _docFolder + @"\" + _backupFileName;
                 string lastLog = _docFolder + @"\" + _fileName;
 
                 if (File.Exists(lastDir))
@@ -340,7 +340,7 @@ namespace SolviTec
 
                                         req.Method = "GET";
 
-                                        var resp = req.GetResponse();
+                                        req.GetResponse().Close();
                                     }
                                 }
                                 else
@@ -376,7 +376,7 @@ namespace SolviTec
             {
                 object obj;
 
-                string lastDir = _backupFileName;
+                string lastDir = _docFolder + @"\" + _backupFileName;
                 string lastLog = _docFolder + @"\" + _fileName;
 
                 string stationID = loadGUID();

@@ -81,7 +81,7 @@ namespace SolviTec
         public static Boolean operator >(SQLRowVersion x, SQLRowVersion y)
         {
             if (x == null && y == null)
-                return true;
+                return false;
 
             if (x == null)
                 return false;
@@ -94,12 +94,12 @@ namespace SolviTec
 
         public static Boolean operator >=(SQLRowVersion x, SQLRowVersion y)
         {
-            return x.value >= y.value;
+            return x > y || x == y;
         }
 
         public static Boolean operator <=(SQLRowVersion x, SQLRowVersion y)
         {
-            return x.value <= y.value;
+            return x < y || x == y;
         }
 
         #endregion
@@ -139,7 +139,7 @@ namespace SolviTec
                     returnValue = 0;
             }
             else
-                returnValue = -1;
+                returnValue = 1;
 
             return returnValue;
         }

@@ -46,7 +46,7 @@ namespace MSW.Tests
         public void SaveThenLoadRestoresTheSettingsOrTheBackup()
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "MSW1");
-            string file = Path.Combine(folder, "preference.bin"), backup = "preference.bak";
+            string file = Path.Combine(folder, "preference.bin"), backup = Path.Combine(folder, "preference.bak");
             bool folderExisted = Directory.Exists(folder);
             try
             {
@@ -60,6 +60,8 @@ namespace MSW.Tests
                 Preferences.SQLCommandTimeout = 99;
                 Preferences.lblSBPLPrinting = true;
                 Preferences.Save();
+                Assert.True(File.Exists(backup));
+                Assert.False(File.Exists("preference.bak"));
 
                 Preferences.loadDefaults();
                 Preferences.NetHost = null;

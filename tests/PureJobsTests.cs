@@ -38,6 +38,9 @@ namespace MSW.Tests
             Assert.False(a < (SQLRowVersion)null);
             Assert.True((SQLRowVersion)null == (SQLRowVersion)null);
             Assert.False(a == (SQLRowVersion)null);
+            Assert.True((SQLRowVersion)null <= a);
+            Assert.False(a <= (SQLRowVersion)null);
+            Assert.True(a >= (SQLRowVersion)null);
             Assert.Null(new SQLRowVersion(new byte[0]).value);
             Assert.Throws<ArgumentException>(() => new SQLRowVersion(new byte[] { 1, 2 }));
         }
@@ -100,7 +103,7 @@ namespace MSW.Tests
                 Assert.Equal(dir + "\\lista_1 7 20261213 083005.pdf", prvo);
                 File.WriteAllText(prvo, "");
                 Assert.Equal(dir + "\\lista_1 7 20261213 083005(0).pdf", FileUtils.incrementFileName(dir, "lista:1.pdf", date));
-                Assert.Null(FileUtils.incrementFileName(dir, "bad{name.pdf", date));
+                Assert.Equal(dir + "\\bad{name 7 20261213 083005.pdf", FileUtils.incrementFileName(dir, "bad{name.pdf", date));
             }
             finally
             {

@@ -256,6 +256,12 @@ namespace MSW.Tests
                 TestDb.Scalar("UPDATE [dbo].[PorudzbineSignalling] SET [stID] = 3 WHERE [pID] = @p0", p.pID);
                 Assert.False(stigao.WaitOne(2500));
                 lock (dogadjaji) Assert.Equal(2, dogadjaji.Count);
+
+                // Started again, the poller reports the next change.
+                poller.startPolling();
+                TestDb.Scalar("UPDATE [dbo].[PorudzbineRazmena] SET [trazeno] = 8 WHERE [paID] = @p0", pa[1]);
+                Assert.True(stigao.WaitOne(10000));
+                lock (dogadjaji) Assert.Equal(new[] { pa[1] }, dogadjaji.Last().paIDs);
             }
             finally
             {

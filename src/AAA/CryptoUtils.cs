@@ -8,11 +8,12 @@ namespace SolviTec.AAA
     {
         public static string Hash(string input)
         {
-            MD5 hashAlg = MD5.Create();
+            using (MD5 hashAlg = MD5.Create())
+            {
+                var hash = hashAlg.ComputeHash(Encoding.UTF8.GetBytes(input));
 
-            var hash = hashAlg.ComputeHash(Encoding.UTF8.GetBytes(input));
-
-            return BitConverter.ToString(hash).Replace("-", "");
+                return BitConverter.ToString(hash).Replace("-", "");
+            }
         }
     }
 }

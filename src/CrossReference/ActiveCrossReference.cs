@@ -62,12 +62,8 @@ namespace SolviTec.CrossReference
                 {
                     if (barkodovi != null && barkodovi.Count > 0)
                     {
-                        if (barkodovi.ContainsKey(barkod))
+                        if (barkodovi.TryGetValue(barkod, out bcr))
                         {
-                            while (!barkodovi.TryGetValue(barkod, out bcr))
-                            {
-                                Thread.SpinWait(100);
-                            }
                             artid = bcr.artID;
                         }
                     }
@@ -96,14 +92,7 @@ namespace SolviTec.CrossReference
                 {
                     if (barkodovi != null && barkodovi.Count > 0)
                     {
-                        if (barkodovi.ContainsKey(barkod))
-                        {
-                            while (!barkodovi.TryGetValue(barkod, out barref))
-                            {
-                                Thread.SpinWait(100);
-                            }
-                        }
-                        else
+                        if (!barkodovi.TryGetValue(barkod, out barref))
                         {
                             barref = getBarcodeFromDB(barkod);
                         }
@@ -253,6 +242,7 @@ namespace SolviTec.CrossReference
                     barkodovi.Clear();
                     barkodovi = null;
                 }
+                aer.Dispose();
             }
         }
     }

@@ -29,13 +29,7 @@ namespace SolviTec.CrossReference
                                   select bkod;
                     foreach (var bar in barkody)
                     {
-                        if (!barkodovi.ContainsKey(bar.barkod))
-                        {
-                            while (!barkodovi.TryAdd(bar.barkod, new BarcodeCrossRef(bar)))
-                            {
-                                Thread.SpinWait(100);
-                            }
-                        }
+                        barkodovi.TryAdd(bar.barkod, new BarcodeCrossRef(bar));
                     }
 				}
             }

@@ -23,24 +23,24 @@ namespace SolviTec.FileIO
             int dotIndex = 0, i = 0;
             string newFname = null;
             string extension = "";
-            string ime = "";
+            string ime = filename;
             AppCredentials e = AAA.Authorization.credentials;
             try
             {
                 if (path.Substring(path.Length - 1) != "\\")
                     path += "\\"; //dodaj zdesna backslash ako ga vec nije bilo
                 dotIndex = filename.LastIndexOf('.');
-                // A leading dot or no dot leaves the extension empty and the base name empty as
-                // well.
+                // A leading dot or no dot leaves the extension empty and the whole name as the
+                // base name.
                 if (dotIndex > 0)
                 {
                     extension = filename.Substring(dotIndex);
                     ime = filename.Substring(0, dotIndex);
                 }
-                // Path and name are part of the format string, so braces in them can make Format
-                // throw, which ends in a null result.
-                ime = string.Format(path + BasicUtils.FileSystemUtils.cleanupFileName(ime) + " " 
-                    + AppCredentials.stationID.ToString() + " {0:yyyyMMdd HHmmss}", date);
+                // Path and name are arguments, not part of the format string, so braces in them
+                // are kept as they are.
+                ime = string.Format("{0}{1} {2} {3:yyyyMMdd HHmmss}", path, BasicUtils.FileSystemUtils.cleanupFileName(ime),
+                    AppCredentials.stationID.ToString(), date);
                 String newName = ime + extension;
                 while (File.Exists(newName))
                 {

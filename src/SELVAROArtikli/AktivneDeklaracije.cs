@@ -130,23 +130,16 @@ namespace SolviTec.SELVAROArtikli
                 // A cached entry only counts when both kodJID and tipID match. Nullable comparison
                 // treats null as equal only to null, so an entry stored with tipID null does not
                 // match a request with a non-null tipID.
-                if (this.deklaracije.ContainsKey(artID))
+                // The key check and the read are one step, since the dictionary is also
+                // changed through DeklaracijeCache without waiting on aer.
+                if (this.deklaracije.TryGetValue(artID, out retVal))
                 {
-                    // The key check and the read are separate steps, so the read is retried until
-                    // it returns a value.
-                    while (!this.deklaracije.TryGetValue(artID, out retVal))
-                    {
-                        Thread.SpinWait(10);
-                    }
                     if(!(retVal.kodJID == kodJID && retVal.tipID == tipID))
                     {
-                        // A mismatched entry is evicted and null is returned, so
-                        // getDeklaracijaByArtID reloads it from the database with the requested
-                        // codes.
-                        while (!this.deklaracije.TryRemove(artID, out retVal))
-                        {
-                            Thread.SpinWait(10);
-                        }
+                        // A mismatched entry is evicted (unless another thread removed it first)
+                        // and null is returned, so getDeklaracijaByArtID reloads it from the
+                        // database with the requested codes.
+                        this.deklaracije.TryRemove(artID, out retVal);
                         retVal = null;
                     }                        
                 }
@@ -269,16 +262,11 @@ namespace SolviTec.SELVAROArtikli
                                 kodJID = deklaracijaData.kodJID
                             };
 
-                        // An existing cache entry is never replaced here, yet the freshly built
-                        // object is still returned. The cached one stays until a code mismatch in
-                        // the cache lookup evicts it.
-                        if (!this.deklaracije.ContainsKey(decl.artID))
-                        {
-                            while (!this.deklaracije.TryAdd(decl.artID, decl))
-                            {
-                                Thread.SpinWait(10);
-                            }
-                        }
+                        // An existing cache entry, even one added by another thread after this
+                        // lookup began, is never replaced here, yet the freshly built object is
+                        // still returned. The cached one stays until a code mismatch in the cache
+                        // lookup evicts it.
+                        this.deklaracije.TryAdd(decl.artID, decl);
                     }
                     modelFactory.Dispose();
                 }

@@ -42,12 +42,13 @@ namespace SolviTec.Utils
 			{
 				// When SOFTWARE cannot be opened, the resulting exception is wrapped by the
 				// general catch below.
-				RegistryKey regKeyObj = Registry.LocalMachine.OpenSubKey("SOFTWARE").OpenSubKey(_reg_keyName);
+				using (RegistryKey regbase = Registry.LocalMachine.OpenSubKey("SOFTWARE"))
+				using (RegistryKey regKeyObj = regbase.OpenSubKey(_reg_keyName))
 				if (regKeyObj != null)
 				{
 					if (!globalLevel)
 					{
-						RegistryKey myappkey = regKeyObj.OpenSubKey(_reg_appkeyname);
+						using (RegistryKey myappkey = regKeyObj.OpenSubKey(_reg_appkeyname))
 						if (myappkey != null)
 						{
 							ret = myappkey.GetValue(key);
@@ -88,7 +89,7 @@ namespace SolviTec.Utils
 					{
 						RegistryKey myappkey = regKeyObj.OpenSubKey(_reg_appkeyname, true);
 						if (myappkey == null) { myappkey = regKeyObj.CreateSubKey(_reg_appkeyname); }
-						if (myappkey != null) { myappkey.SetValue(key, value); }
+						if (myappkey != null) { myappkey.SetValue(key, value); myappkey.Close(); }
 
 					}
 					else
@@ -105,6 +106,11 @@ namespace SolviTec.Utils
 			catch (Exception exo)
 			{
 				throw new Exception("Upisivanje vrednosti u registar podešavanja operativnog sistema nije uspelo.", exo);
+			}
+			finally
+			{
+				if (regKeyObj != null) { regKeyObj.Close(); }
+				regbase.Close();
 			}
 		}
 	}
