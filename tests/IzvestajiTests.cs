@@ -291,6 +291,26 @@ namespace MSW.Tests
             }
         }
 
+        [Theory]
+        [InlineData(1, M.Izdavanje)]
+        [InlineData(2, M.Odvajanje)]
+        public void IssuingProgressOfAnOrderWithNothingRequestedIsZero(byte sttpID, M modul)
+        {
+            var d = new Dokument(prijem: false);
+            TestDb.Scalar("UPDATE [dbo].[PorudzbineRazmena] SET [trazeno] = 0 WHERE [pID] = @p0", d.porudzbina.pID);
+            TestDb.SignIn(sttpID, modul);
+            var ap = new AktivnePorudzbine();
+            RadniciStanjeManager m = sttpID == 1 ? (RadniciStanjeManager)new CekerStanjeManager() : new PikerStanjeManager();
+            try
+            {
+                ap.loadOrders(new[] { d.porudzbina.brojPorudzbine });
+                Assert.Equal(R.previseArtikala, ap.skiniArtikal(d.a.artID, 1, null).status);
+                m.LoadData();
+                Assert.Equal(0m, Stanica(m).Preostalo);
+            }
+            finally { m.Dispose(); ap.Dispose(); }
+        }
+
         [Fact]
         public void PutAwayProgressIsTheStationsShareOfTheReceipt()
         {

@@ -244,6 +244,11 @@ namespace MSW.Tests
                 Assert.Equal(2, druga.adrStatus);
                 Assert.Equal(st.nazivStanice, druga.stanica);
 
+                // fewer lines than the current count shows: its lines are read again
+                TestDb.Scalar("DELETE FROM PopisiLinijeZadaci WHERE [popaID] = @p0", l2);
+                ap.syncPopisLinije(null, pa.linije.Count - 1);
+                Assert.Equal(new[] { l1 }, pa.linije.Select(i => i.popaID));
+
                 TestDb.Add(new PopisiStanice { popID = pa.popis.popID, stnID = st.stnID, dodeljen = DateTime.Now });
                 ap.syncPopiseStanice(null, null);
                 Assert.True(pa.stanice.Single(s => s.stnID == st.stnID).dodeljena);
@@ -284,7 +289,8 @@ namespace MSW.Tests
             var dogadjaji = new System.Collections.Concurrent.BlockingCollection<PopisChangeArgs>();
             using (var poller = new PopisChangePoller(true, true, true, true, 1))
             {
-                poller.gotChanges += (s, e) => dogadjaji.Add(e);
+                Action uObradi = null;
+                poller.gotChanges += (s, e) => { var a = uObradi; uObradi = null; a?.Invoke(); dogadjaji.Add(e); };
                 poller.startPolling();
                 PopisChangeArgs e1;
                 Assert.False(dogadjaji.TryTake(out e1, 2500));
@@ -301,6 +307,16 @@ namespace MSW.Tests
                 var ps = Assert.Single(e1.popstIDs);
                 Assert.Equal(pop.popID, ps.popID);
                 Assert.Equal(st.stnID, ps.stnID);
+
+                // A line added while the handler runs comes on the next cycle.
+                int druga = 0;
+                uObradi = () => druga = Linija(pop.popID, art.artID, "A1", 2, st.stnID);
+                TestDb.Scalar("UPDATE Popisi SET [lokacija] = 'Magacin' WHERE [popID] = @p0", pop.popID);
+                Assert.True(dogadjaji.TryTake(out e1, 10000));
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisi, e1.changeFlags);
+                Assert.True(dogadjaji.TryTake(out e1, 10000));
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisilinije, e1.changeFlags);
+                Assert.Equal(new[] { druga }, e1.popaIDs);
                 Assert.False(dogadjaji.TryTake(out e1, 2500));
             }
         }

@@ -173,11 +173,14 @@ namespace MSW.Tests
             var stiglo = new ManualResetEventSlim(false);
             using (var poller = new UlaganjeChangePoller(true, true, true, true, 1))
             {
-                poller.gotChanges += (s, e) => { dobijeno = e; stiglo.Set(); };
+                Action uObradi = null;
+                poller.gotChanges += (s, e) => { var a = uObradi; uObradi = null; a?.Invoke(); dobijeno = e; stiglo.Set(); };
                 poller.startPolling();
                 Assert.False(stiglo.Wait(2500));
 
                 // A handheld takes the receipt into work and puts goods away, in one transaction.
+                // The other receipt, taken into work while the handler runs, comes on the next cycle.
+                uObradi = () => TestDb.Scalar("UPDATE PrijemiSignalling SET [zstID] = 2 WHERE [prID] = @p0", i.prijemi[0].prID);
                 TestDb.Scalar("BEGIN TRANSACTION; UPDATE PrijemiSignalling SET [zstID] = 2 WHERE [prID] = @p0; " +
                     "INSERT INTO PrijemiZadaciLinije ([praID], [stnID], [kolicina], [adrpolice], [vreme]) VALUES (@p1, @p2, 1, 'B-03-04', GETDATE()); COMMIT TRANSACTION",
                     i.prijemi[1].prID, i.linije[1].praID, i.st2.stnID);
@@ -186,6 +189,10 @@ namespace MSW.Tests
                 Assert.Equal(new[] { i.linije[1].praID }, dobijeno.praIDs);
                 Assert.Equal(new[] { i.prijemi[1].prID }, dobijeno.prIDs);
                 Assert.Equal(new[] { i.broj }, dobijeno.brojeviIspDob);
+                stiglo.Reset();
+                Assert.True(stiglo.Wait(5000));
+                Assert.Equal(UlaganjeChangePoller.CHANGED_ENTITY.prijemi, dobijeno.changeFlags);
+                Assert.Equal(new[] { i.prijemi[0].prID }, dobijeno.prIDs);
 
                 stiglo.Reset();
                 Assert.False(stiglo.Wait(2500));

@@ -185,6 +185,13 @@ namespace MSW.Tests
                 Assert.Equal(0, z.dobaviMaxStatus());
                 Assert.Empty(sB.Zadaci);
                 Assert.Empty(z.pregledKomplet(false));
+
+                // A task line taken off elsewhere: the distribution says it failed, and the next one is saved.
+                z.procesuirajRaspodelu(stanice);
+                TestDb.Scalar("DELETE FROM [dbo].[PorudzbineZadaciLinije] WHERE [paID] = @p0", pa[1]);
+                Assert.ThrowsAny<Exception>(() => z.procesuirajRaspodelu(stanice));
+                z.procesuirajRaspodelu(stanice);
+                Assert.Equal(new object[] { s1.stnID, s1.stnID, s2.stnID, s1.stnID, null }, pa.Select(Stanica));
             }
         }
 
@@ -225,7 +232,8 @@ namespace MSW.Tests
             var dogadjaji = new List<ZadaciChangeArgs>();
             var stigao = new AutoResetEvent(false);
             var poller = new ZadaciChangePoller(true, true, true, 1);
-            poller.gotChanges += (s, e) => { lock (dogadjaji) dogadjaji.Add(e); stigao.Set(); };
+            Action uObradi = null;
+            poller.gotChanges += (s, e) => { var a = uObradi; uObradi = null; a?.Invoke(); lock (dogadjaji) dogadjaji.Add(e); stigao.Set(); };
             try
             {
                 poller.startPolling();
@@ -257,11 +265,15 @@ namespace MSW.Tests
                 Assert.False(stigao.WaitOne(2500));
                 lock (dogadjaji) Assert.Equal(2, dogadjaji.Count);
 
-                // Started again, the poller reports the next change.
+                // Started again, the poller reports the next change, and a line changed while its
+                // handler runs comes on the next cycle.
                 poller.startPolling();
+                uObradi = () => TestDb.Scalar("UPDATE [dbo].[PorudzbineRazmena] SET [trazeno] = 9 WHERE [paID] = @p0", pa[0]);
                 TestDb.Scalar("UPDATE [dbo].[PorudzbineRazmena] SET [trazeno] = 8 WHERE [paID] = @p0", pa[1]);
                 Assert.True(stigao.WaitOne(10000));
                 lock (dogadjaji) Assert.Equal(new[] { pa[1] }, dogadjaji.Last().paIDs);
+                Assert.True(stigao.WaitOne(10000));
+                lock (dogadjaji) Assert.Equal(new[] { pa[0] }, dogadjaji.Last().paIDs);
             }
             finally
             {

@@ -250,7 +250,8 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 
 
 						//reset stanja
-						pd.Preostalo = resultq.odvojeno / resultq.trazeno;
+						// Nothing requested gives 0, as in the receiving branch below.
+						pd.Preostalo = resultq.trazeno != 0 ? resultq.odvojeno / resultq.trazeno : 0;
 						pd.Preostalo *= _limit;
 						pd.LinijeV = (SQLRowVersion)resultq.verzija;
 						pd.LinijeCount = resultq.broj;

@@ -257,7 +257,7 @@ namespace SolviTec.LogStateReports
                     {
                         pd.PoslednjaPromenaLinija = mdp.maxvr;
                         pd.PrvaPromenaLinija = mdp.minvr;
-                        pd.Preostalo = mdp.pikirano / mdp.trazeno * index;
+                        pd.Preostalo = mdp.trazeno != 0 ? mdp.pikirano / mdp.trazeno * index : 0;
                         pd.LinijeV = mdp.verzija != null && mdp.verzija.Length > 0 ? mdp.verzija : null;
                         pd.LinijeCount = mdp.broj;
                         ret = true;

@@ -432,15 +432,17 @@ namespace SolviTec.LogStateReports
         /// <summary>
         /// System.Timers.Timer raises Elapsed on pool threads, so a refresh that runs longer than
         /// the 1000 ms interval would overlap the next tick. _tickrun gates this: a tick waits at
-        /// most 10 ms for the previous run and is skipped if the gate is still closed.
+        /// most 10 ms for the previous run and is skipped if the gate is still closed. Passing the
+        /// gate and closing it is one step under a lock, so two waiting ticks cannot both pass.
         /// </summary>
         protected void _tajmer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
-                if (_tickrun.WaitOne(10))
+                bool prolaz;
+                lock (_tickrun) { prolaz = _tickrun.WaitOne(10); if (prolaz) _tickrun.Reset(); }
+                if (prolaz)
                 {
-                    _tickrun.Reset();
                     try
                     {
                         updateRun();
@@ -582,14 +584,16 @@ namespace SolviTec.LogStateReports
 
         public virtual void Dispose()
         {
-            // The flag lets Dispose run only once. It waits up to 5 s for a running tick, and
-            // stopRefresh then waits again before the list is cleared.
+            // The flag lets Dispose run only once. stopRefresh waits for a running tick and stops
+            // the timer, and Dispose then waits up to 5 s for a tick that started meanwhile before
+            // the list is cleared.
             if (!disposing)
             {
                 disposing = true;
-                _tickrun.WaitOne(5000);
                 stopRefresh();
+                _tickrun.WaitOne(5000);
                 _listaRadnika.Clear();                
+                _tickrun.Dispose();
             }
         }
     }

@@ -268,17 +268,17 @@ namespace SolviTec.Popis
 
         /// <summary>
         /// Needs a current count with a loaded linije list as soon as any ID is found. Found lines
-        /// are updated in place or appended. IDs whose rows are gone are skipped, and their lines
-        /// stay in the list.
+        /// are updated in place or appended. IDs whose rows are gone are skipped; when the current
+        /// count holds more lines than linecount, its lines are read again instead.
         /// </summary>
         public void syncPopisLinije(int[] popaIDs, int? linecount)
         {
             try
             {
                 model.Configuration.AutoDetectChangesEnabled = false;
-                if (listaPopisa.Count() > linecount)
+                if (_currentPopis != null && _currentPopis.linije != null && _currentPopis.linije.Count() > linecount)
                 {
-                    pribaviListuPopisa();
+                    getLinijePopisa();
                 }
                 else if (popaIDs != null)
                 {

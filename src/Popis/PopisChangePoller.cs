@@ -312,14 +312,19 @@ namespace SolviTec.Popis
         /// <summary>
         /// One poll cycle. An entity is flagged when changed IDs exist or its current line count
         /// differs from the stored one. For example, a stored count of 120 and a current count of
-        /// 118 with no newer rows still flags it. Thresholds are only advanced through
-        /// OnGotChanges, so a failed cycle is retried against the same versions.
+        /// 118 with no newer rows still flags it. The next thresholds are read before the changed
+        /// rows, so a row that changes while they are read or handled is reported on the next
+        /// cycle; they are kept only when OnGotChanges accepts the changes, so a failed cycle is
+        /// retried against the same versions.
         /// </summary>
         protected override void runPolls()
         {
             // Reset first so flags from the previous cycle never leak into this event.
             changeFlags = CHANGED_ENTITY.none;
             int ctPop =0, ctPst=0, ctPopl=0,  ctStn=0;
+            byte[] vPop = Pversion, vPst = PSversion, vPopl = PLversion, vStn = STversion;
+            int? lcPop = Plinecount, lcPst = PSlinecount, lcPopl = PLlinecount, lcStn = STlinecount;
+            bool prihvaceno = false;
 
             base.runPolls();
 
@@ -328,39 +333,40 @@ namespace SolviTec.Popis
                 if (pollPopisi || pollPopisiStanice || pollLinijePopisa || pollStanice)
                 {
                     reloadKonfak();
+                    updateMaxVersions();
                     using (konfak.createConnection())
                     {
                         if(pollPopisi)
                         {
-                            popIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Popisi", Pversion, out ctPop);
+                            popIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Popisi", vPop, out ctPop);
                             // ctPop is an int and Plinecount an int?, so a null stored count
                             // always compares unequal and the entity is flagged.
-                            if (popIDs != null || ctPop != Plinecount)
+                            if (popIDs != null || ctPop != lcPop)
                                 changeFlags |= CHANGED_ENTITY.popisi;
                         }
                         if (pollPopisiStanice)
                         {
-                            popstIDs = ucitajIDoveIzmenjPS(PSversion, out ctPst);
-                            if (popstIDs != null || ctPst != PSlinecount)
+                            popstIDs = ucitajIDoveIzmenjPS(vPst, out ctPst);
+                            if (popstIDs != null || ctPst != lcPst)
                                 changeFlags |= CHANGED_ENTITY.popisistanice;
                         }
                         if (pollLinijePopisa)
                         {
-                            popaIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_PopisiLinijeZadaci", PLversion, out ctPopl);
-                            if (popaIDs != null || ctPopl != PLlinecount)
+                            popaIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_PopisiLinijeZadaci", vPopl, out ctPopl);
+                            if (popaIDs != null || ctPopl != lcPopl)
                                 changeFlags |= CHANGED_ENTITY.popisilinije;
                         }
                         if (pollStanice)
                         {
-                            stnIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Stanice", STversion, out ctStn);
-                            if (stnIDs != null || ctStn != STlinecount)
+                            stnIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Stanice", vStn, out ctStn);
+                            if (stnIDs != null || ctStn != lcStn)
                                 changeFlags |= CHANGED_ENTITY.stanice;
                         }
                     }
 
                     // The event carries the counts just read, not the stored ones. The ID arrays
                     // of unpolled entities keep whatever values they last had.
-                    if (changeFlags > 0)
+                    prihvaceno = changeFlags > 0 &&
                         OnGotChanges(new PopisChangeArgs() { changeFlags = changeFlags, popIDs = popIDs, popaIDs=popaIDs, stnIDs= stnIDs, popstIDs = popstIDs, Plinecount= ctPop, PLlinecount = ctPopl, PSlinecount = ctPst, STlinecount= ctStn});
 
                 }
@@ -372,6 +378,14 @@ namespace SolviTec.Popis
                 changeFlags = CHANGED_ENTITY.none;
                 throw e;
             }
+            finally
+            {
+                if (!prihvaceno)
+                {
+                    Pversion = vPop; PSversion = vPst; PLversion = vPopl; STversion = vStn;
+                    Plinecount = lcPop; PSlinecount = lcPst; PLlinecount = lcPopl; STlinecount = lcStn;
+                }
+            }
         }
 
 
@@ -381,17 +395,16 @@ namespace SolviTec.Popis
         /// The handler is copied to a local so that unsubscribing during the call cannot null it
         /// between the check and the invoke.
         /// </summary>
-        private void OnGotChanges(PopisChangeArgs eargs)
+        private bool OnGotChanges(PopisChangeArgs eargs)
         {
             var currel = gotChanges;
             if (currel != null)
             {
                 currel(this, eargs);
-                if (eargs.ChangesProcessed)
-                    updateMaxVersions();
+                return eargs.ChangesProcessed;
             }
             else
-                updateMaxVersions();
+                return true;
         }
         #endregion
 

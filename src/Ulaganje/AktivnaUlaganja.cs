@@ -182,8 +182,9 @@ namespace SolviTec.Ulaganje {
 
                 // Only stations of type prelaz are included, one entry per stnID. dodeljena means
                 // the station already has a receipt of the current supplier receipt. dokumenata
-                // counts the distinct supplier receipts linked to it.
-                var stanice = this.model.SELVARO_VW_Stanice_Prijemi.Where(stn=> stn.sttpID==(short)SifarnikTipStanice.prelaz).OrderBy(stn => stn.nazivStanice).GroupBy(stn => stn.stnID)
+                // counts the distinct supplier receipts linked to it. The entries are sorted by name
+                // after the grouping, which would drop an earlier sort.
+                var stanice = this.model.SELVARO_VW_Stanice_Prijemi.Where(stn=> stn.sttpID==(short)SifarnikTipStanice.prelaz).GroupBy(stn => stn.stnID)
                     .Select (grp=>
                         new StaniceAgregat() {
                             stnID = grp.FirstOrDefault().stnID,
@@ -191,7 +192,7 @@ namespace SolviTec.Ulaganje {
                             dodeljena = grp.Where(i => i.prID != null && i.priDobID==this._trenutnoUlaganje.PriDobID).Any(),
                             dokumenata = grp.Where(i => i.prID != null).Select(i => i.priDobID).Distinct().Count()                           
                         }
-                    );
+                    ).OrderBy(sa => sa.nazivStanice);
 
                 // The same BindingList is cleared and refilled rather than replaced, so controls
                 // bound to it keep their reference.

@@ -65,9 +65,9 @@ namespace SolviTec.Ulaganje
             protected override void SetItem(int index, byte item)
             {
                 base.SetItem(index, item);
-                // After a replace, the old value can still count as min or max, because only the
-                // new item is compared.
-                updateMinMax(item);
+                // The replaced value may have been the minimum or maximum, so both are recomputed
+                // from every item.
+                refreshMinMax();
             }
             protected override void RemoveItem(int index)
             {

@@ -389,6 +389,12 @@ namespace SolviTec.Ulaganje
             int stcount;
 
             pcount = phcount = pscount = plcount = stcount = 0;
+            // The next baseline is read before the changed rows, so a row that changes while they
+            // are read or handled is reported on the next cycle. It is kept only when OnGotChanges
+            // accepts the changes; otherwise this cycle's baseline is put back.
+            byte[] pv = Pversion, phv = PHversion, psv = PSversion, plv = PLversion, stv = STversion;
+            int? plc = Plinecount, phlc = PHlinecount, pslc = PSlinecount, pllc = PLlinecount, stlc = STlinecount;
+            bool prihvaceno = false;
 
             base.runPolls();
             try
@@ -396,18 +402,19 @@ namespace SolviTec.Ulaganje
                 if (pollPrijemi || pollPrijemiStanice || pollLinijePrijema || pollStanice)
                 {
                     reloadKonfak();
+                    updateMaxVersions();
                     // This connection is never opened; each loader opens its own.
                     using (SqlConnection conn = konfak.createConnection())
                     {
                         if (pollPrijemi)
                         {
-                            PrIdBr tprelazaidOne = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_Prijemi", Pversion, out pcount);
+                            PrIdBr tprelazaidOne = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_Prijemi", pv, out pcount);
                             // && binds tighter than ||, so a count difference alone sets the flag
                             // even when no ids come back.
-                            if (tprelazaidOne != null && tprelazaidOne.prIDs.Count > 0 || pcount != Plinecount) changeFlags |= CHANGED_ENTITY.prijemi;
+                            if (tprelazaidOne != null && tprelazaidOne.prIDs.Count > 0 || pcount != plc) changeFlags |= CHANGED_ENTITY.prijemi;
 
-                            PrIdBr tprelazaidTwo = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_PrijemiHederi", PHversion, out phcount);
-                            if (tprelazaidTwo != null && tprelazaidTwo.prIDs.Count > 0 || phcount != PHlinecount) changeFlags |= CHANGED_ENTITY.prijemihederi;
+                            PrIdBr tprelazaidTwo = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_PrijemiHederi", phv, out phcount);
+                            if (tprelazaidTwo != null && tprelazaidTwo.prIDs.Count > 0 || phcount != phlc) changeFlags |= CHANGED_ENTITY.prijemihederi;
 
                             // Merges receipt and header changes into one id list; ids may repeat,
                             // while delivery numbers stay distinct.
@@ -424,33 +431,30 @@ namespace SolviTec.Ulaganje
                                         if (!tprelazaidOne.BrIspDob.Contains(vals)) tprelazaidOne.BrIspDob.Add(vals);
                                 }
                             }
-                            // When both loaders return null, prIDs and brojeviIspDob keep their
-                            // values from the previous cycle.
-                            if (tprelazaidOne != null)
-                            {
-                                prIDs = tprelazaidOne.prIDs.ToArray();
-                                brojeviIspDob = tprelazaidOne.BrIspDob.ToArray();
-                            }
+                            // When both loaders return null, prIDs and brojeviIspDob are null, as
+                            // the other id lists are when nothing changed.
+                            prIDs = tprelazaidOne != null ? tprelazaidOne.prIDs.ToArray() : null;
+                            brojeviIspDob = tprelazaidOne != null ? tprelazaidOne.BrIspDob.ToArray() : null;
                         }
                         if (pollPrijemiStanice)
                         {
-                            prstIDs = ucitajIDoveIzmenjPS(PSversion, out pscount);
+                            prstIDs = ucitajIDoveIzmenjPS(psv, out pscount);
                             // Only null is tested here, because the loader returns null rather
                             // than an empty array when nothing changed.
-                            if ( prstIDs != null || pscount != PSlinecount) changeFlags |= CHANGED_ENTITY.prijemistanice;
+                            if ( prstIDs != null || pscount != pslc) changeFlags |= CHANGED_ENTITY.prijemistanice;
                         }
                         if (pollLinijePrijema)
                         {
-                            praIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_PrijemiZadaciLinije", PLversion, out plcount);
-                            if (praIDs != null || plcount != PLlinecount) changeFlags |= CHANGED_ENTITY.prijemilinije;
+                            praIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_PrijemiZadaciLinije", plv, out plcount);
+                            if (praIDs != null || plcount != pllc) changeFlags |= CHANGED_ENTITY.prijemilinije;
                         }
                         if (pollStanice)
                         {
-                            stnIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Stanice", STversion, out stcount);
-                            if (stnIDs != null || stcount != STlinecount) changeFlags |= CHANGED_ENTITY.stanice;
+                            stnIDs = ucitajIDoveIzmenjenih("MSW_P_S_GetChanged_Stanice", stv, out stcount);
+                            if (stnIDs != null || stcount != stlc) changeFlags |= CHANGED_ENTITY.stanice;
                         }
                     }
-                    if (changeFlags > 0)
+                    prihvaceno = changeFlags > 0 &&
                         OnGotChanges(new UlaganjeChangeArgs()
                         {
                             changeFlags = changeFlags, 
@@ -472,9 +476,17 @@ namespace SolviTec.Ulaganje
                 changeFlags = CHANGED_ENTITY.none;
                 throw exc;
             }
+            finally
+            {
+                if (!prihvaceno)
+                {
+                    Pversion = pv; PHversion = phv; PSversion = psv; PLversion = plv; STversion = stv;
+                    Plinecount = plc; PHlinecount = phlc; PSlinecount = pslc; PLlinecount = pllc; STlinecount = stlc;
+                }
+            }
         }
 
-        private void OnGotChanges(UlaganjeChangeArgs eargs)
+        private bool OnGotChanges(UlaganjeChangeArgs eargs)
         {
             EventHandler<UlaganjeChangeArgs> tmpEvent = gotChanges;
             if (tmpEvent != null)
@@ -482,10 +494,10 @@ namespace SolviTec.Ulaganje
                 tmpEvent(this, eargs);
                 // If the handler does not set ChangesProcessed, the baseline stays put and the
                 // same changes come back on the next cycle.
-                if (eargs.ChangesProcessed) updateMaxVersions();
+                return eargs.ChangesProcessed;
             }
             else
-                updateMaxVersions();
+                return true;
         }
 
         public override void Dispose()

@@ -240,6 +240,11 @@ namespace SolviTec.Zadaci
                             {
                                 this.model.Configuration.AutoDetectChangesEnabled = true;
                                 this.model.Configuration.ValidateOnSaveEnabled = true;
+                                // The refused changes are dropped, so no later save writes them,
+                                // and the caller learns that the distribution failed.
+                                foreach (var e in this.model.ChangeTracker.Entries<PorudzbineZadaciLinije>().Where(e => e.State != EntityState.Unchanged).ToList())
+                                    if (e.State == EntityState.Added) e.State = EntityState.Detached; else e.Reload();
+                                throw;
                             }
                         }
                         List<PorudzbineRazmena> ls = slt.formirajListu();
@@ -320,6 +325,9 @@ namespace SolviTec.Zadaci
                                 {
                                     this.model.Configuration.AutoDetectChangesEnabled = true;
                                     this.model.Configuration.ValidateOnSaveEnabled = true;
+                                    foreach (var e in this.model.ChangeTracker.Entries<PorudzbineZadaciLinije>().Where(e => e.State != EntityState.Unchanged).ToList())
+                                        if (e.State == EntityState.Added) e.State = EntityState.Detached; else e.Reload();
+                                    throw;
                                 }
                             }
                         }

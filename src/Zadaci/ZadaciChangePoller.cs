@@ -170,6 +170,12 @@ namespace SolviTec.Zadaci {
             // Counts start at 0 for each cycle, so the event args carry 0 for any table that was
             // not polled.
             int Plc = 0, PHlc = 0, PLlc = 0, PZlc = 0;
+            // The next baseline is read before the changed rows, so a row that changes while they
+            // are read or handled is reported on the next cycle. It is kept only when OnGotChanges
+            // accepts the changes; otherwise this cycle's baseline is put back.
+            byte[] Pv = this.Pversion, PHv = this.PHversion, PLv = this.PLversion, PZv = this.PZversion;
+            int? Pbc = this.Plinecount, PHbc = this.PHlinecount, PLbc = this.PLlinecount, PZbc = this.PZlinecount;
+            bool prihvaceno = false;
 
             // The base cycle runs first. Its cycle_count feeds the factory recycling in
             // reloadKonfak.
@@ -179,38 +185,39 @@ namespace SolviTec.Zadaci {
 
                 if (this.pollLinijePorudzbina || this.pollLinijeZadataka || this.pollPorudzbine) {
                     this.reloadKonfak();
+                    this.updateMaxVersions();
 
                     using (SqlConnection cn = konfak.createConnection()) {
                         if (pollPorudzbine) {
-                            this.pIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Porudzbine", this.Pversion, out Plc);
-                            this.hpIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineHederi", this.PHversion, out PHlc);
+                            this.pIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Porudzbine", Pv, out Plc);
+                            this.hpIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineHederi", PHv, out PHlc);
 
                             // A changed count also raises the flag when no row is newer than the
                             // threshold. This catches removed rows, which leave no newer version
                             // behind. Example: baseline 120, now 119, no IDs.
-                            if (this.pIDs != null || Plc != this.Plinecount)
+                            if (this.pIDs != null || Plc != Pbc)
                                 this.changeFlags |= ZadaciChangePoller.CHANGED_ENTITY.porudzbine;
 
-                            if (this.hpIDs != null || PHlc != this.PHlinecount)
+                            if (this.hpIDs != null || PHlc != PHbc)
                                 this.changeFlags |= ZadaciChangePoller.CHANGED_ENTITY.hederi;
                         }
 
                         if (pollLinijePorudzbina) {
-                            this.paIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineRazmena", this.PLversion, out PLlc);
+                            this.paIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineRazmena", PLv, out PLlc);
 
-                            if (this.paIDs != null || PLlc != this.PLlinecount)
+                            if (this.paIDs != null || PLlc != PLbc)
                                 this.changeFlags |= ZadaciChangePoller.CHANGED_ENTITY.linije;
                         }
 
                         if (pollLinijeZadataka) {
-                            this.zpaIDs = this.ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineZadaci", this.PZversion, out PZlc);
-                            if (this.zpaIDs != null || this.PZlinecount != PZlc)
+                            this.zpaIDs = this.ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PorudzbineZadaci", PZv, out PZlc);
+                            if (this.zpaIDs != null || PZbc != PZlc)
                                 this.changeFlags |= ZadaciChangePoller.CHANGED_ENTITY.zadaci;
                         }
                     }
 
                     // The flags fit in one byte. Any set bit means at least one table changed.
-                    if ((byte)this.changeFlags > 0)
+                    prihvaceno = (byte)this.changeFlags > 0 &&
                         this.OnGotChanges(new ZadaciChangeArgs() {
                             changeFlags = this.changeFlags,
                             hpIDs = this.hpIDs,
@@ -227,6 +234,11 @@ namespace SolviTec.Zadaci {
                 // Clears partial flags so a failed cycle leaves no stale state.
                 this.changeFlags = ZadaciChangePoller.CHANGED_ENTITY.none;
                 throw ex;
+            } finally {
+                if (!prihvaceno) {
+                    this.Pversion = Pv; this.PHversion = PHv; this.PLversion = PLv; this.PZversion = PZv;
+                    this.Plinecount = Pbc; this.PHlinecount = PHbc; this.PLlinecount = PLbc; this.PZlinecount = PZbc;
+                }
             }
         }
 
@@ -295,17 +307,16 @@ namespace SolviTec.Zadaci {
         /// The baseline moves forward only after handlers accept the changes. With no subscriber it
         /// moves forward at once, so changes are not piled up for later.
         /// </summary>
-        private void OnGotChanges (ZadaciChangeArgs eargs) {
+        private bool OnGotChanges (ZadaciChangeArgs eargs) {
             var f = this.gotChanges;
 
             if (f != null) {
                 f(this, eargs);
 
-                if (eargs.ChangesProcessed)
-                    this.updateMaxVersions();
+                return eargs.ChangesProcessed;
 
             } else
-                this.updateMaxVersions();    // tj. nikoga ne zanima obaveštavanje
+                return true;    // tj. nikoga ne zanima obaveštavanje
         }
 
         public override void Dispose () {
