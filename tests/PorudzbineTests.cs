@@ -217,6 +217,7 @@ namespace MSW.Tests
                 Assert.Equal(1, Pristup(dokLogID1));
                 Assert.Equal(new[] { d.p2.pID }, ap.Porudzbine.Keys.ToArray());
                 Assert.DoesNotContain(ap.pribaviListuAktivnihPorudzbina(), p => p.pID == d.p1.pID);
+                ap.azurirajStanjePikova();
 
                 int? dokLogID2 = ap.Porudzbine[d.p2.pID].dokLogID;
                 ap.detachOrder(ap.Porudzbine[d.p2.pID]);
@@ -314,6 +315,8 @@ namespace MSW.Tests
                 Assert.True(ap.azurirajStanjePikova());
                 Assert.Equal("K009 ", Linija(ap, d.p1a).korpeIDstring);
 
+                // Another station puts one more into the basket: the scan is retried on fresh line and basket values.
+                TestDb.Scalar("UPDATE [dbo].[PorudzbineZadaciLinijeKorpe] SET [inkol] = 6 WHERE [paID] = @p0", d.p1a.paID);
                 Assert.Equal(R.sveOK, ap.skiniArtikal(d.a.artID, 1, 9).status);
                 Assert.Equal(1m, Odvojeno(d.p1a));
                 Assert.Equal(1m, Outkol(d.p1a));

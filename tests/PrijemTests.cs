@@ -309,6 +309,16 @@ namespace MSW.Tests
                 Assert.Equal(0m, Primljeno(d.a2));
                 Assert.Equal(1m, Primljeno(d.a1));
                 Assert.Equal(1m, Skinuto(pl));
+
+                // Another station changed something else on a1: the retried correction is deducted once.
+                using (MSWEntities drugi = ModelFactory.getMSWModel())
+                {
+                    drugi.PrijemiRazmena.Find(d.a1.praID).odstampano = 1;
+                    drugi.SaveChanges();
+                }
+                Assert.Equal(Rezultat.statusiRezultata.sveOK, ap.azurirajArtikal(la1, 1).status);
+                Assert.Equal(2m, Primljeno(d.a1));
+                Assert.Equal(2m, Skinuto(pl));
             }
             finally { ap.Dispose(); }
         }
@@ -322,6 +332,8 @@ namespace MSW.Tests
             {
                 ap.loadOrders(d.broj);
                 int prvi = ap.Prijemi[d.p1.prID].dokLogID.Value;
+                // A put-away station took p1 meanwhile: the suspension is saved on the retry.
+                TestDb.Scalar("UPDATE [dbo].[PrijemiSignalling] SET [zstID] = 1 WHERE [prID] = @p0", d.p1.prID);
                 ap.closeOrders();
                 Assert.Equal(3, Status(d.p1));
                 Assert.Equal(3, Status(d.p2));

@@ -151,7 +151,7 @@ namespace SolviTec.Porudzbine
         public Rezultat skiniArtikal(int artID, decimal? kolicina, short? korpaID)
         {
             Rezultat r = null;
-            bool defaultKolicina = false;
+            bool defaultKolicina = kolicina != null;
 
             aer.WaitOne();
             try
@@ -189,8 +189,9 @@ namespace SolviTec.Porudzbine
 
                                 // A null quantity means one unit of the article's faktorp. After
                                 // the first pass kolicina is no longer null, so later lines and
-                                // retries reuse that value.
-                                if (kolicina == null) { kolicina = lp.artikal.faktorp; defaultKolicina = false; } else { defaultKolicina = true; };
+                                // retries reuse that value; defaultKolicina keeps telling whether
+                                // the caller gave it.
+                                if (kolicina == null) { kolicina = lp.artikal.faktorp; };
 
                                 // The new separated total must not exceed trazeno. Example:
                                 // trazeno 10, odvojeno 8: a scan of 2 gives 10 and is booked, a
@@ -239,11 +240,12 @@ namespace SolviTec.Porudzbine
                                             }
                                             catch (DbUpdateConcurrencyException ex_abs)
                                             {
-                                                // Reloading the conflicting entries and the basket
-                                                // makes the next pass recompute x and the free
-                                                // amount from current database values.
+                                                // Reloading the line and the basket, whichever of
+                                                // them conflicted, makes the next pass recompute x
+                                                // and the free amount from current database values.
                                                 foreach (var entry in ex_abs.Entries) { entry.Reload(); }
                                                 model.Entry(pk).Reload();
+                                                model.Entry(lp.porudzbinaRed).Reload();
                                                 r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
                                                 // The post-decrement allows retries while the
@@ -558,7 +560,7 @@ namespace SolviTec.Porudzbine
             allLines.Clear();
             if (allLinesDict != null)
             {
-                allLinesDict.Clear(); allLinesDict = null;
+                allLinesDict.Clear();
             }
         }
         
@@ -1095,6 +1097,7 @@ namespace SolviTec.Porudzbine
         {
             Rezultat r = null;
 
+            aer.WaitOne();
             try
             {
                 if (allLines != null)
@@ -1123,6 +1126,7 @@ namespace SolviTec.Porudzbine
                 else { r = new Rezultat(Rezultat.statusiRezultata.artikalNePripadaPromeni, "Tražena linija nije pronađena."); }
             }
             catch (Exception ex) { throw new Exception("Došlo je do problema prilikom ažuriranja količina u korpi. \n\r" + ex.Message, ex); }
+            finally { aer.Set(); }
 
             return r;
         }
@@ -1133,6 +1137,7 @@ namespace SolviTec.Porudzbine
         /// </summary>
         public void deaktivirajkorpu(short korpaID)
         {
+            aer.WaitOne();
             try
             {
                 if (allLines != null)
@@ -1152,6 +1157,7 @@ namespace SolviTec.Porudzbine
                 }
             }
             catch (Exception ex) { throw new Exception("Došlo je do problema prilikom ažuriranja količina u korpi. \n\r" + ex.Message, ex); }
+            finally { aer.Set(); }
         }
 
         /// <summary>

@@ -168,95 +168,106 @@ namespace SolviTec.Prijem
         /// </summary>
         public Rezultat azurirajArtikal(PrijemKomplet prk, decimal kolicina)
         {
-            Rezultat ret = null;
-            // Post-decrement allows three retries after the first attempt, so at most four saves
-            // are tried.
-            int PrimljenoPokusaja = 3;
-            // Remembered so that a conflict is retried only when another station did not change
-            // primljeno itself.
-            decimal zateceno = prk.prijemRed.primljeno;
-            bool ponovo = false;
-            // Computed once, before the loop. Reusing it on retry is valid only because the
-            // conflict handler retries just when primljeno is unchanged after the reload.
-            decimal novaVrednost = prk.prijemRed.primljeno + kolicina;
-            if (novaVrednost >= 0)
+            aer.WaitOne();
+            try
             {
-                do
+                Rezultat ret = null;
+                // Post-decrement allows three retries after the first attempt, so at most four saves
+                // are tried.
+                int PrimljenoPokusaja = 3;
+                // Remembered so that a conflict is retried only when another station did not change
+                // primljeno itself.
+                decimal zateceno = prk.prijemRed.primljeno;
+                bool ponovo = false;
+                // Computed once, before the loop. Reusing it on retry is valid only because the
+                // conflict handler retries just when primljeno is unchanged after the reload.
+                decimal novaVrednost = prk.prijemRed.primljeno + kolicina;
+                if (novaVrednost >= 0)
                 {
-                    try
+                    do
                     {
-                        if (Paleta == null && postojePalete)
+                        try
                         {
-                            ret = new Rezultat(Rezultat.statusiRezultata.potrebnoAktiviratiPaletu, "Potrebno je aktivirati paletu.");
-                            return ret;
-                        }
-
-                        ponovo = false;
-                        // The line cannot exceed the ordered quantity. Example: potrebno 10 with
-                        // primljeno 8 accepts kolicina 2 but not 3.
-                        if (prk.prijemRed.potrebno >= novaVrednost)
-                        {
-
-                            prk.prijemRed.primljeno = novaVrednost;
-                            prk.prijemRed.tlastchange = DateTime.Now;
-                            prk.primljenoDelta = kolicina;
-                            if (Paleta != null)
+                            if (Paleta == null && postojePalete)
                             {
-                                try
+                                ret = new Rezultat(Rezultat.statusiRezultata.potrebnoAktiviratiPaletu, "Potrebno je aktivirati paletu.");
+                                return ret;
+                            }
+
+                            ponovo = false;
+                            // The line cannot exceed the ordered quantity. Example: potrebno 10 with
+                            // primljeno 8 accepts kolicina 2 but not 3.
+                            if (prk.prijemRed.potrebno >= novaVrednost)
+                            {
+
+                                prk.prijemRed.primljeno = novaVrednost;
+                                prk.prijemRed.tlastchange = DateTime.Now;
+                                prk.primljenoDelta = kolicina;
+                                if (Paleta != null)
                                 {
-                                    // A zero delta writes no pallet deduction row. The line save
-                                    // and log entry still happen.
-                                    if (kolicina != 0) UpdatePaleta(prk);
+                                    try
+                                    {
+                                        // A zero delta writes no pallet deduction row. The line save
+                                        // and log entry still happen.
+                                        if (kolicina != 0) UpdatePaleta(prk);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        model.Entry(prk.prijemRed).Reload();
+                                        ret = new Rezultat(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ExceptionProcessing.ExtractMessage(ex));
+                                        return ret;
+                                    }
                                 }
-                                catch (Exception ex)
-                                {
-                                    model.Entry(prk.prijemRed).Reload();
-                                    ret = new Rezultat(Rezultat.statusiRezultata.greskaAzuriranjaPaleta, ExceptionProcessing.ExtractMessage(ex));
-                                    return ret;
-                                }
+
+
+                                // Saves the line change and the pallet deduction row together, so a
+                                // conflict discards neither one alone.
+                                model.SaveChanges();
+                                // Logged only after a successful save, so the log never records a
+                                // quantity that was not stored.
+                                ZavediPromenuVrednostiLinije(prk.prisig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.Azuriranje_kolicine_artikla, prk.prijemRed.praID, novaVrednost, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA, Paleta?.plID);
+                                ret = new Rezultat(Rezultat.statusiRezultata.sveOK, "Operacija OK.", prk) { kolicina = kolicina, overrideFaktoraPorudzbine = true };
+
+
+                            }
+                            else
+                            {
+                                ret = new Rezultat(Rezultat.statusiRezultata.previseJeSkinuto, "Nova količina je veća od potrebne količine.", prk);
+                            }
+
+                        }
+                        catch (DbUpdateConcurrencyException ex)
+                        {
+                            ex.Entries.Single().Reload();
+                            // The pallet deduction row of the refused save is dropped; a retry adds
+                            // its own.
+                            foreach (var e in model.ChangeTracker.Entries<PaleteSkidanja>().Where(e => e.State == EntityState.Added).ToList()) e.State = EntityState.Detached;
+                            // Retries only when the reloaded primljeno still equals the starting
+                            // value. Otherwise the user is asked to check the other station's change.
+                            if (PrimljenoPokusaja-- > 0 && prk.prijemRed.primljeno == zateceno)
+                            {
+                                ponovo = true;
+
+                            }
+                            else
+                            {
+                                ret = new Rezultat(Rezultat.statusiRezultata.podatakJeAzurirao, "Količina je ažurirana na drugoj stanici. Proverite novu vrednost, pa pokušajte ponovo.", prk);
                             }
 
 
-                            // Saves the line change and the pallet deduction row together, so a
-                            // conflict discards neither one alone.
-                            model.SaveChanges();
-                            // Logged only after a successful save, so the log never records a
-                            // quantity that was not stored.
-                            ZavediPromenuVrednostiLinije(prk.prisig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.Azuriranje_kolicine_artikla, prk.prijemRed.praID, novaVrednost, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA, Paleta?.plID);
-                            ret = new Rezultat(Rezultat.statusiRezultata.sveOK, "Operacija OK.", prk) { kolicina = kolicina, overrideFaktoraPorudzbine = true };
-
-
                         }
-                        else
-                        {
-                            ret = new Rezultat(Rezultat.statusiRezultata.previseJeSkinuto, "Nova količina je veća od potrebne količine.", prk);
-                        }
-
-                    }
-                    catch (DbUpdateConcurrencyException ex)
-                    {
-                        ex.Entries.Single().Reload();
-                        // Retries only when the reloaded primljeno still equals the starting
-                        // value. Otherwise the user is asked to check the other station's change.
-                        if (PrimljenoPokusaja-- > 0 && prk.prijemRed.primljeno == zateceno)
-                        {
-                            ponovo = true;
-
-                        }
-                        else
-                        {
-                            ret = new Rezultat(Rezultat.statusiRezultata.podatakJeAzurirao, "Količina je ažurirana na drugoj stanici. Proverite novu vrednost, pa pokušajte ponovo.", prk);
-                        }
-
-
-                    }
-                } while (ponovo);
+                    } while (ponovo);
+                }
+                else
+                {
+                    ret = new Rezultat(Rezultat.statusiRezultata.nemoguceOduzeti, "Ažurirana količina ne može biti manja od nule.", prk);
+                }
+                return ret;
             }
-            else
+            finally
             {
-                ret = new Rezultat(Rezultat.statusiRezultata.nemoguceOduzeti, "Ažurirana količina ne može biti manja od nule.", prk);
+                aer.Set();
             }
-            return ret;
 
         }
 
@@ -407,6 +418,9 @@ namespace SolviTec.Prijem
                                             {
                                                 ret = new Rezultat(Rezultat.statusiRezultata.podatakJeAzuriran, "Podaci su menjani u međuvremenu.", prk);
                                                 ex.Entries.Single().Reload();
+                                                // The pallet deduction row of the refused save is
+                                                // dropped; a retry adds its own.
+                                                foreach (var e in model.ChangeTracker.Entries<PaleteSkidanja>().Where(e => e.State == EntityState.Added).ToList()) e.State = EntityState.Detached;
                                                 // Three retries per line, after which the conflict
                                                 // result stands and the next line is tried.
                                                 if (PrimljenoPokusaja-- > 0)
@@ -637,6 +651,7 @@ namespace SolviTec.Prijem
                             {
                                 supress = true;
                             }
+                            else throw;
 
                         }
                     } while (supress);
@@ -721,8 +736,8 @@ namespace SolviTec.Prijem
 
 
                     // A left join with PrijemiLocks that projects back to the receipt. A receipt
-                    // appears once per lock row, or once when it has none. The ContainsKey check
-                    // registers it only once.
+                    // appears once per lock row, or once when it has none; the loop below takes
+                    // each receipt once.
                     var qry = model.PrijemiSignalling.Where(ord => ord.PrijemiHederi.brojIsporukeDob == brojIsporukeDobavljaca && ord.stID >= 1 && ord.stID < 4).
                             GroupJoin(model.PrijemiLocks, //kolekcija koja se spaja 
                             ord => ord.prID, //ključ glavne tabele
@@ -758,7 +773,7 @@ namespace SolviTec.Prijem
 
                         // Enumerating the query on each attempt re-reads the receipts after a
                         // conflict reload.
-                        foreach (PrijemiSignalling tmpPripon in qry.ToList())
+                        foreach (PrijemiSignalling tmpPripon in qry.ToList().Distinct())
                         {
                             ObjectParameter dokLogIDRetVal = new ObjectParameter("dokLogID", typeof(int));
 
@@ -809,6 +824,7 @@ namespace SolviTec.Prijem
                             {
                                 supress = true;
                             }
+                            else throw;
 
                         }
                     } while (supress);
@@ -863,13 +879,15 @@ namespace SolviTec.Prijem
             {
                 if (prijemi != null)
                 {
-
+                    List<PrijemiSignalling> suspendovani = new List<PrijemiSignalling>();
                     do
                     {
                         supress = false;
                         cancelChanges();
                         // The dictionary is drained as it is processed, so a retry after a
-                        // conflict only repeats SaveChanges.
+                        // conflict suspends again only the receipts that the reload set back to 2,
+                        // and logs nothing twice.
+                        foreach (PrijemiSignalling sus in suspendovani.Where(i => i.stID == 2)) sus.stID = 3;
                         while (prijemi.Values.Count > 0)
                         {
                             int curKey = prijemi.Keys.FirstOrDefault();
@@ -878,6 +896,7 @@ namespace SolviTec.Prijem
                             {
                                 tmpPri.stID = 3;
                                 model.MSW_P_ZavediPristupDokumentuSuspenziju(tmpPri.dokLogID, logoutOK, dokID);
+                                suspendovani.Add(tmpPri);
                             }
 
                             prijemi.Remove(curKey);
@@ -898,6 +917,7 @@ namespace SolviTec.Prijem
                             {
                                 supress = true;
                             }
+                            else throw;
 
                         }
                     } while (supress);
