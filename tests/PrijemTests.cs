@@ -346,7 +346,10 @@ namespace MSW.Tests
                 int[] logovi = { ap.Prijemi[d.p1.prID].dokLogID.Value, ap.Prijemi[d.p2.prID].dokLogID.Value };
                 Assert.NotEqual(prvi, logovi[0]);
                 Assert.Equal(2, Status(d.p1));
+                // An edit of a line that was not booked is undone, not saved with the confirmation.
+                ap.Linije.Single(i => i.prijemRed.praID == d.a1.praID).prijemRed.primljeno = 2;
                 ap.zakljuciListe();
+                Assert.Equal(0m, Primljeno(d.a1));
                 Assert.Equal(4, Status(d.p1));
                 Assert.Equal(4, Status(d.p2));
                 ap.Dispose();
