@@ -465,6 +465,8 @@ namespace SolviTec
         public static string generateAndSaveNewGUID()
         {
             MSWWreg.setNewStationID();
+            // The cached ID is dropped, so stationGUID reads the new one.
+            _stationGUID = null;
 
             return MSWWreg.getStaionID();
         }

@@ -21,7 +21,11 @@ namespace MSW.Tests
         [Fact]
         public void StationIsRegisteredAuthorizedAndSignedOut()
         {
+            Preferences.generateAndSaveNewGUID();
+            Assert.NotNull(Preferences.stationGUID);
+            // A new ID replaces the one in use at once.
             string guid = Preferences.generateAndSaveNewGUID();
+            Assert.Equal(guid, Preferences.stationGUID);
             TestDb.UsePreferences();
             string naziv = TestDb.Unique("Stanica ");
             Assert.True(Authorization.TryRegisterStation(naziv, 1));
