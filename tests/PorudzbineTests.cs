@@ -170,7 +170,10 @@ namespace MSW.Tests
             var d = Orders();
             using (var ap = new AktivnePorudzbine())
             {
+                TestDb.Scalar("UPDATE [dbo].[Artikli] SET [faktorp] = NULL WHERE [artID] = @p0", d.b.artID);
                 ap.loadOrders(d.brojevi);
+                // B has no faktorp: a scan without a quantity has none to book.
+                Assert.Equal(R.nemoguceOduzeti, ap.skiniArtikal(d.b.artID, null, null).status);
                 Assert.Equal(R.artikalNePripadaPromeni, ap.skiniArtikal(d.b.artID, 1, Korpa).status);
                 // Line P2/A has room for 3, the basket holds 2; P1/A has room but is not in the basket.
                 Assert.Equal(R.nemaArtikalaUKorpi, ap.skiniArtikal(d.a.artID, 3, Korpa).status);
@@ -197,9 +200,13 @@ namespace MSW.Tests
             {
                 ap.loadOrders(d.brojevi);
                 ap.skiniArtikal(d.a.artID, 2, null);
+                ap.skiniArtikal(d.b.artID, null, null);
+                // P1/A was printed at another station meanwhile: the reset is retried, each line logged with its own delta.
+                TestDb.Scalar("UPDATE [dbo].[PorudzbineRazmena] SET [odstampano] = 1 WHERE [paID] = @p0", d.p1a.paID);
                 ap.resetKolicina();
                 Assert.Equal(0m, Odvojeno(d.p1a));
                 Assert.Equal(-2m, Dec("SELECT [deltavrednost] FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0 AND [tipAktivnosti] = 2", d.p1a.paID));
+                Assert.Equal(-2m, Dec("SELECT [deltavrednost] FROM [dbo].[DnevnikModifikacijaLinija] WHERE [linID] = @p0 AND [tipAktivnosti] = 2", d.p1b.paID));
                 Assert.Equal(1, LogCount(d.p2a, 2, false));
 
                 Linija(ap, d.p1b).porudzbinaRed.odvojeno = 3;

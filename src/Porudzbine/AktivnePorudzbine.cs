@@ -32,7 +32,7 @@ namespace SolviTec.Porudzbine
         BindingList<LinijaPorudzbineKomplet> allLines;
         /// <summary>
         /// Lookup by paID that azurirajStanjePikova uses to find a line from a database row.
-        /// clearLines sets it to null.
+        /// clearLines empties it.
         /// </summary>
         Dictionary<int, LinijaPorudzbineKomplet> allLinesDict;
 
@@ -192,6 +192,8 @@ namespace SolviTec.Porudzbine
                                 // retries reuse that value; defaultKolicina keeps telling whether
                                 // the caller gave it.
                                 if (kolicina == null) { kolicina = lp.artikal.faktorp; };
+                                // An article without faktorp gives no quantity, as in receiving.
+                                if (kolicina == null) { r = new Rezultat(Rezultat.statusiRezultata.nemoguceOduzeti, "Količina nije mogla biti utvrđena.", lp); break; }
 
                                 // The new separated total must not exceed trazeno. Example:
                                 // trazeno 10, odvojeno 8: a scan of 2 gives 10 and is booked, a
@@ -272,7 +274,10 @@ namespace SolviTec.Porudzbine
                                         }
                                         catch (DbUpdateConcurrencyException ex_abs)
                                         {
+                                            // The line is reloaded too when another entry
+                                            // conflicted, so the next pass recomputes x from it.
                                             foreach (var entry in ex_abs.Entries) { entry.Reload(); }
+                                            model.Entry(lp.porudzbinaRed).Reload();
                                             r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
                                             if (brokrug-- > 0) { strill = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
@@ -378,7 +383,10 @@ namespace SolviTec.Porudzbine
                         }
                         catch (DbUpdateConcurrencyException ex_abs)
                         {
+                            // Every line is reloaded, since the whole save was refused and the
+                            // retry takes each delta from the database values.
                             foreach (var entry in ex_abs.Entries) { entry.Reload(); }
+                            foreach (LinijaPorudzbineKomplet lpk in allLines) { model.Entry(lpk.porudzbinaRed).Reload(); }
                             if (ccc-- > 0) { rrr = true; } else { throw new Exception("Prilikom pokušaja reseta količina je utvrđeno da su redovi menjani na drugom mestu."); }
                         }
 
@@ -552,8 +560,8 @@ namespace SolviTec.Porudzbine
         }
 
         /// <summary>
-        /// Clears the lines of every loaded order, not only one. The dictionary is set to null, not
-        /// only emptied.
+        /// Clears the lines of every loaded order, not only one. The dictionary is emptied, so a
+        /// later refresh finds no line in it.
         /// </summary>
         void clearLines()
         {
