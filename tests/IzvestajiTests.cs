@@ -136,6 +136,7 @@ namespace MSW.Tests
             Assert.Empty(s);
 
             s.Filter_VrstaModula = M.SVI;
+            s.Filter_VrstaModula = s.Filter_VrstaModula;
             s.Filter_UID = Convert.ToInt16(TestDb.Scalar("SELECT [uID] FROM [dbo].[Korisnici] WHERE [login] = @p0", TestDb.AddWorker(1)));
             s.LoadData();
             Assert.Empty(s);

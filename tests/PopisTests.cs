@@ -235,9 +235,10 @@ namespace MSW.Tests
                 Assert.DoesNotContain(ap.ListaPopisa, p => p.popis.popID == zatvoren.popis.popID);
 
                 int l2 = Linija(pa.popis.popID, art.artID, "B2", 4, st.stnID);
+                int tudja = Linija(novi.popID, art.artID, "A1", 1, st.stnID);
                 TestDb.Scalar("UPDATE PopisiLinijeZadaci SET kolicina = 8 WHERE [popaID] = @p0", l1);
                 var prva = pa.linije.Single(i => i.popaID == l1);
-                ap.syncPopisLinije(new[] { l1, l2 }, null);
+                ap.syncPopisLinije(new[] { l1, l2, tudja }, null);
                 Assert.Equal(2, pa.linije.Count);
                 Assert.Equal(8m, prva.kolicina);
                 var druga = pa.linije.Single(i => i.popaID == l2);

@@ -77,6 +77,8 @@ namespace MSW.Tests
         {
             int[] pa;
             var p = NovaPorudzbina(2, out pa);
+            // C-01's article has lost its address: its line goes to the slot without a prefix.
+            TestDb.Scalar("UPDATE [dbo].[Artikli] SET [adrpolice] = NULL WHERE [artID] = (SELECT [artID] FROM [dbo].[PorudzbineRazmena] WHERE [paID] = @p0)", pa[3]);
             using (var z = new AktivniZadaci())
             {
                 Ucitaj(z, p.pID);

@@ -74,9 +74,9 @@ namespace SolviTec.LogStateReports
 			}
 			set
 			{
-				 // Choosing SVI clears the module filter, so the getter returns null rather than
-				 // SVI afterwards.
-				 _logApModID = (value == DnevnikTipoviModula.TIPOVIMODULA.SVI) ? (short?)null : (short)value;
+				 // Choosing SVI or null clears the module filter, so the getter returns null rather
+				 // than SVI afterwards.
+				 _logApModID = (value == null || value == DnevnikTipoviModula.TIPOVIMODULA.SVI) ? (short?)null : (short)value;
 			}
 		}
 

@@ -285,7 +285,8 @@ namespace SolviTec.Popis
                     foreach (int popaID in popaIDs)
                     {
                         PopisiLinijeZadaci pl = model.PopisiLinijeZadaci.Find(popaID);
-                        if (pl != null)
+                        // Lines of other counts are not the current count's.
+                        if (pl != null && pl.popID == _currentPopis.popis.popID)
                         {
                             model.Entry(pl).Reload();
                             LinijaPopisa l = _currentPopis.linije.Where(i => i.popaID == pl.popaID).FirstOrDefault();

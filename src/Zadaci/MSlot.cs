@@ -151,7 +151,7 @@ namespace SolviTec.Zadaci
                     
                     if (this.PrefiksAdrese != null)
                     {
-                        tmp = tmp.Where(pr => pr.Artikli.adrpolice.StartsWith(this.PrefiksAdrese));
+                        tmp = tmp.Where(pr => pr.Artikli.adrpolice != null && pr.Artikli.adrpolice.StartsWith(this.PrefiksAdrese));
                     }
                     else
                     {
@@ -161,8 +161,9 @@ namespace SolviTec.Zadaci
                             foreach (string prefiks in lsp)
                             {
                                 // Each foreach iteration has its own prefiks variable, so every
-                                // deferred Where keeps its own prefix.
-                                tmp = tmp.Where(pr => !pr.Artikli.adrpolice.StartsWith(prefiks));
+                                // deferred Where keeps its own prefix. A line without an address
+                                // stays here.
+                                tmp = tmp.Where(pr => pr.Artikli.adrpolice == null || !pr.Artikli.adrpolice.StartsWith(prefiks));
                             }
                         }
                     }
