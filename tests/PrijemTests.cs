@@ -311,11 +311,7 @@ namespace MSW.Tests
                 Assert.Equal(1m, Skinuto(pl));
 
                 // Another station changed something else on a1: the retried correction is deducted once.
-                using (MSWEntities drugi = ModelFactory.getMSWModel())
-                {
-                    drugi.PrijemiRazmena.Find(d.a1.praID).odstampano = 1;
-                    drugi.SaveChanges();
-                }
+                TestDb.Scalar("UPDATE [dbo].[PrijemiRazmena] SET [odstampano] = 1 WHERE [praID] = @p0", d.a1.praID);
                 Assert.Equal(Rezultat.statusiRezultata.sveOK, ap.azurirajArtikal(la1, 1).status);
                 Assert.Equal(2m, Primljeno(d.a1));
                 Assert.Equal(2m, Skinuto(pl));
