@@ -17,17 +17,17 @@ namespace SolviTec.AAA
                 if (Preferences.stationGUID != null)
                 {
                     ObjectParameter stanicaID = new ObjectParameter("stnID", typeof(Int16));
-                    ObjectParameter stanicaName = new ObjectParameter("computerName", typeof(String));
+                    ObjectParameter computerName = new ObjectParameter("computerName", typeof(String));
                     ObjectParameter nazivStanice = new ObjectParameter("nazivStanice", typeof(String));
                     ObjectParameter stnactlogID = new ObjectParameter("stnACTlogID", typeof(Int32));
 
                     Guid GUIDstnice = new Guid(Preferences.stationGUID);
 
                     db.AuthStanicu(new Nullable<Guid>(GUIDstnice), new Nullable<Byte>(sttpID),
-                        stanicaID, stanicaName, nazivStanice, stnactlogID);
+                        stanicaID, computerName, nazivStanice, stnactlogID);
 
                     if (stanicaID.Value != System.DBNull.Value && stnactlogID.Value != System.DBNull.Value &&
-                        nazivStanice.Value != System.DBNull.Value && stanicaName.Value != System.DBNull.Value)
+                        nazivStanice.Value != System.DBNull.Value && computerName.Value != System.DBNull.Value)
                     {
                         autStanicu = true;
 
@@ -35,7 +35,7 @@ namespace SolviTec.AAA
 
                         AppCredentials.stationName = (string)nazivStanice.Value;
 
-                        AppCredentials.stationCompName = (string)stanicaName.Value;
+                        AppCredentials.stationCompName = (string)computerName.Value;
 
                         AppCredentials.stnACTlogID = (Int32)stnactlogID.Value;
 
@@ -251,7 +251,7 @@ namespace SolviTec.AAA
                     outOK = true;
                 else
                 {
-                    int? stkLogId = credentials.stmodLogID;
+                    int? stmodLogId = credentials.stmodLogID;
                     short? apTip = credentials.logApModID;
                     int? logId = AppCredentials.stkLogId;
 
@@ -261,7 +261,7 @@ namespace SolviTec.AAA
 
                         try
                         {
-                            db.DeauthModul(stkLogId, logId, apTip, logoutOK);
+                            db.DeauthModul(stmodLogId, logId, apTip, logoutOK);
 
                             if (logoutOK.Value != null && logoutOK.Value != DBNull.Value && ((bool)logoutOK.Value) == true)
                             {
