@@ -45,7 +45,7 @@ namespace SolviTec.DataFactories
 
         public static string composeConSTR(string SQLConstr)
         {
-            String qypeConStr = null;
+            String entityConStr = null;
             EntityConnectionStringBuilder csb = new EntityConnectionStringBuilder();
 
             try
@@ -56,7 +56,7 @@ namespace SolviTec.DataFactories
                     csb.ProviderConnectionString = SQLConstr;
                     csb.Metadata = _EntityMetadata;
 
-                    qypeConStr = csb.ToString();
+                    entityConStr = csb.ToString();
                 }
             }
             catch (Exception e)
@@ -68,7 +68,7 @@ namespace SolviTec.DataFactories
                 csb.Clear();
                 csb = null;
             }
-            return qypeConStr;
+            return entityConStr;
         }
     }
 }
