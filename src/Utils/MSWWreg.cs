@@ -32,7 +32,7 @@ namespace SolviTec.Utils
 		{
 			Guid new_guid = Guid.NewGuid();
 			string gstring = new_guid.ToString();
-			setVauleInRegistry(_reg_guidKeyName, gstring, true);
+			setValueInRegistry(_reg_guidKeyName, gstring, true);
 		}
 
 		private static object getValueFromRegistry(string key, bool globalLevel)
@@ -74,7 +74,7 @@ namespace SolviTec.Utils
 			return ret;
 		}
 
-		private static void setVauleInRegistry(string key, object value, bool globalDomain)
+		private static void setValueInRegistry(string key, object value, bool globalDomain)
 		{
 			// Opening for write under HKLM usually requires administrator rights; failures here
 			// happen outside the try and are not wrapped.
