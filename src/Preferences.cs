@@ -231,21 +231,21 @@ namespace SolviTec
                     System.IO.Directory.CreateDirectory(_docFolder);
                 }
 
-                string lastDir = _docFolder + @"\" + _backupFileName;
-                string lastLog = _docFolder + @"\" + _fileName;
+                string backupFile = _docFolder + @"\" + _backupFileName;
+                string prefFile = _docFolder + @"\" + _fileName;
 
-                if (File.Exists(lastDir))
+                if (File.Exists(backupFile))
                 {
-                    File.Delete(lastDir);
+                    File.Delete(backupFile);
                 }
 
-                if (File.Exists(lastLog))
+                if (File.Exists(prefFile))
                 {
-                    File.Copy(lastLog, lastDir);
-                    File.Delete(lastLog);
+                    File.Copy(prefFile, backupFile);
+                    File.Delete(prefFile);
                 }
 
-                using (FileStream fs = new FileStream(lastLog, FileMode.Create, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(prefFile, FileMode.Create, FileAccess.ReadWrite))
                 {
                     SoapFormatter formatter = new SoapFormatter();
                     formatter.Serialize(fs, cloneMe());
@@ -376,24 +376,24 @@ namespace SolviTec
             {
                 object obj;
 
-                string lastDir = _docFolder + @"\" + _backupFileName;
-                string lastLog = _docFolder + @"\" + _fileName;
+                string backupFile = _docFolder + @"\" + _backupFileName;
+                string prefFile = _docFolder + @"\" + _fileName;
 
                 string stationID = loadGUID();
 
-                if (!File.Exists(lastLog) && File.Exists(lastDir))
+                if (!File.Exists(prefFile) && File.Exists(backupFile))
                 {
                     if (!Directory.Exists(_docFolder))
                     {
                         System.IO.Directory.CreateDirectory(_docFolder);
                     }
 
-                    File.Copy(lastDir, lastLog);
+                    File.Copy(backupFile, prefFile);
                 }
 
-                if (File.Exists(lastLog))
+                if (File.Exists(prefFile))
                 {
-                    using (FileStream fs = new FileStream(lastLog, FileMode.Open, FileAccess.Read))
+                    using (FileStream fs = new FileStream(prefFile, FileMode.Open, FileAccess.Read))
                     {
                         SoapFormatter formatter = new SoapFormatter();
                         obj = formatter.Deserialize(fs);
