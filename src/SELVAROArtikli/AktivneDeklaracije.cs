@@ -234,15 +234,15 @@ namespace SolviTec.SELVAROArtikli
 
             try
             {
-                using (var modelFactory = DataFactories.ModelFactory.getMSWModel())
+                using (var mswModel = DataFactories.ModelFactory.getMSWModel())
                 {
-                    modelFactory.Configuration.AutoDetectChangesEnabled = false;
-                    modelFactory.Configuration.LazyLoadingEnabled = true;
+                    mswModel.Configuration.AutoDetectChangesEnabled = false;
+                    mswModel.Configuration.LazyLoadingEnabled = true;
 
                     // Only artID and kodJID reach the procedure, and only its first row is used.
                     // tipID is never sent; it is copied onto the result as given.
                     SELVARO_P_GetDeklaracijaByArtID_Result deklaracijaData =
-                        modelFactory.SELVARO_P_GetDeklaracijaByArtID(artID, kodJID).FirstOrDefault();
+                        mswModel.SELVARO_P_GetDeklaracijaByArtID(artID, kodJID).FirstOrDefault();
 
                     if (deklaracijaData != null)
                     {
@@ -268,7 +268,7 @@ namespace SolviTec.SELVAROArtikli
                         // lookup evicts it.
                         this.deklaracije.TryAdd(decl.artID, decl);
                     }
-                    modelFactory.Dispose();
+                    mswModel.Dispose();
                 }
             }
             catch (Exception e) { throw e; }

@@ -66,21 +66,21 @@ namespace SolviTec.SELVAROArtikli
                         retVal = new List<DeklaracijaData>();
                         foreach (var a in byArt)
                         {
-                            var kolASP = a.FirstOrDefault();
+                            var prvi = a.FirstOrDefault();
                             // ordinal counts 0, 1, 2 across articles in the order the groups
                             // arrive. odstampana, tipID and kodJID are not filled in on this path.
                             var deklaracija = new DeklaracijaData
                                                   {
-                                                      artID = kolASP.artID,
-                                                      artikal = kolASP.opis,
-                                                      artikalno = kolASP.artikal,
-                                                      barkodstr = kolASP.barkod != null ? kolASP.barkod : null,
-                                                      brojPolice = kolASP.adrpolice,
-                                                      brojPolice2 = kolASP.adrpolice2,
+                                                      artID = prvi.artID,
+                                                      artikal = prvi.opis,
+                                                      artikalno = prvi.artikal,
+                                                      barkodstr = prvi.barkod != null ? prvi.barkod : null,
+                                                      brojPolice = prvi.adrpolice,
+                                                      brojPolice2 = prvi.adrpolice2,
                                                       ordinal = ord++,
-                                                      primena = kolASP.ProizvOpis,
-                                                      proizvodjac = kolASP.nazivDobavljaca,
-                                                      zemlja = kolASP.nazivDrzave
+                                                      primena = prvi.ProizvOpis,
+                                                      proizvodjac = prvi.nazivDobavljaca,
+                                                      zemlja = prvi.nazivDrzave
                                                   };
 
                             retVal.Add(deklaracija);
