@@ -30,9 +30,7 @@ namespace SolviTec.Utils
 		/// </summary>
 		internal static void setNewStationID()
 		{
-			Guid new_guid = Guid.NewGuid();
-			string gstring = new_guid.ToString();
-			setValueInRegistry(_reg_guidKeyName, gstring, true);
+			setValueInRegistry(_reg_guidKeyName, Guid.NewGuid().ToString(), true);
 		}
 
 		private static object getValueFromRegistry(string key, bool globalLevel)
