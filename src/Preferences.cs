@@ -374,7 +374,7 @@ namespace SolviTec
             bool ret = false;
             try
             {
-                object obj;
+                object data;
 
                 string backupFile = _docFolder + @"\" + _backupFileName;
                 string prefFile = _docFolder + @"\" + _fileName;
@@ -396,13 +396,13 @@ namespace SolviTec
                     using (FileStream fs = new FileStream(prefFile, FileMode.Open, FileAccess.Read))
                     {
                         SoapFormatter formatter = new SoapFormatter();
-                        obj = formatter.Deserialize(fs);
+                        data = formatter.Deserialize(fs);
                         fs.Close();
                     }
 
-                    if (obj != null)
+                    if (data != null)
                     {
-                        fillMe((object[,])obj);
+                        fillMe((object[,])data);
 
                         ret = true;
                     }
