@@ -127,10 +127,10 @@ namespace SolviTec.Prijem
                 {
                     if (Paleta == null && postojePalete) return new Rezultat(Rezultat.statusiRezultata.potrebnoAktiviratiPaletu, "Potrebno je aktivirati paletu.");
 
-                    List<PrijemKomplet> tmpAartID = getLinesFormArtNo(artNo);
-                    if (tmpAartID != null && tmpAartID.Count > 0)
+                    List<PrijemKomplet> linije = getLinesFormArtNo(artNo);
+                    if (linije != null && linije.Count > 0)
                     {
-                        return ubaciArtikal(tmpAartID.FirstOrDefault().art.artID, kolicina);
+                        return ubaciArtikal(linije.FirstOrDefault().art.artID, kolicina);
                     }
                     else
                     {
@@ -337,7 +337,7 @@ namespace SolviTec.Prijem
         /// </summary>
         public Rezultat ubaciArtikal(int artID, decimal? kolicina)
         {
-            bool supress = false;
+            bool ponovo = false;
 
             aer.WaitOne();
             try
@@ -381,7 +381,7 @@ namespace SolviTec.Prijem
                                 {
                                     do
                                     {
-                                        supress = false;
+                                        ponovo = false;
                                         // Null only when faktorp is null. In that case the
                                         // capacity test fails and the line counts as overscanned.
                                         decimal? nova = kolicina + prk.prijemRed.primljeno;
@@ -410,7 +410,7 @@ namespace SolviTec.Prijem
                                                 ZavediPromenuVrednostiLinije(prk.prisig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PotvrdaAktivneStavkePrijemaMSW, prk.prijemRed.praID, nova.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA, Paleta?.plID);
                                                 ret = new Rezultat(Rezultat.statusiRezultata.sveOK, "Operacija OK.", prk) { kolicina = kolicina, overrideFaktoraPorudzbine = factor_overrided };
                                                 // Inside the do-while, continue jumps to the
-                                                // condition. With supress false, this leaves the
+                                                // condition. With ponovo false, this leaves the
                                                 // retry loop with the success result.
                                                 continue;
                                             }
@@ -425,11 +425,11 @@ namespace SolviTec.Prijem
                                                 // result stands and the next line is tried.
                                                 if (PrimljenoPokusaja-- > 0)
                                                 {
-                                                    supress = true;
+                                                    ponovo = true;
 
                                                 }
                                                 // Retries the same line with the reloaded primljeno
-                                                // when supress was set.
+                                                // when ponovo was set.
                                                 continue;
                                             }
 
@@ -441,7 +441,7 @@ namespace SolviTec.Prijem
 
 
 
-                                    } while (supress);
+                                    } while (ponovo);
 
                                 }
 
@@ -613,7 +613,7 @@ namespace SolviTec.Prijem
             aer.WaitOne();
             try
             {
-                bool supress = false;
+                bool ponovo = false;
                 int logoutPrisutpaPokusaja = 3;
                 ObjectParameter logoutOK = new ObjectParameter("logoutOK", typeof(bool));
                 ObjectParameter dokID = new ObjectParameter("dokID", typeof(int));
@@ -622,7 +622,7 @@ namespace SolviTec.Prijem
 
                     do
                     {
-                        supress = false;
+                        ponovo = false;
                         // Run on every attempt, including retries after a conflict.
                         cancelChanges();
                         foreach (PrijemiSignalling pri in prijemi.Values)
@@ -649,12 +649,12 @@ namespace SolviTec.Prijem
 
                             if (logoutPrisutpaPokusaja-- > 0)
                             {
-                                supress = true;
+                                ponovo = true;
                             }
                             else throw;
 
                         }
-                    } while (supress);
+                    } while (ponovo);
                 }
             }
             catch (Exception ex)
@@ -765,11 +765,11 @@ namespace SolviTec.Prijem
                         throw new Exception("Postoje duplikati prijema za listu '" + brojIsporukeDobavljaca + "'\n\r Lista spornih dokumenata:\n\r" + greska);
                     }
 
-                    bool supress = false;
+                    bool ponovo = false;
                     int syncPrisutpaPokusaja = 3;
                     do
                     {
-                        supress = false;
+                        ponovo = false;
 
                         // Enumerating the query on each attempt re-reads the receipts after a
                         // conflict reload.
@@ -822,12 +822,12 @@ namespace SolviTec.Prijem
                             }
                             if (syncPrisutpaPokusaja-- > 0)
                             {
-                                supress = true;
+                                ponovo = true;
                             }
                             else throw;
 
                         }
-                    } while (supress);
+                    } while (ponovo);
 
 
                 }
@@ -871,7 +871,7 @@ namespace SolviTec.Prijem
         public void closeOrders()
         {
             aer.WaitOne();
-            bool supress = false;
+            bool ponovo = false;
             int logoutPrisutpaPokusaja = 3;
             ObjectParameter logoutOK = new ObjectParameter("logoutOK", typeof(bool));
             ObjectParameter dokID = new ObjectParameter("dokID", typeof(int));
@@ -882,7 +882,7 @@ namespace SolviTec.Prijem
                     List<PrijemiSignalling> suspendovani = new List<PrijemiSignalling>();
                     do
                     {
-                        supress = false;
+                        ponovo = false;
                         cancelChanges();
                         // The dictionary is drained as it is processed, so a retry after a
                         // conflict suspends again only the receipts that the reload set back to 2,
@@ -915,12 +915,12 @@ namespace SolviTec.Prijem
                             }
                             if (logoutPrisutpaPokusaja-- > 0)
                             {
-                                supress = true;
+                                ponovo = true;
                             }
                             else throw;
 
                         }
-                    } while (supress);
+                    } while (ponovo);
                 }
                 if (Paleta != null)
                 {
@@ -1008,16 +1008,16 @@ namespace SolviTec.Prijem
                 }
             }
         }
-        bool disposing = false;
+        bool disposed = false;
         /// <summary>
         /// The flag keeps a second call from suspending the receipts again or disposing the context
         /// and event twice.
         /// </summary>
         public void Dispose()
         {
-            if (!disposing)
+            if (!disposed)
             {
-                disposing = true;
+                disposed = true;
                 if (prijemi != null)
                 {
                     closeOrders();
