@@ -580,7 +580,7 @@ namespace SolviTec.Prijem
                 List<string> brispdob = getAktivneBrojeveIsporukeDob();
                 if (brispdob != null && brispdob.Count > 0)
                 {
-                    var viewPrij = model.MSW_VW_PrijemiKomplet.Where(prik => prik.stID >= 1 && prik.stID < 4 && brispdob.Contains(prik.brojIsporukeDob) && prik.nedostaje > 0);
+                    var viewPrij = model.MSW_VW_PrijemiKomplet.Where(prik => prik.stID >= (byte)StatusiEnum.ESTATPRI.Nov && prik.stID < (byte)StatusiEnum.ESTATPRI.Zatvoren && brispdob.Contains(prik.brojIsporukeDob) && prik.nedostaje > 0);
                     if (viewPrij.Any())
                     {
                         ret = viewPrij.ToList();
@@ -627,8 +627,8 @@ namespace SolviTec.Prijem
                         cancelChanges();
                         foreach (PrijemiSignalling pri in prijemi.Values)
                         {
-                            if (pri.stID < 4)
-                                pri.stID = 4;
+                            if (pri.stID < (byte)StatusiEnum.ESTATPRI.Zatvoren)
+                                pri.stID = (byte)StatusiEnum.ESTATPRI.Zatvoren;
                         }
 
                         try
@@ -682,8 +682,8 @@ namespace SolviTec.Prijem
                 var qryPritmID = model.PrijemiHederi.Where
                     (
                     hdr => hdr.brojIsporukeDob == brojIsporukeDob
-                    && hdr.PrijemiSignalling.stID >= 1
-                    && hdr.PrijemiSignalling.stID < 4
+                    && hdr.PrijemiSignalling.stID >= (byte)StatusiEnum.ESTATPRI.Nov
+                    && hdr.PrijemiSignalling.stID < (byte)StatusiEnum.ESTATPRI.Zatvoren
                     ).OrderBy(hdr => hdr.PrijemiSignalling.tzapoceto).Select(hdr => hdr.prID);
                 if (qryPritmID.Any())
                 {
@@ -724,7 +724,7 @@ namespace SolviTec.Prijem
                     var qd =
                     from pr in model.PrijemiSignalling
                     join ph in model.PrijemiHederi on pr.prID equals ph.prID
-                    where pr.stID < 4 && ph.brojIsporukeDob == brojIsporukeDobavljaca
+                    where pr.stID < (byte)StatusiEnum.ESTATPRI.Zatvoren && ph.brojIsporukeDob == brojIsporukeDobavljaca
                     group pr by pr.brojPrijema into grp
                     where grp.Count() > 1
                     select new
@@ -738,7 +738,7 @@ namespace SolviTec.Prijem
                     // A left join with PrijemiLocks that projects back to the receipt. A receipt
                     // appears once per lock row, or once when it has none; the loop below takes
                     // each receipt once.
-                    var qry = model.PrijemiSignalling.Where(ord => ord.PrijemiHederi.brojIsporukeDob == brojIsporukeDobavljaca && ord.stID >= 1 && ord.stID < 4).
+                    var qry = model.PrijemiSignalling.Where(ord => ord.PrijemiHederi.brojIsporukeDob == brojIsporukeDobavljaca && ord.stID >= (byte)StatusiEnum.ESTATPRI.Nov && ord.stID < (byte)StatusiEnum.ESTATPRI.Zatvoren).
                             GroupJoin(model.PrijemiLocks, //kolekcija koja se spaja 
                             ord => ord.prID, //ključ glavne tabele
                             stat => stat.prID, //ključ spajane tabele
@@ -777,7 +777,7 @@ namespace SolviTec.Prijem
                         {
                             ObjectParameter dokLogIDRetVal = new ObjectParameter("dokLogID", typeof(int));
 
-                            tmpPripon.stID = 2;
+                            tmpPripon.stID = (byte)StatusiEnum.ESTATPRI.Aktivan;
                             model.MSW_P_ZavediPristupDokumentuAktivaciju(AAA.Authorization.credentials.stmodLogID, tmpPripon.prID, dokLogIDRetVal);
                             if (dokLogIDRetVal.Value != DBNull.Value)
                             {
@@ -887,14 +887,14 @@ namespace SolviTec.Prijem
                         // The dictionary is drained as it is processed, so a retry after a
                         // conflict suspends again only the receipts that the reload set back to 2,
                         // and logs nothing twice.
-                        foreach (PrijemiSignalling sus in suspendovani.Where(i => i.stID == 2)) sus.stID = 3;
+                        foreach (PrijemiSignalling sus in suspendovani.Where(i => i.stID == (byte)StatusiEnum.ESTATPRI.Aktivan)) sus.stID = (byte)StatusiEnum.ESTATPRI.Suspendovan;
                         while (prijemi.Values.Count > 0)
                         {
                             int curKey = prijemi.Keys.FirstOrDefault();
                             PrijemiSignalling tmpPri = prijemi[curKey];
-                            if (tmpPri.stID == 2)
+                            if (tmpPri.stID == (byte)StatusiEnum.ESTATPRI.Aktivan)
                             {
-                                tmpPri.stID = 3;
+                                tmpPri.stID = (byte)StatusiEnum.ESTATPRI.Suspendovan;
                                 model.MSW_P_ZavediPristupDokumentuSuspenziju(tmpPri.dokLogID, logoutOK, dokID);
                                 suspendovani.Add(tmpPri);
                             }
