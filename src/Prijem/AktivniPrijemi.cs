@@ -281,7 +281,7 @@ namespace SolviTec.Prijem
 
             try
             {
-                if (PaleteArtikli.ContainsKey(prk.art.artID) == true)
+                if (PaleteArtikli.ContainsKey(prk.art.artID))
                 {
 
                     PaleteArtikli pritm = PaleteArtikli[prk.art.artID];
