@@ -135,25 +135,25 @@ namespace SolviTec.CrossReference
                         cmd.Connection = cnx;
                         cmd.CommandType = CommandType.StoredProcedure;
 
-                        SqlParameter parambar = new SqlParameter("barkod", barkod);
-                        SqlParameter parambID = new SqlParameter("barkodID", SqlDbType.Int);
-                        SqlParameter paramid = new SqlParameter("artID", SqlDbType.Int);
-                        SqlParameter parammID = new SqlParameter("jmID", SqlDbType.SmallInt);
+                        SqlParameter paramBarkod = new SqlParameter("barkod", barkod);
+                        SqlParameter paramBarkodID = new SqlParameter("barkodID", SqlDbType.Int);
+                        SqlParameter paramArtID = new SqlParameter("artID", SqlDbType.Int);
+                        SqlParameter paramJmID = new SqlParameter("jmID", SqlDbType.SmallInt);
 
-                        parambID.Direction = ParameterDirection.Output;
-                        paramid.Direction = ParameterDirection.Output;
-                        parammID.Direction = ParameterDirection.Output;
+                        paramBarkodID.Direction = ParameterDirection.Output;
+                        paramArtID.Direction = ParameterDirection.Output;
+                        paramJmID.Direction = ParameterDirection.Output;
 
-                        cmd.Parameters.Add(parambar);
-                        cmd.Parameters.Add(parambID);
-                        cmd.Parameters.Add(paramid);
-                        cmd.Parameters.Add(parammID);
+                        cmd.Parameters.Add(paramBarkod);
+                        cmd.Parameters.Add(paramBarkodID);
+                        cmd.Parameters.Add(paramArtID);
+                        cmd.Parameters.Add(paramJmID);
 
                         cmd.ExecuteNonQuery();
 
-                        if (paramid.Value != System.DBNull.Value)
+                        if (paramArtID.Value != System.DBNull.Value)
                         {
-                            barref = new BarcodeCrossRef() { artID = (int)paramid.Value, barkodID = (int)parambID.Value, jmID = (short)parammID.Value };
+                            barref = new BarcodeCrossRef() { artID = (int)paramArtID.Value, barkodID = (int)paramBarkodID.Value, jmID = (short)paramJmID.Value };
                             barref.barkod = barkod;
                             barref.gotBarkod = true;
                         }
@@ -187,9 +187,9 @@ namespace SolviTec.CrossReference
                             cmd.Connection = cnx;
                             cmd.CommandType = CommandType.StoredProcedure;
 
-                            SqlParameter paramid = new SqlParameter("artID", artID);
+                            SqlParameter paramArtID = new SqlParameter("artID", artID);
 
-                            cmd.Parameters.Add(paramid);
+                            cmd.Parameters.Add(paramArtID);
 
                             using (SqlDataReader reader = cmd.ExecuteReader())
                             {
