@@ -23,9 +23,9 @@ namespace SolviTec.CrossReference
                     ctx.Configuration.AutoDetectChangesEnabled = false;
                     ctx.Configuration.LazyLoadingEnabled = true;
 
-                    var barkody = from por in ctx.PrijemiRazmena
-                                  where prIDs.Contains(por.prID)
-                                  join bkod in ctx.BarKodovi on por.artID equals bkod.artID
+                    var barkody = from pra in ctx.PrijemiRazmena
+                                  where prIDs.Contains(pra.prID)
+                                  join bkod in ctx.BarKodovi on pra.artID equals bkod.artID
                                   select bkod;
                     foreach (var bar in barkody)
                     {
