@@ -459,7 +459,7 @@ namespace SolviTec
 
         protected static string getGUID()
         {
-            return MSWWreg.getStaionID();
+            return MSWWreg.getStationID();
         }
 
         public static string generateAndSaveNewGUID()
@@ -468,7 +468,7 @@ namespace SolviTec
             // The cached ID is dropped, so stationGUID reads the new one.
             _stationGUID = null;
 
-            return MSWWreg.getStaionID();
+            return MSWWreg.getStationID();
         }
 
         private static object[,] cloneMe()

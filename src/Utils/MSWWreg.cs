@@ -15,7 +15,7 @@ namespace SolviTec.Utils
 		/// <summary>
 		/// Returns null when the key or value does not exist yet.
 		/// </summary>
-		internal static string getStaionID()
+		internal static string getStationID()
 		{
 			object ret = getValueFromRegistry(_reg_guidKeyName, true);
 			if (ret == null)
