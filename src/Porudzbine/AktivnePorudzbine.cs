@@ -151,7 +151,7 @@ namespace SolviTec.Porudzbine
         public Rezultat skiniArtikal(int artID, decimal? kolicina, short? korpaID)
         {
             Rezultat r = null;
-            bool defaultKolicina = kolicina != null;
+            bool zadataKolicina = kolicina != null;
 
             aer.WaitOne();
             try
@@ -176,7 +176,7 @@ namespace SolviTec.Porudzbine
                         }
 
                         int brokrug = 5;
-                        bool strill = false;
+                        bool ponovi = false;
 
                         foreach (var lp in porLines)
                         {
@@ -185,11 +185,11 @@ namespace SolviTec.Porudzbine
                             brokrug = 5;
                             do
                             {
-                                strill = false;
+                                ponovi = false;
 
                                 // A null quantity means one unit of the article's faktorp. After
                                 // the first pass kolicina is no longer null, so later lines and
-                                // retries reuse that value; defaultKolicina keeps telling whether
+                                // retries reuse that value; zadataKolicina keeps telling whether
                                 // the caller gave it.
                                 if (kolicina == null) { kolicina = lp.artikal.faktorp; };
                                 // An article without faktorp gives no quantity, as in receiving.
@@ -198,8 +198,8 @@ namespace SolviTec.Porudzbine
                                 // The new separated total must not exceed trazeno. Example:
                                 // trazeno 10, odvojeno 8: a scan of 2 gives 10 and is booked, a
                                 // scan of 3 gives 11 and goes to the overflow branch.
-                                decimal? x = kolicina + lp.porudzbinaRed.odvojeno;
-                                if (lp.porudzbinaRed.trazeno >= x)
+                                decimal? novoOdvojeno = kolicina + lp.porudzbinaRed.odvojeno;
+                                if (lp.porudzbinaRed.trazeno >= novoOdvojeno)
                                 {
                                     if (korpaID != null)
                                     {
@@ -214,7 +214,7 @@ namespace SolviTec.Porudzbine
                                         }
                                         else
                                         {
-                                            lp.porudzbinaRed.odvojeno = x.Value;
+                                            lp.porudzbinaRed.odvojeno = novoOdvojeno.Value;
                                             lp.porudzbinaRed.tlastchange = DateTime.Now;
 
                                             // The line and basket changes are saved in the same
@@ -229,21 +229,21 @@ namespace SolviTec.Porudzbine
                                                 // the log never records a change that was not
                                                 // stored. The returned log id links the basket entry
                                                 // to this line entry.
-                                                var redmodLogID = ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, x.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE);
-                                                ZavediPromenuStanjaKorpe(redmodLogID, korpaID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, x.Value, kolicina);
+                                                var redmodLogID = ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, novoOdvojeno.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE);
+                                                ZavediPromenuStanjaKorpe(redmodLogID, korpaID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, novoOdvojeno.Value, kolicina);
 
                                                 r = new Rezultat(Rezultat.statusiRezultata.sveOK, "Operacija OK.", lp);
                                                 r.kolicina = kolicina;
-                                                r.overrideFaktoraPorudzbine = defaultKolicina;
+                                                r.overrideFaktoraPorudzbine = zadataKolicina;
 
-                                                // Leaves the retry loop. strill stays false, so the
+                                                // Leaves the retry loop. ponovi stays false, so the
                                                 // line loop also stops on the sveOK check below.
                                                 break;
                                             }
                                             catch (DbUpdateConcurrencyException ex_abs)
                                             {
                                                 // Reloading the line and the basket, whichever of
-                                                // them conflicted, makes the next pass recompute x
+                                                // them conflicted, makes the next pass recompute novoOdvojeno
                                                 // and the free amount from current database values.
                                                 foreach (var entry in ex_abs.Entries) { entry.Reload(); }
                                                 model.Entry(pk).Reload();
@@ -253,34 +253,34 @@ namespace SolviTec.Porudzbine
                                                 // The post-decrement allows retries while the
                                                 // counter is 1 to 5, which is 5 retries. The sixth
                                                 // conflict throws.
-                                                if (brokrug-- > 0) { strill = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
+                                                if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        lp.porudzbinaRed.odvojeno = x.Value;
+                                        lp.porudzbinaRed.odvojeno = novoOdvojeno.Value;
                                         lp.porudzbinaRed.tlastchange = DateTime.Now;
 
                                         try
                                         {
                                             model.SaveChanges();
-                                            ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, x.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE);
+                                            ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, novoOdvojeno.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE);
 
                                             r = new Rezultat(Rezultat.statusiRezultata.sveOK, "Operacija OK.", lp);
                                             r.kolicina = kolicina;
-                                            r.overrideFaktoraPorudzbine = defaultKolicina;
+                                            r.overrideFaktoraPorudzbine = zadataKolicina;
                                             break;
                                         }
                                         catch (DbUpdateConcurrencyException ex_abs)
                                         {
                                             // The line is reloaded too when another entry
-                                            // conflicted, so the next pass recomputes x from it.
+                                            // conflicted, so the next pass recomputes novoOdvojeno from it.
                                             foreach (var entry in ex_abs.Entries) { entry.Reload(); }
                                             model.Entry(lp.porudzbinaRed).Reload();
                                             r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
-                                            if (brokrug-- > 0) { strill = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
+                                            if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
                                         }
                                     }
 
@@ -290,11 +290,11 @@ namespace SolviTec.Porudzbine
                                     // An overflow is logged with the PREKORACENJE error type and
                                     // nothing is saved. The loop then tries the next line with the
                                     // same article.
-                                    ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, x.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.PREKORACENJE);
+                                    ZavediPromenuVrednostiLinije(lp.porudzbinaSig.dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI.PROMENAVREDNOSTI, lp.porudzbinaRed.paID, novoOdvojeno.Value, kolicina, DnevnikTipoviGresaka.TIPGRESKE.PREKORACENJE);
                                     r = new Rezultat(Rezultat.statusiRezultata.previseArtikala, "Previše skenirano.", lp);
                                 }
 
-                            } while (strill);
+                            } while (ponovi);
 
                             // Stops at the first line that accepted the scan. Otherwise r keeps
                             // the result of the last line that was tried.
@@ -332,9 +332,9 @@ namespace SolviTec.Porudzbine
         public int? ZavediPromenuVrednostiLinije(int? dokLogID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI tipAktivnosti, int? paID, decimal? vrednost, decimal? deltavrednost, DnevnikTipoviGresaka.TIPGRESKE tipgreske)
         {
             var redmodLogID = new ObjectParameter("redmodLogID", typeof(int));
-            short? gresknaJd = null;
-            if (tipgreske != DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE) { gresknaJd = (short)tipgreske; }
-            model.SELVARO_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, paID, vrednost, deltavrednost, null, null, gresknaJd, redmodLogID);
+            short? tipGreskeID = null;
+            if (tipgreske != DnevnikTipoviGresaka.TIPGRESKE.NEMAGRESKE) { tipGreskeID = (short)tipgreske; }
+            model.SELVARO_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, paID, vrednost, deltavrednost, null, null, tipGreskeID, redmodLogID);
 
             if (redmodLogID.Value == DBNull.Value) { return null; } else { return (int?)redmodLogID.Value; }
             
@@ -353,12 +353,12 @@ namespace SolviTec.Porudzbine
                 if (porudzbine != null && allLines != null)
                 {
 
-                    bool rrr = false;
-                    int ccc = 3;
+                    bool ponovi = false;
+                    int brokrug = 3;
 
                     do
                     {
-                        rrr = false;
+                        ponovi = false;
 
                         foreach (LinijaPorudzbineKomplet lpk in allLines)
                         {
@@ -387,10 +387,10 @@ namespace SolviTec.Porudzbine
                             // retry takes each delta from the database values.
                             foreach (var entry in ex_abs.Entries) { entry.Reload(); }
                             foreach (LinijaPorudzbineKomplet lpk in allLines) { model.Entry(lpk.porudzbinaRed).Reload(); }
-                            if (ccc-- > 0) { rrr = true; } else { throw new Exception("Prilikom pokušaja reseta količina je utvrđeno da su redovi menjani na drugom mestu."); }
+                            if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Prilikom pokušaja reseta količina je utvrđeno da su redovi menjani na drugom mestu."); }
                         }
 
-                    } while (rrr);
+                    } while (ponovi);
                 }
             }
             catch (Exception ex) { throw ex; }
@@ -669,11 +669,11 @@ namespace SolviTec.Porudzbine
                 if (vwlst.Any())
                 {
                     plist = new List<List<SELVARO_VW_PorudzbineKomplet>>();
-                    foreach (var kvp in vwlst)
+                    foreach (var grupa in vwlst)
                     {
-                        if (kvp.Count() > 0)
+                        if (grupa.Count() > 0)
                         {
-                            var lst = kvp.ToList();
+                            var lst = grupa.ToList();
                             if (lst != null) { plist.Add(lst); }
                         }
                     }
@@ -748,9 +748,9 @@ namespace SolviTec.Porudzbine
                 if (vwlst.Any())
                 {
                     plist = new List<List<SELVARO_VW_PorudzbineKomplet>>();
-                    foreach (var kvp in vwlst.GroupBy(i => i.pID))
+                    foreach (var grupa in vwlst.GroupBy(i => i.pID))
                     {
-                        plist.Add(kvp.ToList());
+                        plist.Add(grupa.ToList());
                     }
                     return plist;
                 }
@@ -826,7 +826,7 @@ namespace SolviTec.Porudzbine
         /// </summary>
         public decimal? pribaviPikirano(int paID)
         {
-            decimal? ddd = null;
+            decimal? ret = null;
 
             try
             {
@@ -838,12 +838,12 @@ namespace SolviTec.Porudzbine
                         .GroupBy(pk => pk.paID)
                         .Select(grp => grp.Sum(i => i.pikirano));
 
-                    ddd = data.FirstOrDefault();
+                    ret = data.FirstOrDefault();
                 }
             }
             catch(Exception ex){ throw new Exception("Došlo je do problema prilikom pribavljanja stanja pikova. \n\r" + ex.Message, ex); }
 
-            return ddd;
+            return ret;
         }
 
         /// <summary>
@@ -1013,20 +1013,20 @@ namespace SolviTec.Porudzbine
                     sqlcmd2.CommandType = CommandType.StoredProcedure;
                     sqlcmd2.CommandText = "SELVARO_P_GetKorpeVersionByPaID";
 
-                    var lparm2 = new SqlParameter("paID", pkom.porudzbinaRed.paID);
-                    var lparm3 = new SqlParameter("PKversion", SqlDbType.Timestamp);
-                    var lparm4 = new SqlParameter("PLineCount", SqlDbType.Int);
-                    lparm3.Direction = ParameterDirection.Output;
-                    lparm4.Direction = ParameterDirection.Output;
+                    var parPaID = new SqlParameter("paID", pkom.porudzbinaRed.paID);
+                    var parVersion = new SqlParameter("PKversion", SqlDbType.Timestamp);
+                    var parLineCount = new SqlParameter("PLineCount", SqlDbType.Int);
+                    parVersion.Direction = ParameterDirection.Output;
+                    parLineCount.Direction = ParameterDirection.Output;
 
-                    sqlcmd2.Parameters.Add(lparm2);
-                    sqlcmd2.Parameters.Add(lparm3);
-                    sqlcmd2.Parameters.Add(lparm4);
+                    sqlcmd2.Parameters.Add(parPaID);
+                    sqlcmd2.Parameters.Add(parVersion);
+                    sqlcmd2.Parameters.Add(parLineCount);
 
                     sqlcmd2.ExecuteNonQuery();
 
-                    rbytevalRS = (SQLRowVersion)(lparm3.Value != DBNull.Value ? (byte[])lparm3.Value : null);
-                    linijaKorpaRSCount = lparm4.Value != null ? (int)lparm4.Value : 0;
+                    rbytevalRS = (SQLRowVersion)(parVersion.Value != DBNull.Value ? (byte[])parVersion.Value : null);
+                    linijaKorpaRSCount = parLineCount.Value != null ? (int)parLineCount.Value : 0;
                 }
 
                 if (linijaKorpaRSCount != linijaKorpaCount || rbytevalRS != rbytevalCache)
@@ -1037,8 +1037,8 @@ namespace SolviTec.Porudzbine
                         sqlcmd2.CommandType = CommandType.StoredProcedure;
                         sqlcmd2.CommandText = "SELVARO_P_GetPorudzbineZadatkeLinijeKorpeByPaID";
 
-                        var lparm = new SqlParameter("paID", pkom.porudzbinaRed.paID);
-                        sqlcmd2.Parameters.Add(lparm);
+                        var parPaID = new SqlParameter("paID", pkom.porudzbinaRed.paID);
+                        sqlcmd2.Parameters.Add(parPaID);
 
                         using (SqlDataReader reader2 = sqlcmd2.ExecuteReader())
                         {
@@ -1110,10 +1110,10 @@ namespace SolviTec.Porudzbine
             {
                 if (allLines != null)
                 {
-                    var llll = allLines.Where(pk => pk.porudzbinaRed.paID == paID);
-                    if (llll.Any())
+                    var linije = allLines.Where(pk => pk.porudzbinaRed.paID == paID);
+                    if (linije.Any())
                     {
-                        var korpe = llll.FirstOrDefault().PZKorpe;
+                        var korpe = linije.FirstOrDefault().PZKorpe;
                         var korpa = korpe.Where(i => i.kpID == _korpaID).FirstOrDefault();
                         if (korpa != null)
                         {
@@ -1152,13 +1152,13 @@ namespace SolviTec.Porudzbine
                 {
                     var pids = porudzbine.Keys.ToArray();
 
-                    var llll = allLines.Where(pk => pids.Contains(pk.porudzbinaSig.pID));
-                    if (llll.Any())
+                    var linije = allLines.Where(pk => pids.Contains(pk.porudzbinaSig.pID));
+                    if (linije.Any())
                     {
-                        foreach (var r in llll)
+                        foreach (var linija in linije)
                         {
-                            var korpa = r.PZKorpe.Where(i => i.kpID == korpaID).FirstOrDefault();
-                            if (korpa != null) { r.PZKorpe.Remove(korpa); model.PorudzbineZadaciLinijeKorpe.Remove(korpa); }
+                            var korpa = linija.PZKorpe.Where(i => i.kpID == korpaID).FirstOrDefault();
+                            if (korpa != null) { linija.PZKorpe.Remove(korpa); model.PorudzbineZadaciLinijeKorpe.Remove(korpa); }
                         }
                         model.SaveChanges();
                     }
