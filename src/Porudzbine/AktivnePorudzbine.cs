@@ -1003,7 +1003,7 @@ namespace SolviTec.Porudzbine
                 {
                     // The smallest cached version is compared with the version the procedure
                     // returns.
-                    rbytevalCache = (SQLRowVersion)pkom.PZKorpe.Select(i => (SQLRowVersion)i.version).ToList().Min().bytevalue;
+                    rbytevalCache = pkom.PZKorpe.Select(i => (SQLRowVersion)i.version).ToList().Min().bytevalue;
                     linijaKorpaCount = pkom.PZKorpe.Count();
                 }
 
@@ -1025,7 +1025,7 @@ namespace SolviTec.Porudzbine
 
                     sqlcmd2.ExecuteNonQuery();
 
-                    rbytevalRS = (SQLRowVersion)(parVersion.Value != DBNull.Value ? (byte[])parVersion.Value : null);
+                    rbytevalRS = parVersion.Value != DBNull.Value ? (byte[])parVersion.Value : null;
                     linijaKorpaRSCount = parLineCount.Value != null ? (int)parLineCount.Value : 0;
                 }
 
