@@ -317,11 +317,10 @@ namespace SolviTec.Porudzbine
         /// </summary>
         public int? ZavediPromenuStanjaKorpe(int? redmodLogID, short? korpaID, DnevnikTipoviAktivnosti.TIPAKTIVNOSTI tipAktivnosti, int? paID, decimal? vrednost, decimal? deltavrednost)
         {
-            int? ret = null;
             var korpalogID = new ObjectParameter("korpaLogID", typeof(int));
             model.SELVARO_P_ZavediPromenuKorpeKolicine(redmodLogID, paID, korpaID, (short)tipAktivnosti, null, vrednost, deltavrednost, korpalogID);
 
-            return ret;
+            return null;
         }
 
         /// <summary>
@@ -480,7 +479,6 @@ namespace SolviTec.Porudzbine
         public int? zakljuciListu(int listID)
         {
             aer.WaitOne();
-            int? ret = null;
             try
             {
 
@@ -512,7 +510,7 @@ namespace SolviTec.Porudzbine
                 else { aer.Set(); }
             }
             catch (Exception ex) { aer.Set(); throw ex; }
-            return ret;
+            return null;
         }
 
         /// <summary>
