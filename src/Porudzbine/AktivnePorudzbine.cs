@@ -191,7 +191,7 @@ namespace SolviTec.Porudzbine
                                 // the first pass kolicina is no longer null, so later lines and
                                 // retries reuse that value; zadataKolicina keeps telling whether
                                 // the caller gave it.
-                                if (kolicina == null) { kolicina = lp.artikal.faktorp; };
+                                if (kolicina == null) { kolicina = lp.artikal.faktorp; }
                                 // An article without faktorp gives no quantity, as in receiving.
                                 if (kolicina == null) { r = new Rezultat(Rezultat.statusiRezultata.nemoguceOduzeti, "Količina nije mogla biti utvrđena.", lp); break; }
 
