@@ -490,7 +490,7 @@ namespace SolviTec.Porudzbine
                     PorudzbineSignalling ps = porudzbine[listID];
                     // Status 4 is outside the 1 to 3 range that pribaviListuAktivnihPorudzbina
                     // treats as active, so the order no longer shows up there.
-                    ps.stID = 4;
+                    ps.stID = (byte)StatusiEnum.ESTATPOR.Zatvoren;
                     try
                     {
                         model.SaveChanges();
