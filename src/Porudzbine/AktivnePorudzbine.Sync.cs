@@ -23,7 +23,7 @@ namespace SolviTec.Porudzbine
                 if (keys != null && keys.Length > 0)
                 {
                     List<PorudzbineSignalling> nove = model.PorudzbineSignalling
-                        .Where(ps => keys.Contains(ps.brojPorudzbine) && ps.stID >= 1 && ps.stID < 4)
+                        .Where(ps => keys.Contains(ps.brojPorudzbine) && ps.stID >= (byte)StatusiEnum.ESTATPOR.Nov && ps.stID < (byte)StatusiEnum.ESTATPOR.Zatvoren)
                         .ToList();
 
                     foreach (PorudzbineSignalling ps in nove)

@@ -176,7 +176,7 @@ namespace SolviTec.Porudzbine
                         }
 
                         int brokrug = 5;
-                        bool ponovi = false;
+                        bool ponovo = false;
 
                         foreach (var lp in porLines)
                         {
@@ -185,7 +185,7 @@ namespace SolviTec.Porudzbine
                             brokrug = 5;
                             do
                             {
-                                ponovi = false;
+                                ponovo = false;
 
                                 // A null quantity means one unit of the article's faktorp. After
                                 // the first pass kolicina is no longer null, so later lines and
@@ -236,7 +236,7 @@ namespace SolviTec.Porudzbine
                                                 r.kolicina = kolicina;
                                                 r.overrideFaktoraPorudzbine = zadataKolicina;
 
-                                                // Leaves the retry loop. ponovi stays false, so the
+                                                // Leaves the retry loop. ponovo stays false, so the
                                                 // line loop also stops on the sveOK check below.
                                                 break;
                                             }
@@ -253,7 +253,7 @@ namespace SolviTec.Porudzbine
                                                 // The post-decrement allows retries while the
                                                 // counter is 1 to 5, which is 5 retries. The sixth
                                                 // conflict throws.
-                                                if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
+                                                if (brokrug-- > 0) { ponovo = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
                                             }
                                         }
                                     }
@@ -280,7 +280,7 @@ namespace SolviTec.Porudzbine
                                             model.Entry(lp.porudzbinaRed).Reload();
                                             r = new Rezultat(Rezultat.statusiRezultata.nemaPodataka, "Linija porudžbine je nepredviđeno izmenjena na drugom mestu.", lp);
 
-                                            if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
+                                            if (brokrug-- > 0) { ponovo = true; } else { throw new Exception("Linija porudžbine je nepredviđeno izmenjena na drugom mestu."); }
                                         }
                                     }
 
@@ -294,7 +294,7 @@ namespace SolviTec.Porudzbine
                                     r = new Rezultat(Rezultat.statusiRezultata.previseArtikala, "Previše skenirano.", lp);
                                 }
 
-                            } while (ponovi);
+                            } while (ponovo);
 
                             // Stops at the first line that accepted the scan. Otherwise r keeps
                             // the result of the last line that was tried.
@@ -352,12 +352,12 @@ namespace SolviTec.Porudzbine
                 if (porudzbine != null && allLines != null)
                 {
 
-                    bool ponovi = false;
+                    bool ponovo = false;
                     int brokrug = 3;
 
                     do
                     {
-                        ponovi = false;
+                        ponovo = false;
 
                         foreach (LinijaPorudzbineKomplet lpk in allLines)
                         {
@@ -386,10 +386,10 @@ namespace SolviTec.Porudzbine
                             // retry takes each delta from the database values.
                             foreach (var entry in ex_abs.Entries) { entry.Reload(); }
                             foreach (LinijaPorudzbineKomplet lpk in allLines) { model.Entry(lpk.porudzbinaRed).Reload(); }
-                            if (brokrug-- > 0) { ponovi = true; } else { throw new Exception("Prilikom pokušaja reseta količina je utvrđeno da su redovi menjani na drugom mestu."); }
+                            if (brokrug-- > 0) { ponovo = true; } else { throw new Exception("Prilikom pokušaja reseta količina je utvrđeno da su redovi menjani na drugom mestu."); }
                         }
 
-                    } while (ponovi);
+                    } while (ponovo);
                 }
             }
             catch (Exception ex) { throw ex; }
@@ -546,7 +546,7 @@ namespace SolviTec.Porudzbine
                 plist = model
                     .PorudzbineSignalling
                     .Where(pr => pr.PorudzbineRazmena.Any(i=>i.trazeno > 0))
-                    .Where(pr => pr.stID >= 1 && pr.stID < 4)
+                    .Where(pr => pr.stID >= (byte)StatusiEnum.ESTATPOR.Nov && pr.stID < (byte)StatusiEnum.ESTATPOR.Zatvoren)
                     .ToList();
             }
             catch(Exception ex)
