@@ -47,7 +47,7 @@ namespace SolviTec.Popis
         /// </summary>
         private PopisiAgregat pribaviPopis(int popID)
         {
-            PopisiAgregat vg = null;
+            PopisiAgregat retval = null;
             try
             {
                 var pops = agregatiPopisa(model.Popisi.Where(pr => pr.popID == popID));
@@ -55,14 +55,14 @@ namespace SolviTec.Popis
                 // database twice.
                 if (pops.Any())
                 {
-                    vg = pops.FirstOrDefault();
+                    retval = pops.FirstOrDefault();
                 }
             }
             catch (Exception x)
             {
                 throw new Exception("Došlo je do greške prilikom pribavljanja dokumenata.", x);
             }
-            return vg;
+            return retval;
         }
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace SolviTec.Popis
                 // toward no document. Example: a station with rows for popID 7, 9 and null, with
                 // current count 7, gives dodeljena true and dokumenata 2. nepoznateAdrese is false
                 // for stations not assigned to the current count.
-                var staol = from stn in model.MSW_VW_Stanice_Popisi
+                var stanice = from stn in model.MSW_VW_Stanice_Popisi
                             group stn by stn.stnID into grp
                             select new StaniceAgregat()
                             {
@@ -435,7 +435,7 @@ namespace SolviTec.Popis
                 if (_currentPopis.stanice == null) _currentPopis.stanice = new BindingList<StaniceAgregat>();
                 else _currentPopis.stanice.Clear();
 
-                foreach (var sa in staol)
+                foreach (var sa in stanice)
                 {
                     _currentPopis.stanice.Add(sa);
                 }

@@ -397,10 +397,10 @@ namespace SolviTec.Popis
         /// </summary>
         private bool OnGotChanges(PopisChangeArgs eargs)
         {
-            var currel = gotChanges;
-            if (currel != null)
+            var handler = gotChanges;
+            if (handler != null)
             {
-                currel(this, eargs);
+                handler(this, eargs);
                 return eargs.ChangesProcessed;
             }
             else
