@@ -81,9 +81,9 @@ namespace SolviTec.Ulaganje
             {
                 _minStatus = null;
                 _maxStatus = null;
-                foreach (byte ints in this)
+                foreach (byte status in this)
                 {
-                    updateMinMax(ints);
+                    updateMinMax(status);
                 }
             }
 

@@ -153,7 +153,7 @@ namespace SolviTec.Ulaganje
                         
                         SqlParameter olinecountPr = new SqlParameter("lcPrijemi", SqlDbType.Int);
                         SqlParameter olinecountPrH = new SqlParameter("lcPrijemiHederi", SqlDbType.Int);
-                        SqlParameter olinecountStn = new SqlParameter("lcPrijemiStanice", SqlDbType.Int);
+                        SqlParameter olinecountPrS = new SqlParameter("lcPrijemiStanice", SqlDbType.Int);
                         SqlParameter olinecountLin = new SqlParameter("lcLinijePrijema", SqlDbType.Int);
                         SqlParameter olinecountStc = new SqlParameter("lcStanice", SqlDbType.Int);
 
@@ -165,10 +165,10 @@ namespace SolviTec.Ulaganje
 
                         olinecountPr.Direction = ParameterDirection.Output;
                         olinecountPrH.Direction = ParameterDirection.Output;
-                        olinecountStn.Direction = ParameterDirection.Output;
+                        olinecountPrS.Direction = ParameterDirection.Output;
                         olinecountLin.Direction = ParameterDirection.Output;
                         olinecountStc.Direction = ParameterDirection.Output;
-                        oCmd.Parameters.AddRange(new SqlParameter[] { vpPrijemi, vpPrijemiStanice, vpLinije, vpStanice, ovpPrijemi, ovpPrijemiH, ovpPrijemiS, ovpPrijemiL, ovpStanice, olinecountPr, olinecountPrH, olinecountStn, olinecountLin, olinecountStc });
+                        oCmd.Parameters.AddRange(new SqlParameter[] { vpPrijemi, vpPrijemiStanice, vpLinije, vpStanice, ovpPrijemi, ovpPrijemiH, ovpPrijemiS, ovpPrijemiL, ovpStanice, olinecountPr, olinecountPrH, olinecountPrS, olinecountLin, olinecountStc });
                         oCmd.ExecuteNonQuery();
 
                         if (pollPrijemi)
@@ -184,7 +184,7 @@ namespace SolviTec.Ulaganje
                         if (pollPrijemiStanice)
                         {
                             PSversion = ovpPrijemiS.Value != DBNull.Value ? (byte[])ovpPrijemiS.Value : null;
-                            PSlinecount = (int)olinecountStn.Value;
+                            PSlinecount = (int)olinecountPrS.Value;
                         }
                         if (pollLinijePrijema)
                         {
@@ -295,8 +295,8 @@ namespace SolviTec.Ulaganje
                                 while (reader.Read())
                                 {
                                     retVal.prIDs.Add(reader.GetInt32(0));
-                                    string brijemisp = reader.GetString(1);
-                                    if (!retVal.BrIspDob.Contains(brijemisp)) retVal.BrIspDob.Add(brijemisp);
+                                    string brojIspDob = reader.GetString(1);
+                                    if (!retVal.BrIspDob.Contains(brojIspDob)) retVal.BrIspDob.Add(brojIspDob);
                                 }
                             }
 
@@ -348,13 +348,13 @@ namespace SolviTec.Ulaganje
 
                             if (reader.HasRows)
                             {
-                                List<UlgStanID> tmpint = new List<UlgStanID>();
+                                List<UlgStanID> parovi = new List<UlgStanID>();
                                 while (reader.Read())
                                 {
-                                    tmpint.Add(new UlgStanID() { prID = reader.GetInt32(0), stnID = reader.GetInt16(1) });
+                                    parovi.Add(new UlgStanID() { prID = reader.GetInt32(0), stnID = reader.GetInt16(1) });
                                 }
-                                retVal = tmpint.ToArray();
-                                tmpint.Clear();
+                                retVal = parovi.ToArray();
+                                parovi.Clear();
                             }
 
                             if (reader.NextResult())
@@ -408,33 +408,33 @@ namespace SolviTec.Ulaganje
                     {
                         if (pollPrijemi)
                         {
-                            PrIdBr tprelazaidOne = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_Prijemi", pv, out pcount);
+                            PrIdBr izmenePrijema = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_Prijemi", pv, out pcount);
                             // && binds tighter than ||, so a count difference alone sets the flag
                             // even when no ids come back.
-                            if (tprelazaidOne != null && tprelazaidOne.prIDs.Count > 0 || pcount != plc) changeFlags |= CHANGED_ENTITY.prijemi;
+                            if (izmenePrijema != null && izmenePrijema.prIDs.Count > 0 || pcount != plc) changeFlags |= CHANGED_ENTITY.prijemi;
 
-                            PrIdBr tprelazaidTwo = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_PrijemiHederi", phv, out phcount);
-                            if (tprelazaidTwo != null && tprelazaidTwo.prIDs.Count > 0 || phcount != phlc) changeFlags |= CHANGED_ENTITY.prijemihederi;
+                            PrIdBr izmeneHedera = ucitajIDoveIzmenjenihPrijema("MSW_P_S_GetChanged_PrijemiHederi", phv, out phcount);
+                            if (izmeneHedera != null && izmeneHedera.prIDs.Count > 0 || phcount != phlc) changeFlags |= CHANGED_ENTITY.prijemihederi;
 
                             // Merges receipt and header changes into one id list; ids may repeat,
                             // while delivery numbers stay distinct.
-                            if (tprelazaidOne == null)
+                            if (izmenePrijema == null)
                             {
-                                tprelazaidOne = tprelazaidTwo;
+                                izmenePrijema = izmeneHedera;
                             }
                             else
                             {
-                                if (tprelazaidTwo != null)
+                                if (izmeneHedera != null)
                                 {
-                                    tprelazaidOne.prIDs.AddRange(tprelazaidTwo.prIDs);
-                                    foreach (string vals in tprelazaidTwo.BrIspDob)
-                                        if (!tprelazaidOne.BrIspDob.Contains(vals)) tprelazaidOne.BrIspDob.Add(vals);
+                                    izmenePrijema.prIDs.AddRange(izmeneHedera.prIDs);
+                                    foreach (string vals in izmeneHedera.BrIspDob)
+                                        if (!izmenePrijema.BrIspDob.Contains(vals)) izmenePrijema.BrIspDob.Add(vals);
                                 }
                             }
                             // When both loaders return null, prIDs and brojeviIspDob are null, as
                             // the other id lists are when nothing changed.
-                            prIDs = tprelazaidOne != null ? tprelazaidOne.prIDs.ToArray() : null;
-                            brojeviIspDob = tprelazaidOne != null ? tprelazaidOne.BrIspDob.ToArray() : null;
+                            prIDs = izmenePrijema != null ? izmenePrijema.prIDs.ToArray() : null;
+                            brojeviIspDob = izmenePrijema != null ? izmenePrijema.BrIspDob.ToArray() : null;
                         }
                         if (pollPrijemiStanice)
                         {
