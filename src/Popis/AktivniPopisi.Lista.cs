@@ -14,7 +14,7 @@ namespace SolviTec.Popis
             try
             {
                 cleanupData();
-                var pops = agregatiPopisa(model.Popisi.Where(pr => pr.stID < 4).OrderBy(pr => pr.popID));
+                var pops = agregatiPopisa(model.Popisi.Where(pr => pr.stID < (byte)StatusiEnum.ESTAPOP.Zatvoren).OrderBy(pr => pr.popID));
                 listaPopisa.Clear();
                 foreach (PopisiAgregat pa in pops.ToList())
                     listaPopisa.Add(pa);

@@ -89,7 +89,7 @@ namespace SolviTec.Popis
                     Popisi po = new Popisi();
                     po.naziv = naziv;
                     po.lokacija = lokacija;
-                    po.stID = 1;
+                    po.stID = (byte)StatusiEnum.ESTAPOP.Nov;
                     po.tzapoceto = DateTime.Now;
                     model.Popisi.Add(po);
                     model.SaveChanges();
@@ -128,7 +128,7 @@ namespace SolviTec.Popis
                     {
                         // stID 5 is what zakljuciPopis sets after the NAV handover. From then on
                         // the count cannot be renamed or deleted.
-                        if (po.stID < 5)
+                        if (po.stID < (byte)StatusiEnum.ESTAPOP.Predat)
                         {
                             po.naziv = naziv;
                             po.lokacija = lokacija;
@@ -165,7 +165,7 @@ namespace SolviTec.Popis
                     var po = model.Popisi.Find(popID);
                     if (po != null)
                     {
-                        if (po.stID < 5)
+                        if (po.stID < (byte)StatusiEnum.ESTAPOP.Predat)
                         {
                             model.Popisi.Remove(po);
                             model.SaveChanges();
@@ -200,7 +200,7 @@ namespace SolviTec.Popis
                     try
                     {
                         model.MSW_P_S_ZakljuciPopis_NAV(selpop.popis.popID);
-                        selpop.popis.stID = 5;
+                        selpop.popis.stID = (byte)StatusiEnum.ESTAPOP.Predat;
                         model.SaveChanges();
                     }
                     catch (Exception x)
@@ -242,7 +242,7 @@ namespace SolviTec.Popis
                             // A count at stID 4 or higher leaves the active list. One already
                             // listed below that is kept as it is, and an unlisted one is loaded
                             // and added.
-                            if (pa != null && pa.popis.stID >= 4)
+                            if (pa != null && pa.popis.stID >= (byte)StatusiEnum.ESTAPOP.Zatvoren)
                             {
                                 listaPopisa.Remove(pa);
                             }
@@ -345,15 +345,15 @@ namespace SolviTec.Popis
                 // would give 1. The comparison is ordinal and case-sensitive, and two nulls match.
                 if (pl.adresa == pl.stdAdresa)
                 {
-                    pl.adrStatus = 1;
+                    pl.adrStatus = (byte)StatusiEnum.ESTATADR.Primarna;
                 }
                 else if (pl.adresa == pl.stdAdresa2)
                 {
-                    pl.adrStatus = 2;
+                    pl.adrStatus = (byte)StatusiEnum.ESTATADR.Sekundarna;
                 }
                 else
                 {
-                    pl.adrStatus = 255;
+                    pl.adrStatus = (byte)StatusiEnum.ESTATADR.Nepoznata;
                 }
                 // An adrStatus with no named ESTATADR member prints as its number.
                 pl.adrStatusString = ((StatusiEnum.ESTATADR)pl.adrStatus).ToString();
@@ -468,7 +468,7 @@ namespace SolviTec.Popis
                                        vreme = pop.tzapoceto,
                                        stnID = pop.stnID,
                                        stanica = pop.Stanice.nazivStanice,
-                                       adrStatus = (byte)0
+                                       adrStatus = (byte)StatusiEnum.ESTATADR.Nedefinisana
                                    };
                 if (_currentPopis.linije == null) _currentPopis.linije = new BindingList<LinijaPopisa>();
                 else _currentPopis.linije.Clear();                
@@ -476,9 +476,9 @@ namespace SolviTec.Popis
                 foreach (var pln in popLinijeNew)
                 {
                     _currentPopis.linije.Add(pln);
-                    if (pln.adresa == pln.stdAdresa) pln.adrStatus = 1;
-                    else if (pln.adresa == pln.stdAdresa2) pln.adrStatus = 2;
-                    else pln.adrStatus = 255;
+                    if (pln.adresa == pln.stdAdresa) pln.adrStatus = (byte)StatusiEnum.ESTATADR.Primarna;
+                    else if (pln.adresa == pln.stdAdresa2) pln.adrStatus = (byte)StatusiEnum.ESTATADR.Sekundarna;
+                    else pln.adrStatus = (byte)StatusiEnum.ESTATADR.Nepoznata;
                     pln.adrStatusString = ((StatusiEnum.ESTATADR)(pln.adrStatus)).ToString();
                 }
                 return _currentPopis.linije;
