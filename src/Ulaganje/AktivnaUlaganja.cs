@@ -65,7 +65,7 @@ namespace SolviTec.Ulaganje {
                             model.Entry(item.prijem).Reload();
                             model.Entry(item.heder).Reload();
 
-                            item.prijem.zstID = 4;
+                            item.prijem.zstID = (byte)StatusiEnum.ESTATZAD.Potvrđen;
                         }
 
                         model.SaveChanges();
@@ -175,7 +175,7 @@ namespace SolviTec.Ulaganje {
                     // Every receipt in the session gets status 0 and is saved before the stations
                     // are read.
                     foreach (var x in this._trenutnoUlaganje)
-                        x.prijem.zstID = 0;
+                        x.prijem.zstID = (byte)StatusiEnum.ESTATZAD.Nov;
 
                     this.model.SaveChanges();
                 }
@@ -261,8 +261,8 @@ namespace SolviTec.Ulaganje {
                         foreach (var vs in vss) {
                             // Receipts with no status or status 0 are moved to 1 when a station is
                             // assigned. Other statuses are left as they are.
-                            if (vs.ps.zstID == null || vs.ps.zstID == 0)
-                                vs.ps.zstID = 1;
+                            if (vs.ps.zstID == null || vs.ps.zstID == (byte)StatusiEnum.ESTATZAD.Nov)
+                                vs.ps.zstID = (byte)StatusiEnum.ESTATZAD.ZaObradu;
 
                             this.model.PrijemiStanice.Add(new PrijemiStanice() { prID = vs.ps.prID, stnID = (short)sta.stnID, vreme = DateTime.Now });
                         }
