@@ -366,11 +366,11 @@ namespace SolviTec.Zadaci
             {
                 // Counts only lines with trazeno > 0 of orders in status 2 or 3. The result is
                 // null when no such line exists for pID.
-                var qqm = agregatiPorudzbina(model.PorudzbineRazmena.Where(pr => pr.pID == pID));
+                var upit = agregatiPorudzbina(model.PorudzbineRazmena.Where(pr => pr.pID == pID));
 
-                if (qqm.Any())
+                if (upit.Any())
                 {
-                    result = qqm.FirstOrDefault();
+                    result = upit.FirstOrDefault();
                 }
             }
             catch (Exception ex)
@@ -416,9 +416,9 @@ namespace SolviTec.Zadaci
                 {
                     // View rows whose paID belongs to no magacin slot's tasks are returned without
                     // slot, prefix, weight limit, mass or picks filled in.
-                    var zkgr = (from es1_w1z1 in slot.Zadaci join es1_w1z2 in mzz on es1_w1z1.paID equals es1_w1z2.paID
-                        orderby es1_w1z2.adrpolice
-                        select new { zkt = es1_w1z2, sl = es1_w1z1 }).Select(e => new {rzp=e.zkt, sl = e.sl});
+                    var zkgr = (from zl in slot.Zadaci join zk in mzz on zl.paID equals zk.paID
+                        orderby zk.adrpolice
+                        select new { zkt = zk, sl = zl }).Select(e => new {rzp=e.zkt, sl = e.sl});
                     foreach (var item in zkgr)
                     {
                         item.rzp.slot = slot.Opis;
@@ -635,7 +635,7 @@ namespace SolviTec.Zadaci
         
         public Int32[] syncLinije(Int32[] paIDs, int? linecount, SyncConfirmation conf)
         {
-            List<int> uniquccae = new List<int>();
+            List<int> pIDs = new List<int>();
             List<int> notassigned = new List<int>();
             try
             {
@@ -650,7 +650,7 @@ namespace SolviTec.Zadaci
                                 this.model.Entry(paidr).Reload();
                                 // Returns one pID per reloaded line, so an order can appear
                                 // several times. syncZadatke returns each pID only once.
-                                uniquccae.Add(paidr.pID);
+                                pIDs.Add(paidr.pID);
                             }
                             else
                             {
@@ -673,11 +673,11 @@ namespace SolviTec.Zadaci
             {
                 this.model.Configuration.AutoDetectChangesEnabled = true;
             }
-            return uniquccae.ToArray();
+            return pIDs.ToArray();
         }
         public Int32[] syncZadatke(Int32[] zpaIDs, int? linecount, SyncConfirmation conf)
         {
-            List<int> uniquccae = new List<int>();
+            List<int> pIDs = new List<int>();
             List<int> notassigned = new List<int>();
             try
             {
@@ -686,16 +686,16 @@ namespace SolviTec.Zadaci
                     {
                         foreach (Int32 paid in zpaIDs)
                         {
-                            Int32 paid2 = 0;
+                            Int32 pid = 0;
                             PorudzbineZadaciLinije paidr = model.PorudzbineZadaciLinije.Find(paid);
                             if(paidr != null)
                             {
                                 // The owning order is read from the task line as it is currently
                                 // loaded, before the reload.
-                                paid2 = paidr.PorudzbineRazmena.pID;
+                                pid = paidr.PorudzbineRazmena.pID;
                                 this.model.Entry(paidr).Reload();
-                                if (!uniquccae.Contains(paid2))
-                                    uniquccae.Add(paid2);
+                                if (!pIDs.Contains(pid))
+                                    pIDs.Add(pid);
                             }
                             else
                             {
@@ -706,9 +706,9 @@ namespace SolviTec.Zadaci
                         {
                             conf(null, String.Format("Linije zadataka: \n\r {0} \n\r ne pripadaju ni jednoj porudžbini. Obratite pažnju!", String.Join(",", notassigned.ToArray())), true);
                         }
-                        if (uniquccae != null && uniquccae.Count > 0)
+                        if (pIDs != null && pIDs.Count > 0)
                         {
-                            foreach (int pid in uniquccae)
+                            foreach (int pid in pIDs)
                             {
                                 // Aggregates are recalculated only for orders already held in
                                 // currentList.
@@ -725,7 +725,7 @@ namespace SolviTec.Zadaci
             {
                 this.model.Configuration.AutoDetectChangesEnabled = true;
             }
-            return uniquccae.ToArray();
+            return pIDs.ToArray();
         }
         
         private void tryRecalcAgregate(Int32 pID)
@@ -739,22 +739,22 @@ namespace SolviTec.Zadaci
                     PorudzbineZadaciAgregat target = currentList.Where(i => i.porudzbina.pID == pID).FirstOrDefault();
                     if (target != null)
                     {
-                        var qqm = agregatiPorudzbina(model.PorudzbineRazmena.Where(pr => pr.pID == pID));
+                        var upit = agregatiPorudzbina(model.PorudzbineRazmena.Where(pr => pr.pID == pID));
 
-                        if (qqm.Any())
+                        if (upit.Any())
                         {
-                            PorudzbineZadaciAgregat pzrz = qqm.FirstOrDefault();
+                            PorudzbineZadaciAgregat noviAgregat = upit.FirstOrDefault();
                             // Values are copied onto the existing aggregate, so the instance held
                             // in the bound list stays the same.
-                            target.imaNedodeljenih = pzrz.imaNedodeljenih;
-                            target.imaZadataka = pzrz.imaZadataka;
-                            target.maxStatus = pzrz.maxStatus;
-                            target.maxZversion = pzrz.maxZversion;
-                            target.minStatus = pzrz.minStatus;
-                            target.minZversion = pzrz.minZversion;
-                            target.linija = pzrz.linija;
-                            target.pikova = pzrz.pikova;
-                            target.ukMasa = pzrz.ukMasa;
+                            target.imaNedodeljenih = noviAgregat.imaNedodeljenih;
+                            target.imaZadataka = noviAgregat.imaZadataka;
+                            target.maxStatus = noviAgregat.maxStatus;
+                            target.maxZversion = noviAgregat.maxZversion;
+                            target.minStatus = noviAgregat.minStatus;
+                            target.minZversion = noviAgregat.minZversion;
+                            target.linija = noviAgregat.linija;
+                            target.pikova = noviAgregat.pikova;
+                            target.ukMasa = noviAgregat.ukMasa;
                         }
                     }
                 }
