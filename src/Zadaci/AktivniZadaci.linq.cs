@@ -49,7 +49,7 @@ namespace SolviTec.Zadaci
                 {
                     List<PorudzbineRazmena> lls = ls.Where(i => i.PorudzbineZadaciLinije != null).ToList();
                     if (lls != null && lls.Count > 0)
-                        maxstatus = (int)lls.Max(i => i.PorudzbineZadaciLinije.zstID);
+                        maxstatus = lls.Max(i => i.PorudzbineZadaciLinije.zstID);
                     else
                         maxstatus = 0;
                 }
@@ -291,7 +291,7 @@ namespace SolviTec.Zadaci
                                             {
                                                 paID = pr.paID,
                                                 pikirano = 0,
-                                                stnID = (short?)(odabranestanice[0].stanica == null ? ((short?)(null)) : odabranestanice[0].stanica.stnID),
+                                                stnID = (odabranestanice[0].stanica == null ? ((short?)(null)) : odabranestanice[0].stanica.stnID),
                                                 tlpromenjena = null,
                                                 tlzapoceta = DateTime.Now,
                                                 zstID = (byte)0
@@ -301,7 +301,7 @@ namespace SolviTec.Zadaci
                                             // Picks for a line are trazeno divided by faktorp,
                                             // rounded up. For example, trazeno 7 with faktorp 3
                                             // gives 3 picks.
-                                            temppikova = (decimal)Math.Ceiling((decimal)pr.trazeno / (decimal)pr.Artikli.faktorp);
+                                            temppikova = Math.Ceiling(pr.trazeno / (decimal)pr.Artikli.faktorp);
                                             ukupnapikova -= temppikova;
                                             odabranestanice[0].pikova = (odabranestanice[0].pikova == null ? 0 : (decimal)odabranestanice[0].pikova) + (int)temppikova;
                                             // The last remaining station is never dropped (jos >
@@ -427,7 +427,7 @@ namespace SolviTec.Zadaci
                         item.rzp.ukMasa = item.rzp.trazeno * item.rzp.netoMasa;
                         // faktorp must have a value on every row matched to a slot, or Value
                         // throws.
-                        item.rzp.pikova = (int)Math.Ceiling((decimal)item.rzp.trazeno/(decimal)item.rzp.faktorp.Value);
+                        item.rzp.pikova = (int)Math.Ceiling(item.rzp.trazeno/item.rzp.faktorp.Value);
                     }
                 }
             }
