@@ -36,7 +36,7 @@ namespace SolviTec.Zadaci
         private static IQueryable<PorudzbineZadaciAgregat> agregatiPorudzbina(IQueryable<PorudzbineRazmena> linije)
         {
             return from pr in linije
-                   where pr.trazeno > 0 && (pr.PorudzbineSignalling.stID > 1 && pr.PorudzbineSignalling.stID < 4)
+                   where pr.trazeno > 0 && (pr.PorudzbineSignalling.stID > (byte)StatusiEnum.ESTATPOR.Nov && pr.PorudzbineSignalling.stID < (byte)StatusiEnum.ESTATPOR.Zatvoren)
                    group pr by pr.pID into grpp
                    select new PorudzbineZadaciAgregat
                    {

@@ -294,7 +294,7 @@ namespace SolviTec.Zadaci
                                                 stnID = (odabranestanice[0].stanica == null ? ((short?)(null)) : odabranestanice[0].stanica.stnID),
                                                 tlpromenjena = null,
                                                 tlzapoceta = DateTime.Now,
-                                                zstID = (byte)0
+                                                zstID = (byte)StatusiEnum.ESTATZAD.Nov
                                             };
                                             this.model.PorudzbineZadaciLinije.Add(pz);
 
@@ -388,13 +388,13 @@ namespace SolviTec.Zadaci
                 // 1. Releasing again therefore leaves status 1 unchanged.
                 if (this.currentP.PorudzbineRazmena.Any(i => i.PorudzbineZadaciLinije == null && i.trazeno > 0))
                     throw new Exception("Nisu raspodeljene sve linije.");
-                if (this.currentP.PorudzbineRazmena.Any(i => i.PorudzbineZadaciLinije != null && i.PorudzbineZadaciLinije.zstID > 1))
+                if (this.currentP.PorudzbineRazmena.Any(i => i.PorudzbineZadaciLinije != null && i.PorudzbineZadaciLinije.zstID > (byte)StatusiEnum.ESTATZAD.ZaObradu))
                     throw new Exception("Neke ili sve linije porudžbine su već na izvršenju.");
                 List<PorudzbineRazmena> pra = this.currentP.PorudzbineRazmena.Where(i => i.PorudzbineZadaciLinije != null).ToList();
                 // This also sets tasks on lines with trazeno of 0 or less, since only the presence
                 // of a task is checked.
                 foreach (PorudzbineRazmena rs in pra)
-                    rs.PorudzbineZadaciLinije.zstID = 1;
+                    rs.PorudzbineZadaciLinije.zstID = (byte)StatusiEnum.ESTATZAD.ZaObradu;
                 this.model.SaveChanges();
             }
             else throw new Exception("Nije odabrana aktivna porudžbina.");
@@ -565,7 +565,7 @@ namespace SolviTec.Zadaci
                                 // unlisted order is added only if pribaviPorudzbinu still finds it
                                 // in status 2 or 3. An aggregate already listed is not
                                 // recalculated here.
-                                if (pz != null && pz.porudzbina.stID >= 4)
+                                if (pz != null && pz.porudzbina.stID >= (byte)StatusiEnum.ESTATPOR.Zatvoren)
                                 {
                                     currentList.Remove(pz);
                                 }
