@@ -305,7 +305,7 @@ namespace SolviTec.Zadaci
                                     dodat0 = true;
                                 else
                                 //ako razlog dodavanja nije taj sto je stanica 0
-                                    stanicaID.Add((int)zsta.stanica.stnID);
+                                    stanicaID.Add(zsta.stanica.stnID);
                                 _zsta.Add(zsta);
                             }
                         }
@@ -313,7 +313,7 @@ namespace SolviTec.Zadaci
                     
                     foreach (Stanice stn in allStanice)
                     {
-                        if (!stanicaID.Contains((int)stn.stnID))
+                        if (!stanicaID.Contains(stn.stnID))
                             _zsta.Add(new ZadaciStanice
                             {
                                 stanica = stn
