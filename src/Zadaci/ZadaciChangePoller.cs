@@ -103,56 +103,56 @@ namespace SolviTec.Zadaci {
                         cmd.Connection = cn;
                         cmd.CommandTimeout = Preferences.SQLCommandTimeout;
 
-                        SqlParameter pollPregledPrijema = new SqlParameter("pollPorudzbine", this.pollPorudzbine);
+                        SqlParameter paramPollPorudzbine = new SqlParameter("pollPorudzbine", this.pollPorudzbine);
                         // Headers follow the orders flag. There is no separate header poll switch,
                         // and runPolls checks headers under pollPorudzbine too.
-                        SqlParameter pollPregledObaveza = new SqlParameter("pollHederi", this.pollPorudzbine);
-                        SqlParameter pollObaveze = new SqlParameter("pollRazmena", this.pollLinijePorudzbina);
-                        SqlParameter pollZaduzenja = new SqlParameter("pollZadaciLinije", this.pollLinijeZadataka);
+                        SqlParameter paramPollHederi = new SqlParameter("pollHederi", this.pollPorudzbine);
+                        SqlParameter paramPollRazmena = new SqlParameter("pollRazmena", this.pollLinijePorudzbina);
+                        SqlParameter paramPollZadaci = new SqlParameter("pollZadaciLinije", this.pollLinijeZadataka);
 
-                        SqlParameter versionPreglPrij = new SqlParameter("vPorudzbine", System.Data.SqlDbType.Timestamp);
-                        SqlParameter versionPreglObv = new SqlParameter("vHederi", System.Data.SqlDbType.Timestamp);
-                        SqlParameter versionObv = new SqlParameter("vRazmena", System.Data.SqlDbType.Timestamp);
-                        SqlParameter versionZdz = new SqlParameter("vZadaciLinije", System.Data.SqlDbType.Timestamp);
+                        SqlParameter versionPorudzbine = new SqlParameter("vPorudzbine", System.Data.SqlDbType.Timestamp);
+                        SqlParameter versionHederi = new SqlParameter("vHederi", System.Data.SqlDbType.Timestamp);
+                        SqlParameter versionRazmena = new SqlParameter("vRazmena", System.Data.SqlDbType.Timestamp);
+                        SqlParameter versionZadaci = new SqlParameter("vZadaciLinije", System.Data.SqlDbType.Timestamp);
 
-                        SqlParameter countPreglPrij = new SqlParameter("lcPorudzbine", System.Data.SqlDbType.Int);
-                        SqlParameter countPreglObv = new SqlParameter("lcHederi", System.Data.SqlDbType.Int);
-                        SqlParameter countObv = new SqlParameter("lcRazmena", System.Data.SqlDbType.Int);
-                        SqlParameter countZdz = new SqlParameter("lcZadaciLinije", System.Data.SqlDbType.Int);
+                        SqlParameter countPorudzbine = new SqlParameter("lcPorudzbine", System.Data.SqlDbType.Int);
+                        SqlParameter countHederi = new SqlParameter("lcHederi", System.Data.SqlDbType.Int);
+                        SqlParameter countRazmena = new SqlParameter("lcRazmena", System.Data.SqlDbType.Int);
+                        SqlParameter countZadaci = new SqlParameter("lcZadaciLinije", System.Data.SqlDbType.Int);
 
-                        versionPreglPrij.Direction = ParameterDirection.Output;
-                        versionPreglObv.Direction = ParameterDirection.Output;
-                        versionObv.Direction = ParameterDirection.Output;
-                        versionZdz.Direction = ParameterDirection.Output;
+                        versionPorudzbine.Direction = ParameterDirection.Output;
+                        versionHederi.Direction = ParameterDirection.Output;
+                        versionRazmena.Direction = ParameterDirection.Output;
+                        versionZadaci.Direction = ParameterDirection.Output;
 
-                        countPreglPrij.Direction = ParameterDirection.Output;
-                        countPreglObv.Direction = ParameterDirection.Output;
-                        countObv.Direction = ParameterDirection.Output;
-                        countZdz.Direction = ParameterDirection.Output;
+                        countPorudzbine.Direction = ParameterDirection.Output;
+                        countHederi.Direction = ParameterDirection.Output;
+                        countRazmena.Direction = ParameterDirection.Output;
+                        countZadaci.Direction = ParameterDirection.Output;
 
-                        cmd.Parameters.AddRange(new SqlParameter[] { pollPregledPrijema, pollPregledObaveza, pollObaveze, pollZaduzenja,
-                                versionPreglPrij, versionPreglObv, versionObv, versionZdz,
-                                countPreglPrij, countPreglObv, countObv, countZdz});
+                        cmd.Parameters.AddRange(new SqlParameter[] { paramPollPorudzbine, paramPollHederi, paramPollRazmena, paramPollZadaci,
+                                versionPorudzbine, versionHederi, versionRazmena, versionZadaci,
+                                countPorudzbine, countHederi, countRazmena, countZadaci});
 
                         cmd.ExecuteNonQuery();
 
                         // Only tables that are polled get a new baseline, so values for unpolled
                         // tables stay as they were.
                         if (this.pollPorudzbine) {
-                            this.PHversion = (byte[])versionPreglObv.Value;
-                            this.Pversion = (byte[])versionPreglPrij.Value;
-                            this.PHlinecount = (int)countPreglObv.Value;
-                            this.Plinecount = (int)countPreglPrij.Value;
+                            this.PHversion = (byte[])versionHederi.Value;
+                            this.Pversion = (byte[])versionPorudzbine.Value;
+                            this.PHlinecount = (int)countHederi.Value;
+                            this.Plinecount = (int)countPorudzbine.Value;
                         }
 
                         if (this.pollLinijePorudzbina) {
-                            this.PLversion = (byte[])versionObv.Value;
-                            this.PLlinecount = (int)countObv.Value;
+                            this.PLversion = (byte[])versionRazmena.Value;
+                            this.PLlinecount = (int)countRazmena.Value;
                         }
 
                         if (this.pollLinijeZadataka) {
-                            this.PZversion = (byte[])versionZdz.Value;
-                            this.PZlinecount = (int)countZdz.Value;
+                            this.PZversion = (byte[])versionZadaci.Value;
+                            this.PZlinecount = (int)countZadaci.Value;
                         }
 
                     }
