@@ -47,7 +47,7 @@ namespace SolviTec.LogStateReports
 
 			if (ret == null)
 			{
-				ret = new RadnikData(); ;
+				ret = new RadnikData();
 				_listaRadnika.Add(ret);
 			}
 
