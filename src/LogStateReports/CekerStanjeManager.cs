@@ -54,22 +54,22 @@ namespace SolviTec.LogStateReports
 			#region dasv promene
 			// Each row-version group is compared separately, so only the station, worker or module
 			// fields whose version moved are copied.
-			if (ret.DasV != (SQLRowVersion)podatak.das_version)
+			if (ret.DasV != podatak.das_version)
 			{
 				ret.NazivStanice = podatak.nazivStanice;
 				ret.stnID = podatak.stnID;
 				ret.stnACTlogID = podatak.stnACTlogID;
-				ret.DasV = (SQLRowVersion)podatak.das_version;
+				ret.DasV = podatak.das_version;
 			}
 			#endregion
 
 			#region dpsv promene
-			if (podatak.stkLogID != null && ret.DpsV != (SQLRowVersion)podatak.dps_version)
+			if (podatak.stkLogID != null && ret.DpsV != podatak.dps_version)
 			{
 				ret.stkLogID = podatak.stkLogID;
 				ret.Korisnik = podatak.uName;
 				ret.UID = podatak.uID;
-				ret.DpsV = (SQLRowVersion)podatak.dps_version;
+				ret.DpsV = podatak.dps_version;
 			}
 			else
 				if (podatak.dps_version == null)
@@ -83,12 +83,12 @@ namespace SolviTec.LogStateReports
 
 			#region dpmv promene
 
-			if (podatak.stmodLogID != null && ret.DpmV != (SQLRowVersion)podatak.dpm_version)
+			if (podatak.stmodLogID != null && ret.DpmV != podatak.dpm_version)
 			{
 				ret.stmodLogID = podatak.stmodLogID;
 				ret.logApModID = podatak.logApModID;
 				ret.NazivModula = podatak.nazivModula;
-				ret.DpmV = (SQLRowVersion)podatak.dpm_version;
+				ret.DpmV = podatak.dpm_version;
 			}
 			else
 				if (podatak.stmodLogID == null)
@@ -156,7 +156,7 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 				{
 					DokLogID = v.dokLogID,
 					DokID = v.dokID,
-					DpdV = (SQLRowVersion)v.version,
+					DpdV = v.version,
 					vreme = v.vreme,
 					stModLogID = v.stmodLogID,
 					parentID = v.parentID,
@@ -190,7 +190,7 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 					{
 						DokLogID = v.dokLogID,
 						DokID = v.dokID,
-						DpdV = (SQLRowVersion)v.version,
+						DpdV = v.version,
 						vreme = v.vreme,
 						stModLogID = v.stmodLogID,
 						parentID = v.parentID,
@@ -253,7 +253,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 						// Nothing requested gives 0, as in the receiving branch below.
 						pd.Preostalo = resultq.trazeno != 0 ? resultq.odvojeno / resultq.trazeno : 0;
 						pd.Preostalo *= _limit;
-						pd.LinijeV = (SQLRowVersion)resultq.verzija;
+						pd.LinijeV = resultq.verzija;
 						pd.LinijeCount = resultq.broj;
 
 						hasChanges = true;
@@ -308,7 +308,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 							pd.SubPreostalo = 0;
 						}
 
-					pd.LinijeV = (SQLRowVersion)rez.version;
+					pd.LinijeV = rez.version;
 					hasChanges = true;
 				}
 			}
@@ -388,7 +388,7 @@ protected override bool processLineChanges(MSWEntities model)
 			if (logdokIDs != null && logdokIDs.Length > 0)
 			{
 
-				SQLRowVersion _maxLogDokmodV = (SQLRowVersion)model.MSW_REP_DML_MAXv(string.Join(",", logdokIDs)).FirstOrDefault();
+				SQLRowVersion _maxLogDokmodV = model.MSW_REP_DML_MAXv(string.Join(",", logdokIDs)).FirstOrDefault();
 				if (_maxLogDokmodV != null)
 				{
 					// The lines are recalculated only when their newest version is above the one

@@ -57,7 +57,7 @@ namespace SolviTec.LogStateReports
                     {
                         DokID = data.dokID.Value,
                         LogApModID = data.logApModID,
-                        MaxVersion = (SQLRowVersion)data.maxversion,
+                        MaxVersion = data.maxversion,
                         MinVreme = data.minvreme,
                         MaxVreme = data.maxvreme,
                         UID = data.uID,
