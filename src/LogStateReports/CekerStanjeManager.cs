@@ -33,7 +33,7 @@ namespace SolviTec.LogStateReports
 	
 	try
 	{
-		var pd = model.MSW_REP_StaniceStanjeSummary((short)1, (short)1).ToList();
+		var pd = model.MSW_REP_StaniceStanjeSummary((short)StaniceData.TIPOVISTANICA.RACUNAR, (short)1).ToList();
 
 		foreach (var podatak in pd)
 		{
@@ -145,9 +145,9 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 
 		// Module 2 is handled as issuing and module 1 as receiving; any other module clears the
 		// documents.
-		if (pd.logApModID == 2)
+		if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Izdavanje)
 		{
-			var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Izdavanje((short)4, pd.stmodLogID);
+			var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Izdavanje((short)StatusiEnum.ESTATPOR.Zatvoren, pd.stmodLogID);
 			BindingList<PikerPristupDokumentu> TMPLIST = new BindingList<PikerPristupDokumentu>();
 
 			foreach (var v in dokDets)
@@ -179,9 +179,9 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 			}
 		}
 		else
-			if (pd.logApModID == 1)
+			if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem)
 			{
-				var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Prijem((short)4, pd.stmodLogID);
+				var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Prijem((short)StatusiEnum.ESTATPRI.Zatvoren, pd.stmodLogID);
 				BindingList<PikerPristupDokumentu> TMPLIST = new BindingList<PikerPristupDokumentu>();
 
 				foreach (var v in dokDets)
@@ -233,7 +233,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 
 		string dids = string.Join(",", logdokIDs);
 
-		if (pd.logApModID == (short)2)
+		if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Izdavanje)
 		{
 			var resultq = model.MSW_REP_DML_Cekeri_SUM_Izdavanje(dids).FirstOrDefault();
 			if (resultq != null)
@@ -262,7 +262,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 			}
 		}
 		else
-			if (pd.logApModID == (short)1)
+			if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem)
 			{
 
 				var dokDets = model.MSW_REP_DML_Cekeri_SUM_Prijem(dids, pd.stnID).ToList();
@@ -399,11 +399,11 @@ protected override bool processLineChanges(MSWEntities model)
 						_changedRD.Add(item);
 						if(item.logApModID != null)
 						{ 
-							if(item.logApModID.Value == (short)1)
+							if(item.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem)
 							{
 								//ako se menjaju linije kod prijema dodaju se svi moduli prijema kako bi se njihovo stanje 
 								//rekalkulisalo jer je reakcija zavisna od stanja linija svih modula pikera
-								_changedRD.AddRange(_listaRadnika.Where(i => i.logApModID != null && i.logApModID.Value == (short)1));
+								_changedRD.AddRange(_listaRadnika.Where(i => i.logApModID != null && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem));
 							}
 
 						}
@@ -423,11 +423,11 @@ protected override bool processLineChanges(MSWEntities model)
 					
 					if(item.logApModID != null)
 					{ 
-						if(item.logApModID.Value == (short)1)
+						if(item.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem)
 						{
 							//ako se menjaju linije kod prijema dodaju se svi moduli prijema kako bi se njihovo stanje 
 							//rekalkulisalo jer je reakcija zavisna od stanja linija svih modula pikera
-							_changedRD.AddRange(_listaRadnika.Where(i => i.logApModID != null && i.logApModID.Value == (short)1));
+							_changedRD.AddRange(_listaRadnika.Where(i => i.logApModID != null && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem));
 						}
 
 					}

@@ -43,7 +43,7 @@ namespace SolviTec.LogStateReports
             }
             try
             {
-                foreach (MSW_REP_StaniceStanjeSummary_Result podatak in model.MSW_REP_StaniceStanjeSummary((short?)2, (short?)2).ToList())
+                foreach (MSW_REP_StaniceStanjeSummary_Result podatak in model.MSW_REP_StaniceStanjeSummary((short?)StaniceData.TIPOVISTANICA.MTERMINAL, (short?)2).ToList())
                 {
                     RadnikData processingData = null;
                     if (refreshOnly)
@@ -136,9 +136,9 @@ namespace SolviTec.LogStateReports
             }
             if (doChanges) {
                 BindingList<PikerPristupDokumentu> dokumenti;
-                if (pd.logApModID == 3)
+                if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Odvajanje)
                 {
-                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Odvajanje_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Odvajanje((short)4, pd.stmodLogID);
+                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Odvajanje_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Odvajanje((short)StatusiEnum.ESTATPOR.Zatvoren, pd.stmodLogID);
                     dokumenti = new BindingList<PikerPristupDokumentu>();
                     foreach (MSW_REP_DPD_Pikeri_SUM_Odvajanje_Result p in podaci)
                     {
@@ -166,9 +166,9 @@ namespace SolviTec.LogStateReports
                         pd.DokTitle = null;
                     }
                 }
-                else if (pd.logApModID == 4)
+                else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
                 {
-                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Ulaganje_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Ulaganje((short)4, pd.stmodLogID);
+                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Ulaganje_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Ulaganje((short)StatusiEnum.ESTATPRI.Zatvoren, pd.stmodLogID);
                     dokumenti = new BindingList<PikerPristupDokumentu>();
                     foreach (MSW_REP_DPD_Pikeri_SUM_Ulaganje_Result p in podaci)
                     {
@@ -197,9 +197,9 @@ namespace SolviTec.LogStateReports
                         pd.DokTitle = null;
                     }
                 }
-                else if (pd.logApModID == 5)
+                else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
                 {
-                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Popis_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Popis((short)4, pd.stmodLogID);
+                    ObjectResult<MSW_REP_DPD_Pikeri_SUM_Popis_Result> podaci = model.MSW_REP_DPD_Pikeri_SUM_Popis((short)StatusiEnum.ESTAPOP.Zatvoren, pd.stmodLogID);
                     dokumenti = new BindingList<PikerPristupDokumentu>();
                     foreach (MSW_REP_DPD_Pikeri_SUM_Popis_Result p in podaci)
                     {
@@ -250,7 +250,7 @@ namespace SolviTec.LogStateReports
                 // ToArray never returns null, so this always yields a string; with no document IDs
                 // it is empty.
                 string dokLogIDsString = dokLogIDs != null ? string.Join(",", dokLogIDs) : null;
-                if (pd.logApModID == 3)
+                if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Odvajanje)
                 {
                     MSW_REP_DML_Pikeri_SUM_Odvajanje_Result mdp = model.MSW_REP_DML_Pikeri_SUM_Odvajanje(dokLogIDsString).FirstOrDefault();
                     if (mdp != null)
@@ -263,7 +263,7 @@ namespace SolviTec.LogStateReports
                         ret = true;
                     }
                 }
-                else if (pd.logApModID == 4)
+                else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
                 {
                     var get = model.MSW_REP_DML_Pikeri_SUM_Ulaganje(dokLogIDsString, pd.stnID).ToList();
                     var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Prijem(dokLogIDsString);
@@ -303,7 +303,7 @@ namespace SolviTec.LogStateReports
                         ret = true;
                     }
                 }
-                else if (pd.logApModID == 5)
+                else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
                 {
                     var get = model.MSW_REP_DML_Pikeri_SUM_Popis(dokLogIDsString, pd.stnID).ToList();
                     var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Popis(dokLogIDsString);
@@ -404,10 +404,10 @@ namespace SolviTec.LogStateReports
                         if (pver != null && pver > pd.LinijeV)
                         {
                             ob.Add(pd);
-                            if (pd.logApModID.HasValue && pd.logApModID.Value == 4)
-                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == 4));
-                            else if (pd.logApModID.HasValue && pd.logApModID.Value == 5)
-                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == 5));
+                            if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
+                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
+                            else if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
+                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
                         }
                     }
                 }
@@ -418,10 +418,10 @@ namespace SolviTec.LogStateReports
                     if (pd.LinijeCount != null && pd.LinijeCount > 0)
                     {
                         ob.Add(pd);
-                        if (pd.logApModID.HasValue && pd.logApModID.Value == 4)
-                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == 4));
-                        else if (pd.logApModID.HasValue && pd.logApModID.Value == 5)
-                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == 5));
+                        if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
+                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
+                        else if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
+                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
                     }
                 }
 
