@@ -89,7 +89,7 @@ namespace SolviTec.LogStateReports
 					);
 				// The list is rebuilt on every read from the distinct modules in the current rows,
 				// and the 255 entry is always placed first.
-				ret.Insert(0, (DnevnikTipoviModula.TIPOVIMODULA)255);
+				ret.Insert(0, DnevnikTipoviModula.TIPOVIMODULA.SVI);
 				return ret;
 			}
 		}
