@@ -36,7 +36,7 @@ namespace SolviTec.LogStateReports
         /// </summary>
         public override void LoadData(MSWEntities model, bool refreshOnly)
         {
-            List<RadnikData> rnu = new List<RadnikData>();
+            List<RadnikData> returnedRows = new List<RadnikData>();
             if (!refreshOnly)
             {
                 this._listaRadnika.Clear();
@@ -58,7 +58,7 @@ namespace SolviTec.LogStateReports
                         processingData = new RadnikData();
                         this._listaRadnika.Add(processingData);
                     }
-                    rnu.Add(processingData);
+                    returnedRows.Add(processingData);
                     // Station fields are copied only when das_version differs, so an unchanged
                     // station row costs no property writes.
                     if (processingData.DasV != podatak.das_version)
@@ -102,7 +102,7 @@ namespace SolviTec.LogStateReports
                     processDokChanges(processingData, model, refreshOnly);
 
                 }
-                foreach (RadnikData odjavljen in this._listaRadnika.Except(rnu).ToList())
+                foreach (RadnikData odjavljen in this._listaRadnika.Except(returnedRows).ToList())
                     this._listaRadnika.Remove(odjavljen);
                 // On a refresh, line totals are handled by processLineChanges, so they are loaded
                 // in full only on a first load.
@@ -128,11 +128,11 @@ namespace SolviTec.LogStateReports
                 SQLRowVersion version = (SQLRowVersion)model.MSW_REP_DPD_version_by_stmodlogID(pd.stmodLogID).FirstOrDefault();
                 // Documents without a version are skipped here, so a list holding only such
                 // documents compares as null.
-                SQLRowVersion prepareVersion = pd.Dokumenti != null ? pd.Dokumenti.Where<PikerPristupDokumentu>(
+                SQLRowVersion heldVersion = pd.Dokumenti != null ? pd.Dokumenti.Where<PikerPristupDokumentu>(
                     (PikerPristupDokumentu i) => i.DpdV != null).Max<PikerPristupDokumentu, SQLRowVersion>(
                         (PikerPristupDokumentu i) => i.DpdV) : null;
 
-                doChanges = (version != prepareVersion);
+                doChanges = (version != heldVersion);
             }
             if (doChanges) {
                 BindingList<PikerPristupDokumentu> dokumenti;
@@ -240,7 +240,7 @@ namespace SolviTec.LogStateReports
         protected override bool processLineChanges(RadnikData pd, MSWEntities model)
         {
             // Ratios are scaled to percent, e.g. 30 of 120 gives 0.25 * 100 = 25.
-            int index = 100;
+            int percent = 100;
             bool ret = false;
             
             if (pd.Dokumenti != null)
@@ -257,7 +257,7 @@ namespace SolviTec.LogStateReports
                     {
                         pd.PoslednjaPromenaLinija = mdp.maxvr;
                         pd.PrvaPromenaLinija = mdp.minvr;
-                        pd.Preostalo = mdp.trazeno != 0 ? mdp.pikirano / mdp.trazeno * index : 0;
+                        pd.Preostalo = mdp.trazeno != 0 ? mdp.pikirano / mdp.trazeno * percent : 0;
                         pd.LinijeV = mdp.verzija != null && mdp.verzija.Length > 0 ? mdp.verzija : null;
                         pd.LinijeCount = mdp.broj;
                         ret = true;
@@ -265,14 +265,14 @@ namespace SolviTec.LogStateReports
                 }
                 else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
                 {
-                    var get = model.MSW_REP_DML_Pikeri_SUM_Ulaganje(dokLogIDsString, pd.stnID).ToList();
-                    var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Prijem(dokLogIDsString);
-                    MSW_REP_DML_Pikeri_SUM_Ulaganje_Result mdp = get.FirstOrDefault();
+                    var sumRows = model.MSW_REP_DML_Pikeri_SUM_Ulaganje(dokLogIDsString, pd.stnID).ToList();
+                    var totalRows = model.MSW_REP_DML_Pikeri_TOTAL_Prijem(dokLogIDsString);
+                    MSW_REP_DML_Pikeri_SUM_Ulaganje_Result mdp = sumRows.FirstOrDefault();
                     if (mdp != null)
                     {
                         decimal? total = null;
                         decimal? totalSub = null;
-                        MSW_REP_DML_Pikeri_TOTAL_Prijem_Result totalPodaci = get1.FirstOrDefault();
+                        MSW_REP_DML_Pikeri_TOTAL_Prijem_Result totalPodaci = totalRows.FirstOrDefault();
                         if (totalPodaci != null)
                         {
                             total = totalPodaci.ulozeno;
@@ -284,7 +284,7 @@ namespace SolviTec.LogStateReports
                         // gives 0 instead of a division error.
                         if (total != null && mdp.ulozeno != null && total.Value > 0 && mdp.ulozeno.Value > 0)
                         {
-                            pd.Preostalo = mdp.ulozeno / total * index;
+                            pd.Preostalo = mdp.ulozeno / total * percent;
                         }
                         else
                         {
@@ -292,7 +292,7 @@ namespace SolviTec.LogStateReports
                         }
                         if (totalSub != null && mdp.ulozeno != null && totalSub.Value > 0 && mdp.ulozeno.Value > 0)
                         {
-                            pd.SubPreostalo = mdp.ulozeno / totalSub * index;
+                            pd.SubPreostalo = mdp.ulozeno / totalSub * percent;
                         }
                         else
                         {
@@ -305,13 +305,13 @@ namespace SolviTec.LogStateReports
                 }
                 else if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
                 {
-                    var get = model.MSW_REP_DML_Pikeri_SUM_Popis(dokLogIDsString, pd.stnID).ToList();
-                    var get1 = model.MSW_REP_DML_Pikeri_TOTAL_Popis(dokLogIDsString);
-                    MSW_REP_DML_Pikeri_SUM_Popis_Result mdp = get.FirstOrDefault();
+                    var sumRows = model.MSW_REP_DML_Pikeri_SUM_Popis(dokLogIDsString, pd.stnID).ToList();
+                    var totalRows = model.MSW_REP_DML_Pikeri_TOTAL_Popis(dokLogIDsString);
+                    MSW_REP_DML_Pikeri_SUM_Popis_Result mdp = sumRows.FirstOrDefault();
                     if (mdp != null)
                     {
                         decimal? total = null;
-                        var totalPodaci = get1.FirstOrDefault();
+                        var totalPodaci = totalRows.FirstOrDefault();
                         if (totalPodaci != null)
                         {
                             total = totalPodaci.maxpopisano;
@@ -327,7 +327,7 @@ namespace SolviTec.LogStateReports
                         {
                             // Count progress is counted over the largest total; a missing or zero
                             // value leaves the percentage null rather than 0.
-                            pd.Preostalo = mdp.popisano / total * index;
+                            pd.Preostalo = mdp.popisano / total * percent;
                         }
                         else
                         {
@@ -387,7 +387,7 @@ namespace SolviTec.LogStateReports
         protected override bool processLineChanges(MSWEntities model)
         {
             bool ret = false;
-            List<RadnikData> ob = new List<RadnikData>();
+            List<RadnikData> changed = new List<RadnikData>();
             foreach (RadnikData pd in _listaRadnika)
             {
                 processDokChanges(pd, model, true);
@@ -403,11 +403,11 @@ namespace SolviTec.LogStateReports
                         // the last calculation.
                         if (pver != null && pver > pd.LinijeV)
                         {
-                            ob.Add(pd);
+                            changed.Add(pd);
                             if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
-                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
+                                changed.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
                             else if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
-                                ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
+                                changed.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
                         }
                     }
                 }
@@ -417,24 +417,24 @@ namespace SolviTec.LogStateReports
                     // pass to clear them.
                     if (pd.LinijeCount != null && pd.LinijeCount > 0)
                     {
-                        ob.Add(pd);
+                        changed.Add(pd);
                         if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje)
-                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
+                            changed.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Ulaganje));
                         else if (pd.logApModID.HasValue && pd.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis)
-                            ob.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
+                            changed.AddRange(this._listaRadnika.Where(i => i.logApModID.HasValue && i.logApModID.Value == (short)DnevnikTipoviModula.TIPOVIMODULA.Popis));
                     }
                 }
 
             }
             // Keeps one entry per stnID so that group additions do not recompute a station twice.
-            ob = ob.GroupBy(i => i.stnID).Select(i => i.First()).ToList();
-            foreach (RadnikData pd in ob)
+            changed = changed.GroupBy(i => i.stnID).Select(i => i.First()).ToList();
+            foreach (RadnikData pd in changed)
             {
                 // Only the result of the last station processed is returned.
                 ret = processLineChanges(pd, model);                
             }
-            ob.Clear();
-            ob = null;
+            changed.Clear();
+            changed = null;
             return ret;
         }
 
