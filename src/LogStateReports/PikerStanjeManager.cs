@@ -359,8 +359,7 @@ namespace SolviTec.LogStateReports
         protected override bool processRadnikListChanges(MSWEntities model)
         {
             bool ret = false;
-            var get = model.MSW_REP_PromeneListeStanica();
-            MSW_REP_PromeneListeStanica_Result mprlsr = get.FirstOrDefault();
+            MSW_REP_PromeneListeStanica_Result mprlsr = model.MSW_REP_PromeneListeStanica().FirstOrDefault();
             if (mprlsr != null)
             {
                 SQLRowVersion dasV = mprlsr.dasV;
@@ -397,8 +396,7 @@ namespace SolviTec.LogStateReports
                         (PikerPristupDokumentu i) => i.DokLogID.HasValue).Select<PikerPristupDokumentu, int>((PikerPristupDokumentu i) => i.DokLogID.Value).Distinct<int>().ToArray<int>();
                     if (dokLogIDs != null && dokLogIDs.Length > 0)
                     {
-                        var get = model.MSW_REP_DML_MAXv(string.Join<int>(",", dokLogIDs));
-                        var pver = (SQLRowVersion)get.FirstOrDefault();
+                        var pver = (SQLRowVersion)model.MSW_REP_DML_MAXv(string.Join<int>(",", dokLogIDs)).FirstOrDefault();
                         // A newer stored line version than the one held means lines changed since
                         // the last calculation.
                         if (pver != null && pver > pd.LinijeV)
