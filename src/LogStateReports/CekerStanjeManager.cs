@@ -148,7 +148,7 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 		if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Izdavanje)
 		{
 			var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Izdavanje((short)StatusiEnum.ESTATPOR.Zatvoren, pd.stmodLogID);
-			BindingList<PikerPristupDokumentu> TMPLIST = new BindingList<PikerPristupDokumentu>();
+			BindingList<PikerPristupDokumentu> dokumenti = new BindingList<PikerPristupDokumentu>();
 
 			foreach (var v in dokDets)
 			{
@@ -162,17 +162,17 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 					parentID = v.parentID,
 					BrojDokumenta = v.brojDokumenta
 				};
-				TMPLIST.Add(ppd);
-				pd.Dokumenti = TMPLIST;
+				dokumenti.Add(ppd);
+				pd.Dokumenti = dokumenti;
 				pd.DokTitle = string.Join(",",
 					pd.Dokumenti.Select((i) => i.BrojDokumenta).ToArray());
 
 			}
 			// An empty result sets Dokumenti to null rather than an empty list, which other
 			// methods check for.
-			if (TMPLIST.Count == 0)
+			if (dokumenti.Count == 0)
 			{
-				TMPLIST = null;
+				dokumenti = null;
 				pd.Dokumenti = null;
 				pd.DokTitle = null;
 
@@ -182,7 +182,7 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 			if (pd.logApModID == (short)DnevnikTipoviModula.TIPOVIMODULA.Prijem)
 			{
 				var dokDets = model.MSW_REP_DPD_Cekeri_SUM_Prijem((short)StatusiEnum.ESTATPRI.Zatvoren, pd.stmodLogID);
-				BindingList<PikerPristupDokumentu> TMPLIST = new BindingList<PikerPristupDokumentu>();
+				BindingList<PikerPristupDokumentu> dokumenti = new BindingList<PikerPristupDokumentu>();
 
 				foreach (var v in dokDets)
 				{
@@ -199,15 +199,15 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 						IdGrupeDokumenata = v.priDobID
 						
 					};
-					TMPLIST.Add(ppd);
-					pd.Dokumenti = TMPLIST;
+					dokumenti.Add(ppd);
+					pd.Dokumenti = dokumenti;
 					pd.DokTitle = string.Join(",",
 						pd.Dokumenti.Select((i) => i.BrojGrupeDokumenata).Distinct().ToArray());
 
 				}
-				if (TMPLIST.Count == 0)
+				if (dokumenti.Count == 0)
 				{
-					TMPLIST = null;
+					dokumenti = null;
 					pd.Dokumenti = null;
 					pd.DokTitle = null;
 
@@ -225,7 +225,7 @@ protected override void processDokChanges(RadnikData pd, MSWEntities model, bool
 
 protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 {
-	int _limit = 100;
+	int percent = 100;
 	bool hasChanges = false;
 	if (pd.Dokumenti != null)
 	{
@@ -252,7 +252,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 						//reset stanja
 						// Nothing requested gives 0, as in the receiving branch below.
 						pd.Preostalo = resultq.trazeno != 0 ? resultq.odvojeno / resultq.trazeno : 0;
-						pd.Preostalo *= _limit;
+						pd.Preostalo *= percent;
 						pd.LinijeV = resultq.verzija;
 						pd.LinijeCount = resultq.broj;
 
@@ -288,7 +288,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 					if (tot != null && pot != null && tot > 0 && pot > 0)//ukupne
 						{
 							pd.Preostalo = tot / pot;
-							pd.Preostalo *= _limit;
+							pd.Preostalo *= percent;
 
 						}
 						else
@@ -301,7 +301,7 @@ protected override bool processLineChanges(RadnikData pd, MSWEntities model)
 					if (rez.primljeno != null && maxpr != null && rez.primljeno > 0 && maxpr > 0)//trenutna maksimalna pri tekucoj putanji
 						{
 							pd.SubPreostalo = rez.primljeno / maxpr;
-							pd.SubPreostalo *= _limit;
+							pd.SubPreostalo *= percent;
 						}
 						else
 						{
