@@ -50,8 +50,8 @@ namespace SolviTec.LogStateReports
                     {
                         // Matching by stnID keeps the same RadnikData objects alive so that bound
                         // views keep their references during a refresh.
-                        processingData = this._listaRadnika.Where<RadnikData>(
-                            (RadnikData i) => i.stnID == podatak.stnID).FirstOrDefault<RadnikData>();
+                        processingData = this._listaRadnika.Where(
+                            i => i.stnID == podatak.stnID).FirstOrDefault();
                     }
                     if (processingData == null)
                     {
@@ -128,9 +128,9 @@ namespace SolviTec.LogStateReports
                 SQLRowVersion version = (SQLRowVersion)model.MSW_REP_DPD_version_by_stmodlogID(pd.stmodLogID).FirstOrDefault();
                 // Documents without a version are skipped here, so a list holding only such
                 // documents compares as null.
-                SQLRowVersion heldVersion = pd.Dokumenti != null ? pd.Dokumenti.Where<PikerPristupDokumentu>(
-                    (PikerPristupDokumentu i) => i.DpdV != null).Max<PikerPristupDokumentu, SQLRowVersion>(
-                        (PikerPristupDokumentu i) => i.DpdV) : null;
+                SQLRowVersion heldVersion = pd.Dokumenti != null ? pd.Dokumenti.Where(
+                    i => i.DpdV != null).Max(
+                        i => i.DpdV) : null;
 
                 doChanges = (version != heldVersion);
             }
@@ -245,8 +245,8 @@ namespace SolviTec.LogStateReports
             
             if (pd.Dokumenti != null)
             {
-                int[] dokLogIDs = pd.Dokumenti.Where<PikerPristupDokumentu>(
-                    (PikerPristupDokumentu i) => i.DokLogID.HasValue).Select<PikerPristupDokumentu, int>((PikerPristupDokumentu i) => i.DokLogID.Value).ToArray<int>();
+                int[] dokLogIDs = pd.Dokumenti.Where(
+                    i => i.DokLogID.HasValue).Select(i => i.DokLogID.Value).ToArray();
                 // ToArray never returns null, so this always yields a string; with no document IDs
                 // it is empty.
                 string dokLogIDsString = dokLogIDs != null ? string.Join(",", dokLogIDs) : null;
@@ -392,11 +392,11 @@ namespace SolviTec.LogStateReports
                 processDokChanges(pd, model, true);
                 if (pd.Dokumenti != null)
                 {
-                    int[] dokLogIDs = pd.Dokumenti.Where<PikerPristupDokumentu>(
-                        (PikerPristupDokumentu i) => i.DokLogID.HasValue).Select<PikerPristupDokumentu, int>((PikerPristupDokumentu i) => i.DokLogID.Value).Distinct<int>().ToArray<int>();
+                    int[] dokLogIDs = pd.Dokumenti.Where(
+                        i => i.DokLogID.HasValue).Select(i => i.DokLogID.Value).Distinct().ToArray();
                     if (dokLogIDs != null && dokLogIDs.Length > 0)
                     {
-                        var pver = (SQLRowVersion)model.MSW_REP_DML_MAXv(string.Join<int>(",", dokLogIDs)).FirstOrDefault();
+                        var pver = (SQLRowVersion)model.MSW_REP_DML_MAXv(string.Join(",", dokLogIDs)).FirstOrDefault();
                         // A newer stored line version than the one held means lines changed since
                         // the last calculation.
                         if (pver != null && pver > pd.LinijeV)
