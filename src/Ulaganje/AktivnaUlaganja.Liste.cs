@@ -19,7 +19,7 @@ namespace SolviTec.Ulaganje
             cleanupData();
             var prijemi = (from ph in this.model.PrijemiHederi
                            join ps in this.model.PrijemiSignalling on ph.prID equals ps.prID
-                           where ph.priDobID != null && ps.stID >= (byte)StatusiEnum.ESTATPRI.Zatvoren && (ps.zstID == null || ps.zstID < 4)
+                           where ph.priDobID != null && ps.stID >= (byte)StatusiEnum.ESTATPRI.Zatvoren && (ps.zstID == null || ps.zstID < (byte)StatusiEnum.ESTATZAD.Potvrđen)
                            orderby ph.priDobID, ps.prID
                            select new { ph, ps, pd = ph.PrijemiIsporukeDob }).ToList();
 
