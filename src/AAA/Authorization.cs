@@ -23,7 +23,7 @@ namespace SolviTec.AAA
 
                     Guid GUIDstnice = new Guid(Preferences.stationGUID);
 
-                    db.AuthStanicu(new Nullable<Guid>(GUIDstnice), new Nullable<Byte>(sttpID),
+                    db.AuthStanicu(GUIDstnice, sttpID,
                         stanicaID, computerName, nazivStanice, stnactlogID);
 
                     if (stanicaID.Value != System.DBNull.Value && stnactlogID.Value != System.DBNull.Value &&
@@ -60,8 +60,8 @@ namespace SolviTec.AAA
 
                 if (AppCredentials.stationID != null && AppCredentials.stnACTlogID != null)
                 {
-                    db.DeauthStanicu(new Nullable<Int16>(AppCredentials.stationID.Value),
-                        new Nullable<Int32>(AppCredentials.stnACTlogID.Value), logoutOK);
+                    db.DeauthStanicu(AppCredentials.stationID.Value,
+                        AppCredentials.stnACTlogID.Value, logoutOK);
 
                     if (logoutOK.Value != DBNull.Value)
                     {
@@ -95,8 +95,8 @@ namespace SolviTec.AAA
                     Guid GUIDstnice = new Guid(Preferences.stationGUID);
                     ObjectParameter stnID = new ObjectParameter("stnID", typeof(Int16));
 
-                    db.ZavediNovuStanicu(new Nullable<Guid>(GUIDstnice), Environment.MachineName, stationName,
-                        new Nullable<Byte>(sttpID), stnID);
+                    db.ZavediNovuStanicu(GUIDstnice, Environment.MachineName, stationName,
+                        sttpID, stnID);
 
                     if (stnID != null && stnID.Value != DBNull.Value)
                     {
