@@ -497,9 +497,9 @@ namespace SolviTec.Prijem
         {
 
             ObjectParameter redmodLogIDOut = new ObjectParameter("redmodLogID", typeof(int));
-            short? tGresks = null;
-            if (tipgreske != DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA) tGresks = (short)tipgreske;
-            model.MSW_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, praID, vrednost, deltavrednost, plID, null, tGresks, redmodLogIDOut);
+            short? tipGreskeID = null;
+            if (tipgreske != DnevnikTipoviGresaka.TIPGRESKE.NIJEGRESKA) tipGreskeID = (short)tipgreske;
+            model.MSW_P_ZavediPromenuVrednostiLinije(dokLogID, (short)tipAktivnosti, praID, vrednost, deltavrednost, plID, null, tipGreskeID, redmodLogIDOut);
             if (redmodLogIDOut.Value == DBNull.Value)
             {
                 return null;
